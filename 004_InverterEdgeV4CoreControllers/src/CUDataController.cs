@@ -1209,6 +1209,7 @@ namespace InverterEdgeV4Core.Controllers
         /// guards this method: if no asset row matches, Rows[0] throws, and so does a connection
         /// failure. Both reach the calling action.
         /// </summary>
+        [NonAction]
         public Dictionary<string,string> checkChannelName(string axisName,string machineType)
         {
             string[] channelArry = axisName.Split(':');

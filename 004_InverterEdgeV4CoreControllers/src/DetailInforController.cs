@@ -1413,6 +1413,7 @@ namespace InverterEdgeV4Core.Controllers
         /// </summary>
         /// <param name="axisName">轴名称</param>
         /// <param name="machineType">机械类型</param>
+        [NonAction]
         public Dictionary<string,string> checkChannelName(string axisName, string machineType)
         {
             string productItemName, equipName;

@@ -123,7 +123,7 @@ namespace InverterEdgeV4Core.Controllers
                     Dictionary<string, object> AddList = new Dictionary<string, object>();
                     AddList.Add("titles", titles);
                     AddList.Add("rows", callBackArr);
-                    str.Append(JsonSerializer.Serialize(AddList, null));
+                    str.Append(JsonSerializer.Serialize(AddList, options: null));
                 }
 
             }
@@ -351,7 +351,7 @@ namespace InverterEdgeV4Core.Controllers
             Dictionary<string, object> AddList = new Dictionary<string, object>();
             AddList.Add("titles", titles);
             AddList.Add("rows", callBackArr);
-            str.Append(JsonSerializer.Serialize(AddList, null));
+            str.Append(JsonSerializer.Serialize(AddList, options: null));
 
             // 转字符串返回
             return str.ToString();
@@ -538,7 +538,7 @@ namespace InverterEdgeV4Core.Controllers
             Dictionary<string, object> AddList = new Dictionary<string, object>();
             AddList.Add("titles", titles);
             AddList.Add("rows", callBackArr);
-            str.Append(JsonSerializer.Serialize(AddList, null));
+            str.Append(JsonSerializer.Serialize(AddList, options: null));
 
             // 转字符串返回
             return str.ToString();
@@ -672,7 +672,7 @@ namespace InverterEdgeV4Core.Controllers
             Dictionary<string, object> AddList = new Dictionary<string, object>();
             AddList.Add("titles", TitleArr);
             AddList.Add("rows", KPI_Status);
-            str.Append(JsonSerializer.Serialize(AddList, null));
+            str.Append(JsonSerializer.Serialize(AddList, options: null));
 
             // 转字符串返回
             return str.ToString();
@@ -884,7 +884,7 @@ namespace InverterEdgeV4Core.Controllers
             Dictionary<string, object> AddList = new Dictionary<string, object>();
             AddList.Add("titles", TitleArr);
             AddList.Add("rows", callBackArr);
-            str.Append(JsonSerializer.Serialize(AddList, null));
+            str.Append(JsonSerializer.Serialize(AddList, options: null));
 
             // 转字符串返回
             return str.ToString();
@@ -1116,7 +1116,7 @@ namespace InverterEdgeV4Core.Controllers
             Dictionary<string, object> AddList = new Dictionary<string, object>();
             AddList.Add("titles", TitleArr);
             AddList.Add("rows", callBackArr);
-            str.Append(JsonSerializer.Serialize(AddList, null));
+            str.Append(JsonSerializer.Serialize(AddList, options: null));
 
             // 转字符串返回
             return str.ToString();

@@ -1,0 +1,31 @@
+-- Schema of database inverteredge_v4_0_1 (InverterEdge, web back end, CMS), plainest working form.
+-- Monthly tables are made by the code with CREATE TABLE <base>yyyy_MM LIKE <base>.
+CREATE DATABASE IF NOT EXISTS inverteredge_v4_0_1 DEFAULT CHARACTER SET utf8mb4;
+USE inverteredge_v4_0_1;
+
+-- read by position: [1] username [2] password [3] rights [4] realname [5] phone
+CREATE TABLE IF NOT EXISTS usermanagement (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  username VARCHAR(64), password VARCHAR(128), userrights VARCHAR(32), realname VARCHAR(64), phone VARCHAR(32)
+);
+
+CREATE TABLE IF NOT EXISTS systemconfig (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  configname VARCHAR(128), configvalue VARCHAR(1024), configtext VARCHAR(1024)
+);
+
+-- read by position: [2] isvalidate [3] lifedays
+CREATE TABLE IF NOT EXISTS licensekey (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  keystring TEXT, isvalidate VARCHAR(8), lifedays VARCHAR(16), CUnumber VARCHAR(16),
+  keytype VARCHAR(32), versiontype VARCHAR(32), softwarestate VARCHAR(32), licensetype VARCHAR(32)
+);
+
+-- written by the web in this column order (18 values, then the id)
+CREATE TABLE IF NOT EXISTS inverterconfig (
+  deviceName VARCHAR(255), deviceType VARCHAR(255), deviceIP VARCHAR(255), cuName VARCHAR(255), rectifierName VARCHAR(255),
+  inverter1Name VARCHAR(255), inverter2Name VARCHAR(255), inverter3Name VARCHAR(255), inverter4Name VARCHAR(255),
+  inverter5Name VARCHAR(255), inverter6Name VARCHAR(255), isRegenerating VARCHAR(255), trace1AxisName VARCHAR(255),
+  trace2AxisName VARCHAR(255), trace2Speed VARCHAR(255), UpdateFlag VARCHAR(255), traceon VARCHAR(255), dataon VARCHAR(255),
+  ID INT AUTO_INCREMENT PRIMARY KEY
+);
