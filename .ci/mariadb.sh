@@ -26,6 +26,8 @@ if ! mariadb-admin --protocol=tcp -h "$ADDR" -u root ping >/dev/null 2>&1; then
     sleep 1
   done
 fi
+# MySql.Data (002, 003, 005) fails on MariaDB's collations without an id; this lists them with one.
+mariadb --protocol=tcp -h "$ADDR" -u root -e "SET GLOBAL old_mode='NO_NULL_COLLATION_IDS'"
 for f in 003_InverterEdgeV32netcore/111.sql 005_CMS/motoredge_v1.sql 002_CalcuDisplay/capacitor.sql; do
   [ -f "$f" ] && mariadb --protocol=tcp -h "$ADDR" -u root --default-character-set=utf8mb4 < "$f"
 done
