@@ -102,7 +102,14 @@ namespace Sharp7
     public class S7Client
     {
         internal const int errConnect = 1, errNotConnected = 2, errNoParameter = 3, errBuffer = 4;
-        internal SimulatedDrive drive;
+        SimulatedDrive connected;
+        string address;
+
+        /// <summary>The connected drive; null once it is removed from its IP (the line is lost).</summary>
+        internal SimulatedDrive drive
+        {
+            get { return connected != null && SimulatedDrive.At(address) == connected ? connected : null; }
+        }
 
         public bool Connected
         {
@@ -112,13 +119,14 @@ namespace Sharp7
         /// <summary>Connects to the simulated drive at the IP; an IP without one fails.</summary>
         public int ConnectTo(string Address, int Rack, int Slot)
         {
-            drive = SimulatedDrive.At(Address);
-            return drive == null ? errConnect : 0;
+            address = Address;
+            connected = SimulatedDrive.At(Address);
+            return connected == null ? errConnect : 0;
         }
 
         public int Disconnect()
         {
-            drive = null;
+            connected = null;
             return 0;
         }
 
@@ -145,6 +153,7 @@ namespace Sharp7
         public int ReadDrvArea(int DONumber, int ParameterNumber, int Start, int Amount, int WordLen, byte[] Buffer)
         {
             int size = Amount * WordSize(WordLen);
+            SimulatedDrive drive = this.drive;
             if (drive == null) return errNotConnected;
             if (Buffer.Length < size) return errBuffer;
             return drive.Read(ParameterNumber, DONumber * 1024 + Start, Buffer, 0, size) ? 0 : errNoParameter;
@@ -153,6 +162,7 @@ namespace Sharp7
         /// <summary>Writes Size bytes to parameter DBNumber at address Start (drive object × 1024 + index).</summary>
         public int DBWrite(int DBNumber, int Start, int Size, byte[] Buffer)
         {
+            SimulatedDrive drive = this.drive;
             if (drive == null) return errNotConnected;
             if (Buffer.Length < Size) return errBuffer;
             drive.Write(DBNumber, Start, Buffer, 0, Size);
