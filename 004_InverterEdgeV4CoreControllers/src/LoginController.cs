@@ -282,7 +282,7 @@ namespace InverterEdgeV4Core.Controllers
 				return msg.Message;
 			}           
 
-            if (bInWhitelist&&bInTime&&bUserExist)
+            if (bInWhitelist&&bInTime&&bUserExist&&bSVurlexist&&bSSOVerify)
             {
 				if (bsoStatus)
 				{
