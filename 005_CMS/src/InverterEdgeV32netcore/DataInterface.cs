@@ -1,9 +1,6 @@
 ///datainterface是数据转发层，主要是用接口的方式方便增加新协议。
 
 using CMS;
-using CMSDataAnalysisCore;
-using Opc.Ua;
-using SQLData;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -93,34 +90,26 @@ namespace InverterEdgeV32netcore
                     }
                     // The client is created once and kept in a static field, so settings read here
                     // are never reloaded until the process restarts.
-                    mqttClient =new MQTTnet.MqttFactory().CreateMqttClient();
-                    mqttClient.ApplicationMessageReceived += MqttClient_ApplicationMessageReceived;
-                    mqttClient.Connected += MqttClient_Connected; 
-                    mqttClient.Disconnected += MqttClient_Disconnected;
+                    mqttClient =new MQTTnet.MqttClientFactory().CreateMqttClient();
+                    mqttClient.ApplicationMessageReceivedAsync += MqttClient_ApplicationMessageReceived;
+                    mqttClient.ConnectedAsync += MqttClient_Connected; 
+                    mqttClient.DisconnectedAsync += MqttClient_Disconnected;
                 }
                 //mqttClient建立成功后，连接mqtt服务器
                 try
                 {
-                    var options = new MQTTnet.Client.MqttClientOptions
+                    var options = new MQTTnet.MqttClientOptionsBuilder()
+                        .WithClientId("0123456789abcdef")
+                        .WithTcpServer(ServerIP, ServerPort)
+                        .WithCredentials(ClientUsername, ClientPassword)
+                        .WithCleanSession(true)
+                        .WithKeepAlivePeriod(TimeSpan.FromSeconds(100.5))
+                        .Build();
+                    // The connection is up before publishmessage runs; connect errors land in this catch.
+                    if (!mqttClient.IsConnected)
                     {
-                        ClientId = "0123456789abcdef",
-                        ChannelOptions = new MQTTnet.Client.MqttClientTcpOptions
-                        {
-                            Server = ServerIP,
-                            Port = ServerPort
-                        },
-                        Credentials = new MQTTnet.Client.MqttClientCredentials()
-                        {
-                            Username = ClientUsername,
-                            Password = ClientPassword
-                        },
-                        CleanSession = true,
-                        KeepAlivePeriod = TimeSpan.FromSeconds(100.5),
-                        KeepAliveSendInterval = TimeSpan.FromSeconds(20000)
-                    };
-                    // ConnectAsync is not awaited, so publishmessage can run before the connection
-                    // is up; connect errors then surface on the task rather than in this catch.
-                    mqttClient.ConnectAsync(options);
+                        mqttClient.ConnectAsync(options).GetAwaiter().GetResult();
+                    }
                     publishmessage(data);
                 }
                 catch (Exception ex)
@@ -128,7 +117,7 @@ namespace InverterEdgeV32netcore
                     MySQL.WriteLogMySQL(MySQL.Logpath, "写入MQTT错误，" + ex.Message.ToString());
                 }
             }
-            public static MQTTnet.Client.IMqttClient mqttClient = null;
+            public static MQTTnet.IMqttClient mqttClient = null;
             public static string ServerIP; //mqtt IP
             public static int ServerPort; //mqtt port
             public static string ClientUsername; //mqtt用户名
@@ -136,15 +125,17 @@ namespace InverterEdgeV32netcore
             public static string PublishTopic; //发布的topic
             public static string MessageSend; //所发送的消息
 
-            private void MqttClient_ApplicationMessageReceived(object sender, MQTTnet.MqttApplicationMessageReceivedEventArgs e)
+            private System.Threading.Tasks.Task MqttClient_ApplicationMessageReceived(MQTTnet.MqttApplicationMessageReceivedEventArgs e)
             {
+                return System.Threading.Tasks.Task.CompletedTask;
             }
-            private void MqttClient_Connected(object sender, EventArgs e)
+            private System.Threading.Tasks.Task MqttClient_Connected(MQTTnet.MqttClientConnectedEventArgs e)
             {
+                return System.Threading.Tasks.Task.CompletedTask;
             }
-            private void MqttClient_Disconnected(object sender, EventArgs e)
+            private System.Threading.Tasks.Task MqttClient_Disconnected(MQTTnet.MqttClientDisconnectedEventArgs e)
             {
-
+                return System.Threading.Tasks.Task.CompletedTask;
             }
 
             private void publishmessage(CMS.EventPublish.DataToProtocol MessagetoServer)
@@ -162,15 +153,14 @@ namespace InverterEdgeV32netcore
                 var message = new MQTTnet.MqttApplicationMessage
                 {
                     Topic = PublishTopic,
-                    Payload = Encoding.UTF8.GetBytes(MessageSend),
+                    Payload = new System.Buffers.ReadOnlySequence<byte>(Encoding.UTF8.GetBytes(MessageSend)),
                     QualityOfServiceLevel = MQTTnet.Protocol.MqttQualityOfServiceLevel.AtLeastOnce,
                     Retain = false
                 };
                 if (mqttClient != null)
                 {
-                    // PublishAsync is not awaited either, so publish failures are not caught by
-                    // the caller's catch block.
-                    mqttClient.PublishAsync(message);
+                    // Awaited, so publish failures land in the caller's catch block.
+                    mqttClient.PublishAsync(message).GetAwaiter().GetResult();
                    
                 }
             }
