@@ -1181,7 +1181,7 @@ namespace CMS
 
             public void AnalyseCMS(object sender)
             {
-                // Runs DataAnalysis on a new Class1 every 5 seconds. When it throws, the exception
+                // Runs DataAnalysis on a new DataAnalysisRunner every 5 seconds. When it throws, the exception
                 // is logged and the sleep is skipped, so the next run starts at once.
                 InverterEdgeV32netcore.MySQL.WriteLogMySQL(Logpath, "Start Calculating");
                 while (true)
@@ -1189,7 +1189,7 @@ namespace CMS
                     try
                     {
                         int waittime = 5000;
-                        CMSDataAnalysisCore.Class1 class1 = new CMSDataAnalysisCore.Class1();
+                        CMSDataAnalysisCore.DataAnalysisRunner class1 = new CMSDataAnalysisCore.DataAnalysisRunner();
                         class1.DataAnalysis();
                         System.Threading.Thread.Sleep(waittime);
                     }
