@@ -29,3 +29,18 @@ CREATE TABLE IF NOT EXISTS inverterconfig (
   trace2AxisName VARCHAR(255), trace2Speed VARCHAR(255), UpdateFlag VARCHAR(255), traceon VARCHAR(255), dataon VARCHAR(255),
   ID INT AUTO_INCREMENT PRIMARY KEY
 );
+
+-- written by position (12 values, then the id); CMS's analysis (001) writes warnings and alarms here
+CREATE TABLE IF NOT EXISTS faultrecord (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(10), 时间 VARCHAR(32),
+  data1 VARCHAR(64), data2 VARCHAR(255), data3 VARCHAR(64), data4 VARCHAR(64), data5 VARCHAR(64), data6 VARCHAR(64), data7 VARCHAR(64),
+  机械类型 VARCHAR(64)
+);
+
+-- template of eventrecordyyyy_MM, written by position (10 values, then the id)
+CREATE TABLE IF NOT EXISTS eventrecord (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(10), 时间 VARCHAR(32), 事件类型 VARCHAR(255), 事件类型_en VARCHAR(255),
+  故障代码 VARCHAR(32), 报警代码 VARCHAR(32), 事件等级 VARCHAR(8), 机械类型 VARCHAR(64)
+);

@@ -735,6 +735,10 @@ namespace CMSDataAnalysisCore
                 }).Distinct().ToList();
                 for (int i = 0; i < rows.Count; i++)
                 {
+                    // Each asset starts from the current month unless it has calculated days.
+                    targetMonth1 = DateTime.ParseExact(yearMonth1, "yyyy/MM", CultureInfo.InvariantCulture);
+                    tableName3 = "realdata" + yearMonth2;
+                    tableName4 = dateTime;
                     // Sorted newest first so rows1[0] is the last calculated day. Index 3 is read
                     // as that row's 日期 string, which ties this code to the column layout of
                     // realdatacalcu.
@@ -748,12 +752,11 @@ namespace CMSDataAnalysisCore
                         tableName3 = "realdata" + targetMonth1.ToString("yyyy_MM");
                         tableName4 = DateTime.ParseExact(targetMonth1.ToString("yyyy_MM"), "yyyy_MM", CultureInfo.InvariantCulture);
                     };
-                    // The return leaves the whole method, so the assets after this one are not
-                    // processed in this run.
+                    // An asset already calculated up to yesterday is skipped; the next one follows.
                     if (targetMonth1 >= toDate)
                     {
                         WriteLogMySQL(LogPath, "The realdata has been calculated to the previous day, exiting the calculation.");
-                        return;
+                        continue;
                     }
                     // Each pass covers one month, up to and including the current month. After the
                     // first pass, later months start on their first day.
@@ -2215,7 +2218,7 @@ namespace CMSDataAnalysisCore
         /// </summary>
         public Dictionary<string, string> checkChannelName(string productLineName, string deviceName)
         {
-            MySqlConnection connection = new MySqlConnection("server=localhost;user id=root;password=<password>;database=motoredge_v1;pooling=true;SslMode=none;AllowPublicKeyRetrieval=True;");
+            MySqlConnection connection = new MySqlConnection(WebConStr.GetConnStr());
             connection.Open();
             MySqlCommand command = new MySqlCommand("select * from asset where 产线名称=@productLineName and 设备名称=@deviceName", connection);
             command.Parameters.AddWithValue("@productLineName", productLineName);

@@ -45,7 +45,6 @@ namespace CMS
             ProScantime = 1000;
 
             InverterEdgeV32netcore.MySQL.SQLname = SQLnameCMS;     //数据库名称
-            InverterEdgeV32netcore.MySQL.Logpath = Logpath;
             InverterEdgeV32netcore.MySQL.SQLhost = "localhost";
             InverterEdgeV32netcore.MySQL.SQLpassword = SQLpassword;     //数据库密码
             if (System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Linux))
@@ -62,6 +61,7 @@ namespace CMS
                 InverterEdgeV32netcore.MySQL.WriteLogMySQL(Logpath, "windows操作系统:system:Windows");
                 Console.WriteLine("system:Windows CMS已经启动，请勿关闭此窗口！");
             }
+            InverterEdgeV32netcore.MySQL.Logpath = Logpath;
             //停止另一个程序
             foreach (Process item in Process.GetProcesses())
             {
@@ -144,7 +144,8 @@ namespace CMS
             ParameterizedThreadStart[] AllThreadStart = new ParameterizedThreadStart[4];
             try
             {
-                for (int i = 0; i < DataToThread.Count(); i++)
+                // Each thread walks every device itself, so each is started once.
+                if (DataToThread.Count() > 0)
                 {
                     //实时数据
                     AllThreadStart[0] = threadStruct.RealThread;
@@ -686,10 +687,8 @@ namespace CMS
                                 int countconnect = 0;
                                 for (int i = 1; i < 5; i++)
                                 {
-                                    // Needs at least one configured channel. With an empty
-                                    // ChannleNumber, indexing [0] throws, the outer catch logs it,
-                                    // and the rest of this pass over the devices is skipped.
-                                    if (Convert.ToInt16(data[j].ChannleNumber[countconnect]) == i)
+                                    // A device with no configured channel is padded throughout.
+                                    if (data[j].ChannleNumber.Count > 0 && Convert.ToInt16(data[j].ChannleNumber[countconnect]) == i)
                                     {
                                         for (int k = countconnect * 12; k < (12 + countconnect * 12); k++)
                                         {
@@ -723,7 +722,7 @@ namespace CMS
                                 int countSpectra = 0;
                                 for (int i = 1; i < 5; i++)
                                 {
-                                    if (Convert.ToInt16(data[j].ChannleNumber[countSpectra]) == i)
+                                    if (data[j].ChannleNumber.Count > 0 && Convert.ToInt16(data[j].ChannleNumber[countSpectra]) == i)
                                     {
                                         for (int k = countSpectra * 3; k < (3 + countSpectra * 3); k++)
                                         {
@@ -905,7 +904,7 @@ namespace CMS
                                 //将数据打包
                                 for (int i = 1; i < 5; i++)
                                 {
-                                    if (Convert.ToInt16(data[j].ChannleNumber[countconnect]) == i)
+                                    if (data[j].ChannleNumber.Count > 0 && Convert.ToInt16(data[j].ChannleNumber[countconnect]) == i)
                                     {
                                         for (int k = countconnect * 4; k < (4 + countconnect * 4); k++)//0
                                         {
@@ -948,7 +947,7 @@ namespace CMS
 
                                     for (int i = 0; i < dt.Rows.Count; i++)
                                     {
-                                        if(dt.Rows[i][1].ToString() == data[j].DeviceName && dt.Rows[i][1].ToString() == data[j].MotorName)
+                                        if(dt.Rows[i][1].ToString() == data[j].DeviceName && dt.Rows[i][2].ToString() == data[j].MotorName)
                                         {
                                             // Column 5 holds the trigger type text and column 6
                                             // the channel number.
