@@ -104,3 +104,18 @@ CREATE TABLE IF NOT EXISTS ohisolution (
   Id INT AUTO_INCREMENT PRIMARY KEY, 指标序号 VARCHAR(32), 指标结果 VARCHAR(64), 评价结果 TEXT, 解决措施 TEXT
 );
 CREATE TABLE IF NOT EXISTS ohisolution_en LIKE ohisolution;
+
+-- written by position (12 values, then the id); CMS's analysis (001) writes warnings and alarms here
+CREATE TABLE IF NOT EXISTS faultrecord (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(10), 时间 VARCHAR(32),
+  data1 VARCHAR(64), data2 VARCHAR(255), data3 VARCHAR(64), data4 VARCHAR(64), data5 VARCHAR(64), data6 VARCHAR(64), data7 VARCHAR(64),
+  机械类型 VARCHAR(64)
+);
+
+-- template of eventrecordyyyy_MM, written by position (10 values, then the id)
+CREATE TABLE IF NOT EXISTS eventrecord (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(10), 时间 VARCHAR(32), 事件类型 VARCHAR(255), 事件类型_en VARCHAR(255),
+  故障代码 VARCHAR(32), 报警代码 VARCHAR(32), 事件等级 VARCHAR(8), 机械类型 VARCHAR(64)
+);
