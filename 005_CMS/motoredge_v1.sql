@@ -94,3 +94,6 @@ CREATE TABLE IF NOT EXISTS licensekey (
   id INT AUTO_INCREMENT PRIMARY KEY,
   keystring TEXT, isvalidate VARCHAR(8), lifedays VARCHAR(16), CUIP VARCHAR(64)
 );
+
+-- motor type and serial number, written by the web's configurator (updateConfig) and read by its loadDTconfig; after CMS's columns
+ALTER TABLE asset ADD COLUMN IF NOT EXISTS 电机型号 VARCHAR(64), ADD COLUMN IF NOT EXISTS 电机序列号 VARCHAR(64);
