@@ -128,9 +128,15 @@ namespace Web.Tests
             WebHost.Post(client, c + "updateLanguage", language);
 
             WebHost.Sql(Db, "DELETE FROM systemconfig WHERE id>2");
-            WebHost.Sql(Db, "INSERT INTO systemconfig (configname,configvalue,configtext) VALUES ('mqttpassword','secret','password'), ('概览页事件等级','1,2','level')");
+            WebHost.Sql(Db, "INSERT INTO systemconfig (configname,configvalue,configtext) VALUES ('mqttpassword','secret','password')");
+            var setting = new Dictionary<string, string> { ["settingName"] = "概览页事件等级", ["settingValue"] = "1,2", ["settingText"] = "level", ["sysLan"] = "1" };
+            if (controller == "Configurator")   // only the configurator adds settings
+                Assert.Equal("Successfully save the settings!", WebHost.Post(client, c + "saveSetting", setting));
+            else
+                WebHost.Sql(Db, "INSERT INTO systemconfig (configname,configvalue,configtext) VALUES ('概览页事件等级','1,2','level')");
             string id = Rows.Read(Db, "SELECT id FROM systemconfig WHERE configname='概览页事件等级'").Rows[0][0].ToString();
-            var setting = new Dictionary<string, string> { ["settingName"] = "概览页事件等级", ["settingValue"] = "1,2,3", ["settingText"] = "level", ["cid"] = id, ["sysLan"] = "1" };
+            setting["settingValue"] = "1,2,3";
+            setting["cid"] = id;
             Assert.Equal("Successfully update the settings!", WebHost.Post(client, c + "updateSetting", setting));
             string table = WebHost.Get(client, c + "loadSettingTable?sysLan=1");
             Assert.Contains("\"mqttpassword\",\"***\",\"password\"]", table);
