@@ -1,6 +1,5 @@
 using Dec;
-using InverterEdgeV32;
-using MySql.Data.MySqlClient;
+using static InverterEdgeV32netcore.InverterEdgeV32;
 using Opc.Ua;
 using OpcUaHelper;
 using Sharp7;

@@ -5,9 +5,6 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 using System.Net;
 using System.Threading;
-using ABBModbus;
-using GalvorioKMC;
-using GoodweSEC;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.IO;
@@ -17,8 +14,6 @@ using System.Text;
 using System.Web;
 using System.Net.Http.Headers;
 using Opc.Ua;
-using SDPAlibabaCloud;
-using Tea;
 namespace InverterEdgeV32netcore
 {
     /// <summary>

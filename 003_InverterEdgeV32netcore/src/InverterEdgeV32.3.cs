@@ -1,6 +1,4 @@
 using InverterEdgeV32netcore;
-using Microsoft.EntityFrameworkCore;
-using MySql.Data.MySqlClient;
 using Opc.Ua;
 using System;
 using System.Collections;

@@ -1,17 +1,9 @@
-using Capacitor_V2._1;
-using InverterEdge_V32.MQTTCommunication;
-using InverterEdge_V32.NET;
 using System;
 using System.Data;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using AlibabaCloud.OpenApiClient.Models;
-using AlibabaCloud.SDK.Dysmsapi20170525;
-using AlibabaCloud.SDK.Dysmsapi20170525.Models;
-using MySql.Data.MySqlClient;
-using InverterEdge_V32.Main;
 using System.Diagnostics;
 
 

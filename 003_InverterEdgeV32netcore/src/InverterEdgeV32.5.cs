@@ -1,4 +1,3 @@
-using Capacitor_V2._1;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -2,12 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using MethodLibrary;
-using MySql.Data.MySqlClient;
+using static InverterEdgeV32netcore.MethodLibrary;
 using MySqlConnector;
 using Sharp7;
 using System.Data;
-using Microsoft.EntityFrameworkCore.Infrastructure;
 using NPOI.OpenXmlFormats.Dml.Chart;
 using NPOI.HSSF.Util;
 using System.Text.Json;
@@ -32,7 +30,7 @@ namespace InverterEdgeV32netcore
                 #region SQL
                 // Clone copies only the schema, so realdata starts empty and receives just the
                 // rows kept by the loop below.
-                var a = MySQL.ReadDataFromSQL(MethodLibrary.MySQL.SQLname, MethodLibrary.MySQL.SQLInverterConfigKey);
+                var a = MySQL.ReadDataFromSQL(Program.SQLname, Program.SQLInverterConfigKey);
                 DataTable realdata = a.Clone();
                 for(int i = 0; i < a.Rows.Count; i++)
                 {
@@ -89,7 +87,7 @@ namespace InverterEdgeV32netcore
                     if (realdata.Rows[0][17].ToString() == "false")
                     {
                         dataon = false;
-                        MethodLibrary.WriteLog(MethodLibrary.MySQL.Logpath, "配置页面中，系统状态设置中未激活数据采集");
+                        MethodLibrary.WriteLog(MySQL.Logpath, "配置页面中，系统状态设置中未激活数据采集");
                     }
                     else
                     {
@@ -112,7 +110,7 @@ namespace InverterEdgeV32netcore
                                 // branch below.
                                 S7[i].client.ConnectTo(Inverter.VectorInfo[i, 2], 0, 0);
                                 S7[i].s7multivar = new S7MultiVar(S7[i].client);
-                                MethodLibrary.WriteLog(MethodLibrary.LogPath, "连接状态=" + S7[i].client.Connected.ToString());
+                                MethodLibrary.WriteLog(Program.LogPath, "连接状态=" + S7[i].client.Connected.ToString());
                                 // Slot indices of recognised drive objects, in scan order. It is
                                 // used later to pick them out of the 14-slot row.
                                 var invaidNO = new ArrayList();
@@ -518,7 +516,7 @@ namespace InverterEdgeV32netcore
                                     // Later loops use CUnumber as the count of connected
                                     // controllers, matching the rows left after filtering.
                                     CUnumber--;
-                                    MethodLibrary.WriteLog(MethodLibrary.LogPath, "S7建立连接失败");
+                                    MethodLibrary.WriteLog(Program.LogPath, "S7建立连接失败");
                                 }
                             }
 
@@ -602,7 +600,7 @@ namespace InverterEdgeV32netcore
                         {
                             // Any failure above is only logged. The method goes on with whatever
                             // ThreadParameter held at that point.
-                            MethodLibrary.WriteLog(MethodLibrary.LogPath, e.ToString() + e.StackTrace + "初始化");
+                            MethodLibrary.WriteLog(Program.LogPath, e.ToString() + e.StackTrace + "初始化");
                         }
                         #endregion
 
@@ -694,7 +692,7 @@ namespace InverterEdgeV32netcore
                                 // The combined trace lists are kept only on slot 0 of each row.
                                 cu[i][0].trace1 = trace1[i];
                                 cu[i][0].trace2 = trace2[i];
-                                MethodLibrary.WriteLog(MethodLibrary.LogPath, cu[i][0].trace1.VectorName.Count.ToString());
+                                MethodLibrary.WriteLog(Program.LogPath, cu[i][0].trace1.VectorName.Count.ToString());
                             }
 
                             // Set metering signals and speed
@@ -779,12 +777,12 @@ namespace InverterEdgeV32netcore
                             }
                             else
                             {
-                                MethodLibrary.WriteLog(MethodLibrary.LogPath, "检查trace配置情况，没有trace对象");
+                                MethodLibrary.WriteLog(Program.LogPath, "检查trace配置情况，没有trace对象");
                             }
                         }
                         catch (Exception e)
                         {
-                            MethodLibrary.WriteLog(MethodLibrary.LogPath, e.ToString() + e.StackTrace + "初始化设置trace");
+                            MethodLibrary.WriteLog(Program.LogPath, e.ToString() + e.StackTrace + "初始化设置trace");
                         }
                         #endregion
 
@@ -872,7 +870,7 @@ namespace InverterEdgeV32netcore
                             }
                             catch (Exception e)
                             {
-                                MethodLibrary.WriteLog(MethodLibrary.LogPath, e.ToString() + "初始化设置7758");
+                                MethodLibrary.WriteLog(Program.LogPath, e.ToString() + "初始化设置7758");
                             }
                             #endregion
 
@@ -931,14 +929,14 @@ namespace InverterEdgeV32netcore
                             }
                             catch (Exception e)
                             {
-                                MethodLibrary.WriteLog(MethodLibrary.LogPath, e.ToString() + "初始化设置7843");
+                                MethodLibrary.WriteLog(Program.LogPath, e.ToString() + "初始化设置7843");
                             }
                             #endregion
                         }
 
                         catch (Exception e)
                         {
-                            MethodLibrary.WriteLog(MethodLibrary.LogPath, e.ToString() + "初始化设置license");
+                            MethodLibrary.WriteLog(Program.LogPath, e.ToString() + "初始化设置license");
                         }
                         #endregion
 
@@ -1016,7 +1014,7 @@ namespace InverterEdgeV32netcore
                 else
                 {
                     cu[0][0].NoAxis = true;
-                    MethodLibrary.WriteLog(MethodLibrary.MySQL.Logpath, "非simoition没有对象");
+                    MethodLibrary.WriteLog(MySQL.Logpath, "非simoition没有对象");
                 }
                 #endregion
 
@@ -1024,7 +1022,7 @@ namespace InverterEdgeV32netcore
                 // decremented for each one.
                 if (CUnumber == 0)
                 {
-                    MethodLibrary.WriteLog(MethodLibrary.MySQL.Logpath, "非simoition没有对象");
+                    MethodLibrary.WriteLog(MySQL.Logpath, "非simoition没有对象");
                 }
 
                 return cu;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using MySqlConnector;
-using InverterEdgeV32;
+using static InverterEdgeV32netcore.InverterEdgeV32;
 using System.IO;
 using System.Collections;
 using System.Diagnostics;

@@ -1,23 +1,16 @@
 using System;
 using System.Net.Sockets;
-using MethodLibrary;
+using static InverterEdgeV32netcore.MethodLibrary;
 using Opc.Ua;
-using MQTTnet.Client.Disconnecting;
-using MQTTnet.Client.Options;
 using MQTTnet;
-using MQTTnet.Client;
 using System.Collections;
-using MqttClient;
 using Dec;
 using System.Security.Cryptography;
 using System.Linq;
-using MySql.Data.MySqlClient;
 using System.Data;
-using Mysqlx.Crud;
-using EventPublish;
+using static InverterEdgeV32netcore.EventPublish;
 using System.Collections.Concurrent;
 using System.Diagnostics;
-using FileIO;
 
 namespace InverterEdgeV32netcore
 {

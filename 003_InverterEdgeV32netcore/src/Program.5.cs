@@ -1,10 +1,7 @@
 using Dec;
-using Microsoft.EntityFrameworkCore;
-using MySql.Data.MySqlClient;
 using MySqlConnector;
 using Newtonsoft.Json;
 using OpcUaHelper;
-using Org.BouncyCastle.Ocsp;
 using System.Collections;
 using System.Data;
 using System.Diagnostics;

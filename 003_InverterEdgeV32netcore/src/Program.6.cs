@@ -1,6 +1,5 @@
 using Dec;
-using static Dec.MethodLibrary;
-using MySql.Data.MySqlClient;
+using static InverterEdgeV32netcore.MethodLibrary;
 using Newtonsoft.Json;
 using NPOI.Util;
 using OpcUaHelper;
@@ -8,7 +7,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO.Ports;
 using System.Linq;
 using System.Runtime.InteropServices;
 
@@ -158,9 +156,9 @@ namespace InverterEdgeV32netcore
                                         try
                                         {
                                             Para = _data[t1].parameters;
-                                            readResult = Dec.MethodLibrary.ReadInverterParameterwithIndexbyS7(_data[t1].Client, Para);
+                                            readResult = MethodLibrary.ReadInverterParameterwithIndexbyS7(_data[t1].Client, Para);
                                             if (readResult.Readresult[0] == null)
-                                                Dec.MethodLibrary.WriteLog(LogPath, readResult.log + "," + _data[t1].VectorName + "," + _data[t1].DeviceName + "CU读写错误," + _data[t1].Client.client.Connected);
+                                                MethodLibrary.WriteLog(LogPath, readResult.log + "," + _data[t1].VectorName + "," + _data[t1].DeviceName + "CU读写错误," + _data[t1].Client.client.Connected);
                                             else
                                             {
                                                 // Stops one short of the end; the last value is
@@ -186,7 +184,7 @@ namespace InverterEdgeV32netcore
                                             datatosql.SQLTableName = SQLRealData_CUSheetName + path;
                                             datatosql.DatatoMySQL = DatatoMySQL;
                                             datatosql.Update = false;
-                                            Dec.MethodLibrary.Delayms(Delayms);
+                                            MethodLibrary.Delayms(Delayms);
                                             EventPublish.DataToProtocols(datatosql);
                                             #region "Trace 激活 9999所有的Trace激活"
 
@@ -245,7 +243,7 @@ namespace InverterEdgeV32netcore
                                                 {
                                                     Stopwatch StopWatch = new Stopwatch();
                                                     StopWatch.Start();
-                                                    Dec.MethodLibrary.WriteLog(MySQL.Logpath, "读取trace数据");
+                                                    MethodLibrary.WriteLog(MySQL.Logpath, "读取trace数据");
                                                     Trace_Active = false;
                                                     // Client and device name are those of the first
                                                     // entry. Trace name and type come from the first
@@ -262,23 +260,23 @@ namespace InverterEdgeV32netcore
                                                 // time.
                                                 if (Convert.ToSingle(Voltage) > 500)
                                                 {
-                                                    Dec.MethodLibrary.Delayms(5000);
+                                                    MethodLibrary.Delayms(5000);
                                                     Trace_Active = Trace1Active(_data[t1].Client, Convert.ToInt16(_data[0].trace1.TraceInverterNo[Auxnumber[t1]]),
                                                         _data[0].trace1.VectorType[Auxnumber[t1]].ToString(), _data[0].VectorName);
-                                                    Dec.MethodLibrary.WriteLog(MySQL.Logpath, "更改了电容trace，主线程激活trace" + Trace_Active.ToString());
+                                                    MethodLibrary.WriteLog(MySQL.Logpath, "更改了电容trace，主线程激活trace" + Trace_Active.ToString());
                                                 }
                                             }
                                             /****************** 重新Trace激活 ******************/
                                             else if (TraceResult.Readresult[0] != "1" && TraceResult.Readresult[0] != "2" && TraceResult.Readresult[0] != "3" && _data[t1].traceon && Convert.ToSingle(Voltage) > 500)
                                             {
-                                                Dec.MethodLibrary.WriteLog(LogPath, "主线程trace的状态：" + TraceResult.Readresult[0] + "," + _data[t1].VectorName + "," + _data[t1].HostIP +
+                                                MethodLibrary.WriteLog(LogPath, "主线程trace的状态：" + TraceResult.Readresult[0] + "," + _data[t1].VectorName + "," + _data[t1].HostIP +
                                                     "," + Auxnumber[t1].ToString() + ",电压" + Voltage);
                                                 if (Convert.ToSingle(Voltage) > 500)
                                                 {
-                                                    Dec.MethodLibrary.Delayms(5000);
+                                                    MethodLibrary.Delayms(5000);
                                                     Trace_Active = Trace1Active(_data[t1].Client, Convert.ToInt16(_data[0].trace1.TraceInverterNo[Auxnumber[t1]]),
                                                         _data[0].trace1.VectorType[Auxnumber[t1]].ToString(), _data[0].VectorName);
-                                                    Dec.MethodLibrary.WriteLog(MySQL.Logpath, "主线程激活trace" + Trace_Active.ToString());
+                                                    MethodLibrary.WriteLog(MySQL.Logpath, "主线程激活trace" + Trace_Active.ToString());
                                                 }
                                             }
 
@@ -303,11 +301,11 @@ namespace InverterEdgeV32netcore
                                             // 4705[0] reads "0".
                                             if (TraceResult.Readresult[0] == "0" && Convert.ToSingle(Voltage) > 500)
                                             {
-                                                Dec.MethodLibrary.WriteLog(LogPath, "r4705=0,看看其他参数" + string.Join(",", (string[])cuData.ToArray(typeof(string))));
+                                                MethodLibrary.WriteLog(LogPath, "r4705=0,看看其他参数" + string.Join(",", (string[])cuData.ToArray(typeof(string))));
                                             }
                                             #endregion
                                         }
-                                        catch (Exception ex) { Dec.MethodLibrary.WriteLog(LogPath, "读写CU参数有误1" + ex.ToString()); }
+                                        catch (Exception ex) { MethodLibrary.WriteLog(LogPath, "读写CU参数有误1" + ex.ToString()); }
                                     }
                                     #endregion
                                     /***************
@@ -321,9 +319,9 @@ namespace InverterEdgeV32netcore
                                         try
                                         {
                                             Para = _data[t1].parameters;
-                                            readResult = Dec.MethodLibrary.ReadInverterParameterwithIndexbyS7(_data[t1].Client, Para);
+                                            readResult = MethodLibrary.ReadInverterParameterwithIndexbyS7(_data[t1].Client, Para);
                                             if (readResult.Readresult[0] == null)
-                                                Dec.MethodLibrary.WriteLog(LogPath, readResult.log + "," + _data[t1].VectorName + "," + _data[t1].DeviceName + "CU读写错误," + _data[t1].Client.client.Connected);
+                                                MethodLibrary.WriteLog(LogPath, readResult.log + "," + _data[t1].VectorName + "," + _data[t1].DeviceName + "CU读写错误," + _data[t1].Client.client.Connected);
                                             else
                                             {
                                                 for (int paravaule = 0; paravaule < Enumerable.Count(readResult.Readresult) - 1; paravaule++)
@@ -361,7 +359,7 @@ namespace InverterEdgeV32netcore
                                         // There is no local try here, so an exception goes to the
                                         // outer catch and ends the pass.
                                         Para = _data[t1].parameters;
-                                        readResult = Dec.MethodLibrary.ReadInverterParameterwithIndexbyS7(_data[t1].Client, Para);
+                                        readResult = MethodLibrary.ReadInverterParameterwithIndexbyS7(_data[t1].Client, Para);
                                         for (int paravaule = 0; paravaule < Enumerable.Count(readResult.Readresult); paravaule++)
                                         {
                                             // Null results are logged and left out. The fixed
@@ -476,7 +474,7 @@ namespace InverterEdgeV32netcore
                                         // Column 9, after scaling, becomes Voltage, which the CU
                                         // trace logic compares with 500.
                                         Voltage = DatatoMySQL[9].ToString();
-                                        Dec.MethodLibrary.Delayms(Delayms);
+                                        MethodLibrary.Delayms(Delayms);
                                         EventPublish.DataToProtocols(datatosql);
 
                                         DatatoMySQL.Clear();
@@ -489,7 +487,7 @@ namespace InverterEdgeV32netcore
                                     if (_data[t1].VectorType == "SLM")
                                     {
                                         Para = _data[t1].parameters;
-                                        readResult = Dec.MethodLibrary.ReadInverterParameterwithIndexbyS7(_data[t1].Client, Para);
+                                        readResult = MethodLibrary.ReadInverterParameterwithIndexbyS7(_data[t1].Client, Para);
                                         for (int paravaule = 0; paravaule < Enumerable.Count(readResult.Readresult); paravaule++)
                                         {
                                             if (readResult.Readresult[paravaule] == null) MethodLibrary.WriteLog(LogPath, readResult.log);
@@ -580,7 +578,7 @@ namespace InverterEdgeV32netcore
                                         datatosql.DeviceName = DatatoMySQL[0].ToString();
                                         datatosql.InverterName = DatatoMySQL[1].ToString();
                                         Voltage = DatatoMySQL[9].ToString();
-                                        Dec.MethodLibrary.Delayms(Delayms);
+                                        MethodLibrary.Delayms(Delayms);
                                         EventPublish.DataToProtocols(datatosql);
 
                                         DatatoMySQL.Clear();
@@ -594,13 +592,13 @@ namespace InverterEdgeV32netcore
                                         try
                                         {
                                             Para = _data[t1].parameters;
-                                            readResult = Dec.MethodLibrary.ReadInverterParameterwithIndexbyS7(_data[t1].Client, Para);
+                                            readResult = MethodLibrary.ReadInverterParameterwithIndexbyS7(_data[t1].Client, Para);
 
                                             // If the first value is null, nothing is appended. The
                                             // column 7 check below then throws into this branch's
                                             // catch, and no row is published.
                                             if (readResult.Readresult[0] == null)
-                                                Dec.MethodLibrary.WriteLog(LogPath, readResult.log + "," + _data[t1].VectorName + "," + _data[t1].DeviceName + "alm读写错误," + _data[t1].Client.client.Connected);
+                                                MethodLibrary.WriteLog(LogPath, readResult.log + "," + _data[t1].VectorName + "," + _data[t1].DeviceName + "alm读写错误," + _data[t1].Client.client.Connected);
                                             else
                                             {
                                                 // Unlike BLM and SLM, every value is kept here,
@@ -698,7 +696,7 @@ namespace InverterEdgeV32netcore
                                             // this topic stays set for entries published after
                                             // this one in the same pass.
                                             datatosql.MQTTtopic = "Realdata_ALM";
-                                            Dec.MethodLibrary.Delayms(Delayms);
+                                            MethodLibrary.Delayms(Delayms);
                                             EventPublish.DataToProtocols(datatosql);
 
                                             DatatoMySQL.Clear();
@@ -729,9 +727,9 @@ namespace InverterEdgeV32netcore
                                         {
                                             Para[i] = _data[t1].parameters[i];
                                         }
-                                        readResult1 = Dec.MethodLibrary.ReadInverterParameterwithIndexbyS7(_data[t1].Client, Para);
+                                        readResult1 = MethodLibrary.ReadInverterParameterwithIndexbyS7(_data[t1].Client, Para);
                                         if (readResult1.Readresult[0] == null)
-                                            Dec.MethodLibrary.WriteLog(LogPath, readResult1.log + "," + _data[t1].VectorName + "," + _data[t1].DeviceName + "MM1读写错误," + _data[t1].Client.client.Connected);
+                                            MethodLibrary.WriteLog(LogPath, readResult1.log + "," + _data[t1].VectorName + "," + _data[t1].DeviceName + "MM1读写错误," + _data[t1].Client.client.Connected);
                                         else
                                         {
                                             for (int paravaule = 0; paravaule < Enumerable.Count(readResult1.Readresult); paravaule++)
@@ -744,8 +742,8 @@ namespace InverterEdgeV32netcore
                                         {
                                             Para[i - 15] = _data[t1].parameters[i];
                                         }
-                                        readResult2 = Dec.MethodLibrary.ReadInverterParameterwithIndexbyS7(_data[t1].Client, Para);
-                                        if (readResult2.Readresult[0] == null) Dec.MethodLibrary.WriteLog(LogPath, readResult2.log + "," + _data[t1].VectorName + "," + _data[t1].DeviceName + "MM2读写错误," + _data[t1].Client.client.Connected);
+                                        readResult2 = MethodLibrary.ReadInverterParameterwithIndexbyS7(_data[t1].Client, Para);
+                                        if (readResult2.Readresult[0] == null) MethodLibrary.WriteLog(LogPath, readResult2.log + "," + _data[t1].VectorName + "," + _data[t1].DeviceName + "MM2读写错误," + _data[t1].Client.client.Connected);
                                         else
                                         {
                                             // The last five values of the second read are left off
@@ -906,7 +904,7 @@ namespace InverterEdgeV32netcore
                                         datatosql.DeviceName = DatatoMySQL[0].ToString();
                                         datatosql.InverterName = DatatoMySQL[1].ToString();
                                         Voltage = DatatoMySQL[9].ToString();
-                                        Dec.MethodLibrary.Delayms(Delayms);
+                                        MethodLibrary.Delayms(Delayms);
                                         EventPublish.DataToProtocols(datatosql);
 
                                         DatatoMySQL.Clear();
@@ -923,8 +921,8 @@ namespace InverterEdgeV32netcore
                                         {
                                             Para[i] = _data[t1].parameters[i];
                                         }
-                                        readResult1 = Dec.MethodLibrary.ReadInverterParameterwithIndexbyS7(_data[t1].Client, Para);
-                                        if (readResult1.Readresult[0] == null) Dec.MethodLibrary.WriteLog(LogPath, readResult1.log + "," + _data[t1].VectorName + "," + _data[t1].DeviceName + "MM1读写错误," + _data[t1].Client.client.Connected);
+                                        readResult1 = MethodLibrary.ReadInverterParameterwithIndexbyS7(_data[t1].Client, Para);
+                                        if (readResult1.Readresult[0] == null) MethodLibrary.WriteLog(LogPath, readResult1.log + "," + _data[t1].VectorName + "," + _data[t1].DeviceName + "MM1读写错误," + _data[t1].Client.client.Connected);
                                         else
                                         {
                                             for (int paravaule = 0; paravaule < Enumerable.Count(readResult1.Readresult); paravaule++)
@@ -937,8 +935,8 @@ namespace InverterEdgeV32netcore
                                         {
                                             Para[i - 15] = _data[t1].parameters[i];
                                         }
-                                        readResult2 = Dec.MethodLibrary.ReadInverterParameterwithIndexbyS7(_data[t1].Client, Para);
-                                        if (readResult2.Readresult[0] == null) Dec.MethodLibrary.WriteLog(LogPath, readResult2.log + "," + _data[t1].VectorName + "," + _data[t1].DeviceName + "MM2读写错误," + _data[t1].Client.client.Connected);
+                                        readResult2 = MethodLibrary.ReadInverterParameterwithIndexbyS7(_data[t1].Client, Para);
+                                        if (readResult2.Readresult[0] == null) MethodLibrary.WriteLog(LogPath, readResult2.log + "," + _data[t1].VectorName + "," + _data[t1].DeviceName + "MM2读写错误," + _data[t1].Client.client.Connected);
                                         else
                                         {
                                             for (int paravaule = 0; paravaule < Enumerable.Count(readResult2.Readresult) - 5; paravaule++)

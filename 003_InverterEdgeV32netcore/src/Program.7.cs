@@ -1,19 +1,12 @@
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Collections;
-using MethodLibrary;
+using static InverterEdgeV32netcore.MethodLibrary;
 using System.Threading;
 using System.Diagnostics;
 using System.Timers;
-using MySql.Data.MySqlClient;
 using Opc.Ua;
-using Opc.Ua.Client;
-using Opc.Ua.Configuration;
-using System.IO.Ports;
-using Capacitor_V2._1;
-using ModbusLibrary;
 using System.Net.Http.Headers;
-using Opc.Ua.Server;
 
 namespace InverterEdgeV32netcore
 {

@@ -1,12 +1,10 @@
-using InverterEdgeV32;
-
 namespace InverterEdgeV32netcore
 {
-    internal class Program
+    internal class EntryProgram
     {
         static void Main(string[] args)
         {
-            // Fully qualified because this class is also named Program; args are ignored.
+            // Qualified because Program is nested in class InverterEdgeV32; args are ignored.
             InverterEdgeV32.Program.ThreadMain(14, 46);
         }
     }

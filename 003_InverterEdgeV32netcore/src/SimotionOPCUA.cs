@@ -7,10 +7,10 @@ using System.Data;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Timers;
-using InverterEdgeV32;
+using static InverterEdgeV32netcore.InverterEdgeV32;
 using System.Runtime.InteropServices;
 using System.Linq;
-using static InverterEdgeV32.Program;
+using static InverterEdgeV32netcore.InverterEdgeV32.Program;
 
 namespace InverterEdgeV32netcore
 {

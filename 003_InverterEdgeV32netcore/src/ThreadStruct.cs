@@ -7,8 +7,8 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Timers;
-using static MethodLibrary;
-using static EventPublish;
+using static InverterEdgeV32netcore.MethodLibrary;
+using static InverterEdgeV32netcore.EventPublish;
 
 
 namespace InverterEdgeV32netcore

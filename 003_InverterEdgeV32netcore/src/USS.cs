@@ -5,9 +5,9 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using InverterEdgeV32;
+using static InverterEdgeV32netcore.InverterEdgeV32;
 using Opc.Ua;
-using static InverterEdgeV32.Program;
+using static InverterEdgeV32netcore.InverterEdgeV32.Program;
 using System.Diagnostics;
 using System.Security.Cryptography;
 

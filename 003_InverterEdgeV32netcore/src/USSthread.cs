@@ -8,7 +8,6 @@ using System.Threading;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Collections.Concurrent;
-using Microsoft.EntityFrameworkCore.Infrastructure;
 
 namespace InverterEdgeV32netcore
 {
