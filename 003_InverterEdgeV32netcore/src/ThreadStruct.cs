@@ -293,7 +293,7 @@ namespace InverterEdgeV32netcore
                         MethodLibrary.WriteLog(LogPath, ex.ToString() + "辅助线程1错误");
                         // After a failure the poll loops stay paused for another 5 s before they
                         // are released.
-                        Thread.Sleep(5000);
+                        System.Threading.Thread.Sleep(5000);
                         envent.Set();
                     }
                     finally
