@@ -1,6 +1,5 @@
 ///datainterface是数据转发层，主要是用接口的方式方便增加新协议。
 
-using CMS;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -28,11 +27,11 @@ namespace InverterEdgeV32netcore
         /// </summary>
         public interface IDataTransfer
         {
-            void Datatoexchange(CMS.EventPublish.DataToProtocol data);
+            void Datatoexchange(EventPublish.DataToProtocol data);
         }
         public class DataToMySQL:IDataTransfer
         {
-            public void Datatoexchange(CMS.EventPublish.DataToProtocol data)
+            public void Datatoexchange(EventPublish.DataToProtocol data)
             {
                 //存储到数据库
                 try
@@ -68,7 +67,7 @@ namespace InverterEdgeV32netcore
         }
         public class DataToMQTT : IDataTransfer
         {
-            public void Datatoexchange(CMS.EventPublish.DataToProtocol data)
+            public void Datatoexchange(EventPublish.DataToProtocol data)
             {
 
                 //如果mqttClient为空，那就读取设置并建立mqttClient
@@ -138,7 +137,7 @@ namespace InverterEdgeV32netcore
                 return System.Threading.Tasks.Task.CompletedTask;
             }
 
-            private void publishmessage(CMS.EventPublish.DataToProtocol MessagetoServer)
+            private void publishmessage(EventPublish.DataToProtocol MessagetoServer)
             {
                 // Every item of Datatopost must be a string, because the cast to string[] below
                 // throws on any other type.
@@ -168,7 +167,7 @@ namespace InverterEdgeV32netcore
 
         public class DataToPost : IDataTransfer
       {
-            public void Datatoexchange(CMS.EventPublish.DataToProtocol data)
+            public void Datatoexchange(EventPublish.DataToProtocol data)
             {
                 try
                 {
@@ -494,7 +493,7 @@ namespace InverterEdgeV32netcore
 
         public class DataTomodule
         {
-            public void WriteToInterface(IDataTransfer ProtocolType, CMS.EventPublish.DataToProtocol ToProtocolData)
+            public void WriteToInterface(IDataTransfer ProtocolType, EventPublish.DataToProtocol ToProtocolData)
             {
                 // Any exception thrown by the chosen output goes straight to the caller, because
                 // nothing here catches it.
