@@ -29,3 +29,12 @@ CREATE TABLE IF NOT EXISTS inverterconfig (
   trace2AxisName VARCHAR(255), trace2Speed VARCHAR(255), UpdateFlag VARCHAR(255), traceon VARCHAR(255), dataon VARCHAR(255),
   ID INT AUTO_INCREMENT PRIMARY KEY
 );
+
+-- CU days seen at the last licence check, read by position: [2] CU days [3] date of that check
+CREATE TABLE IF NOT EXISTS licensekeyculifeday (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  keyname VARCHAR(64), culifedays VARCHAR(16), checkdate VARCHAR(32)
+);
+
+-- the configuration the collectors read (inverterconfig as passed by the licence check), same columns
+CREATE TABLE IF NOT EXISTS inverterconfigfilter LIKE inverterconfig;

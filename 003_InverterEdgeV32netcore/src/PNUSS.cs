@@ -84,14 +84,14 @@ namespace InverterEdgeV32netcore
         /// <summary>Reads one parameter element; dataType is u16, i16, u32, i32 or float.</summary>
         public string Read(int parameter, int index, string dataType)
         {
-            byte[] request = new byte[17];
+            byte[] request = new byte[16];
             request[0] = STX;
-            request[1] = 15;
+            request[1] = 14;
             request[2] = ADR;
             SetWord(request, 3, (6 << 12) | (parameter % 2000));
             SetWord(request, 5, ((parameter / 2000) << 12) | (index & 0xFF));
-            request[16] = Bcc(request, 16);
-            byte[] reply = new byte[17];
+            request[15] = Bcc(request, 15);
+            byte[] reply = new byte[16];
             lock (Gateway)
             {
                 try
@@ -110,7 +110,7 @@ namespace InverterEdgeV32netcore
                     throw;
                 }
             }
-            if (reply[0] != STX || reply[16] != Bcc(reply, 16)) throw new System.IO.IOException("USS应答校验错误 p" + parameter + "[" + index + "]");
+            if (reply[0] != STX || reply[15] != Bcc(reply, 15)) throw new System.IO.IOException("USS应答校验错误 p" + parameter + "[" + index + "]");
             int pke = GetWord(reply, 3), code = pke >> 12;
             if (code == 7) throw new InvalidOperationException("USS参数读取错误 p" + parameter + "[" + index + "] 错误号" + GetWord(reply, 9));
             if ((pke & 0x7FF) != parameter % 2000 || GetWord(reply, 5) != GetWord(request, 5)) throw new System.IO.IOException("USS应答不符 p" + parameter + "[" + index + "]");
