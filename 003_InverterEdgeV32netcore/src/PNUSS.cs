@@ -28,7 +28,7 @@ namespace InverterEdgeV32netcore
     {
         // One lock per gateway port: a request and its reply are never interleaved with another's.
         static readonly ConcurrentDictionary<string, object> gatewayLocks = new ConcurrentDictionary<string, object>();
-        public static int TimeoutMs = 1000;
+        const int TimeoutMs = 1000;
         const byte STX = 0x02, ADR = 0;
         readonly string type;
         string ip, port;
@@ -82,7 +82,7 @@ namespace InverterEdgeV32netcore
         }
 
         /// <summary>Reads one parameter element; dataType is u16, i16, u32, i32 or float.</summary>
-        public string Read(int parameter, int index, string dataType)
+        string Read(int parameter, int index, string dataType)
         {
             byte[] request = new byte[16];
             request[0] = STX;

@@ -7,7 +7,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading.Tasks;
+using System.Threading;
 
 namespace UssStandIn
 {
@@ -24,21 +24,21 @@ namespace UssStandIn
         {
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            Task.Run(Accept);
+            new Thread(Accept) { IsBackground = true }.Start();
         }
 
         public void SetWord(int parameter, int index, int value) { table[(parameter, index)] = ((uint)(ushort)value, false); }
         public void SetDoubleWord(int parameter, int index, uint value) { table[(parameter, index)] = (value, true); }
         public void SetFloat(int parameter, int index, float value) { SetDoubleWord(parameter, index, (uint)BitConverter.SingleToInt32Bits(value)); }
 
-        async Task Accept()
+        void Accept()
         {
             try
             {
                 while (true)
                 {
-                    TcpClient client = await listener.AcceptTcpClientAsync();
-                    _ = Task.Run(() => Serve(client));
+                    TcpClient client = listener.AcceptTcpClient();
+                    new Thread(() => Serve(client)) { IsBackground = true }.Start();
                 }
             }
             catch (Exception) { }

@@ -10,9 +10,9 @@ namespace InverterEdge.Tests
         [Fact]
         public void StartReachesLicenceCheckRefusesKeyAndKeepsTrying()
         {
+            long from = Edge.LogLength;
             Db.Exec("DELETE FROM licensekey");
             Db.Exec("INSERT INTO licensekey (keystring) VALUES (@k)", ("@k", "any text"));
-            long from = Edge.LogLength;
 
             var main = Edge.StartOnce();
 

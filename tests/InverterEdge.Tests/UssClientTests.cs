@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
-using System.Threading.Tasks;
+using System.Threading;
 using InverterEdgeV32netcore;
 using UssStandIn;
 using Xunit;
@@ -110,11 +110,21 @@ namespace InverterEdge.Tests
         public void WorkersSharingOneGatewayGetTheirOwnReplies()
         {
             using var drive = new UssDrive();
-            for (int p = 0; p < 8; p++) drive.SetDoubleWord(3000 + p, 0, (uint)(1000 + p));
+            for (int i = 0; i < 20; i++) drive.SetWord(7758, i, 'A' + i);
+            drive.SetDoubleWord(2114, 0, 43200000u);
+            drive.SetDoubleWord(2114, 1, 812u);
             var uss = new PNUSS("G120", "127.0.0.1", drive.Port.ToString());
+            string[] sn = Enumerable.Range(0, 20).Select(i => ('A' + i).ToString()).ToArray();
 
-            var results = Enumerable.Range(0, 8).AsParallel().WithDegreeOfParallelism(8)
-                .Select(p => Enumerable.Range(0, 30).All(_ => uss.Read(3000 + p, 0, "u32") == (1000 + p).ToString())).ToArray();
+            // worker threads as USS.USSThread starts them, all reading through one client
+            bool[] results = new bool[8];
+            Thread[] workers = Enumerable.Range(0, 8).Select(w => new Thread(() =>
+            {
+                try { results[w] = Enumerable.Range(0, 20).All(_ => w % 2 == 0 ? uss.SerialNo("G120").SequenceEqual(sn) : uss.CUTime("G120").SequenceEqual(new[] { "43200000", "812" })); }
+                catch (Exception) { results[w] = false; }
+            })).ToArray();
+            foreach (Thread t in workers) t.Start();
+            foreach (Thread t in workers) t.Join();
 
             Assert.All(results, Assert.True);
         }
