@@ -104,6 +104,14 @@ CREATE TABLE IF NOT EXISTS ohisolution (
   Id INT AUTO_INCREMENT PRIMARY KEY, 指标序号 VARCHAR(32), 指标结果 VARCHAR(64), 评价结果 TEXT, 解决措施 TEXT
 );
 CREATE TABLE IF NOT EXISTS ohisolution_en LIKE ohisolution;
+-- CU days seen at the last licence check, read by position: [2] CU days [3] date of that check
+CREATE TABLE IF NOT EXISTS licensekeyculifeday (
+  id INT AUTO_INCREMENT PRIMARY KEY,
+  keyname VARCHAR(64), culifedays VARCHAR(16), checkdate VARCHAR(32)
+);
+
+-- the configuration the collectors read (inverterconfig as passed by the licence check), same columns
+CREATE TABLE IF NOT EXISTS inverterconfigfilter LIKE inverterconfig;
 
 -- written by position (12 values, then the id); CMS's analysis (001) writes warnings and alarms here
 CREATE TABLE IF NOT EXISTS faultrecord (

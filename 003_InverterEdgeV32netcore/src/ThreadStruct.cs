@@ -7,8 +7,8 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Timers;
-using static MethodLibrary;
-using static EventPublish;
+using static InverterEdgeV32netcore.MethodLibrary;
+using static InverterEdgeV32netcore.EventPublish;
 
 
 namespace InverterEdgeV32netcore
@@ -293,7 +293,7 @@ namespace InverterEdgeV32netcore
                         MethodLibrary.WriteLog(LogPath, ex.ToString() + "辅助线程1错误");
                         // After a failure the poll loops stay paused for another 5 s before they
                         // are released.
-                        Thread.Sleep(5000);
+                        System.Threading.Thread.Sleep(5000);
                         envent.Set();
                     }
                     finally
