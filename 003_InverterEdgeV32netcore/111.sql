@@ -29,3 +29,95 @@ CREATE TABLE IF NOT EXISTS inverterconfig (
   trace2AxisName VARCHAR(255), trace2Speed VARCHAR(255), UpdateFlag VARCHAR(255), traceon VARCHAR(255), dataon VARCHAR(255),
   ID INT AUTO_INCREMENT PRIMARY KEY
 );
+
+-- Tables the InverterEdge collector (003) writes; values are written as text. Non-realdata tables are
+-- written with every non-key column in table order, so the column count is the value count the code adds.
+-- Monthly tables: realdata…, userdefined, inverterfaultrecord, infeedfaultrecord, eventrecord + yyyy_MM (LIKE the base).
+-- real data, columns as MySQL.WriteInverterDataToMysql names them
+CREATE TABLE IF NOT EXISTS realdata (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), 状态 VARCHAR(64), 故障代码 VARCHAR(64), 报警代码 VARCHAR(64), 控制字 VARCHAR(64), 状态字 VARCHAR(64), 直流母线电压 VARCHAR(64), 速度给定值 VARCHAR(64), 速度实际值 VARCHAR(64), 实际电流 VARCHAR(64), 转矩给定 VARCHAR(64), 转矩实际值 VARCHAR(64), 变频器进风口温度 VARCHAR(64), 电机温度 VARCHAR(64), 变频器温度 VARCHAR(64), 实际功率 VARCHAR(64), 实际励磁电流 VARCHAR(64), 实际转矩电流 VARCHAR(64), 实际运行时间 VARCHAR(64), 变频器散热器温度 VARCHAR(64), 变频器负荷率 VARCHAR(64), 电机负荷率 VARCHAR(64), 脉冲频率 VARCHAR(64), 电动能量消耗 VARCHAR(64), 回馈能量消耗 VARCHAR(64)
+);
+CREATE TABLE IF NOT EXISTS realdata_cu (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), 状态 VARCHAR(64), 故障代码 VARCHAR(64), 报警代码 VARCHAR(64), 控制单元负荷率 VARCHAR(64)
+);
+CREATE TABLE IF NOT EXISTS realdata_alm (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), 状态 VARCHAR(64), 故障代码 VARCHAR(64), 报警代码 VARCHAR(64), 控制字 VARCHAR(64), 状态字 VARCHAR(64), 直流母线电压 VARCHAR(64), 网侧频率 VARCHAR(64), 实际电流 VARCHAR(64), 实际功率 VARCHAR(64), 整流状态字 VARCHAR(64), 线电压UV VARCHAR(64), 线电压VW VARCHAR(64), 调制深度 VARCHAR(64), 电压给定 VARCHAR(64)
+);
+CREATE TABLE IF NOT EXISTS realdata_slm (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), 状态 VARCHAR(64), 故障代码 VARCHAR(64), 报警代码 VARCHAR(64), 控制字 VARCHAR(64), 状态字 VARCHAR(64), 直流母线电压 VARCHAR(64), 网侧频率 VARCHAR(64), 实际电流 VARCHAR(64), 实际功率 VARCHAR(64), 整流状态字 VARCHAR(64), 线电压UV VARCHAR(64), 线电压VW VARCHAR(64)
+);
+CREATE TABLE IF NOT EXISTS realdata_blm (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), 状态 VARCHAR(64), 故障代码 VARCHAR(64), 报警代码 VARCHAR(64), 控制字 VARCHAR(64), 状态字 VARCHAR(64), 直流母线电压 VARCHAR(64)
+);
+-- fault history: 003 adds 12 values (code F…, value, come, go, …, duration in data7), 001 adds 12 with 机械类型 last
+CREATE TABLE IF NOT EXISTS faultrecord (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64), data4 VARCHAR(64), data5 VARCHAR(64), data6 VARCHAR(64), data7 VARCHAR(64), 机械类型 VARCHAR(64)
+);
+-- events: 10 values from 003 and from 001
+CREATE TABLE IF NOT EXISTS eventrecord (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), 事件类型 VARCHAR(64), 事件类型_en VARCHAR(64), 故障代码 VARCHAR(64), 报警代码 VARCHAR(64), 事件等级 VARCHAR(64), 机械类型 VARCHAR(64)
+);
+-- assets: 19 values a drive object
+CREATE TABLE IF NOT EXISTS assetrecord (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 设备类型 VARCHAR(64), 控制单元名称 VARCHAR(64), 整流单元名称 VARCHAR(64), 传动对象类型 VARCHAR(64), 控制单元型号 VARCHAR(64), 软件版本 VARCHAR(64), 生产日期 VARCHAR(64), firmware版本 VARCHAR(64), 装置订货号 VARCHAR(64), 装置序列号 VARCHAR(64), SN编号 VARCHAR(64), 电机序列号 VARCHAR(64), 电机厂商 VARCHAR(64), 电机型号 VARCHAR(64), 额定功率 VARCHAR(64), 功率单元类型 VARCHAR(64)
+);
+-- fixed parameters: name, axis, date, 24 values
+CREATE TABLE IF NOT EXISTS inverterparameter (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64), data4 VARCHAR(64), data5 VARCHAR(64), data6 VARCHAR(64), data7 VARCHAR(64), data8 VARCHAR(64), data9 VARCHAR(64), data10 VARCHAR(64), data11 VARCHAR(64), data12 VARCHAR(64), data13 VARCHAR(64), data14 VARCHAR(64), data15 VARCHAR(64), data16 VARCHAR(64), data17 VARCHAR(64), data18 VARCHAR(64), data19 VARCHAR(64), data20 VARCHAR(64), data21 VARCHAR(64), data22 VARCHAR(64), data23 VARCHAR(64), data24 VARCHAR(64)
+);
+-- daily KPI rows read by 003's post and the web (data1…data81)
+CREATE TABLE IF NOT EXISTS datarecord (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64), data4 VARCHAR(64), data5 VARCHAR(64), data6 VARCHAR(64), data7 VARCHAR(64), data8 VARCHAR(64), data9 VARCHAR(64), data10 VARCHAR(64), data11 VARCHAR(64), data12 VARCHAR(64), data13 VARCHAR(64), data14 VARCHAR(64), data15 VARCHAR(64), data16 VARCHAR(64), data17 VARCHAR(64), data18 VARCHAR(64), data19 VARCHAR(64), data20 VARCHAR(64), data21 VARCHAR(64), data22 VARCHAR(64), data23 VARCHAR(64), data24 VARCHAR(64), data25 VARCHAR(64), data26 VARCHAR(64), data27 VARCHAR(64), data28 VARCHAR(64), data29 VARCHAR(64), data30 VARCHAR(64), data31 VARCHAR(64), data32 VARCHAR(64), data33 VARCHAR(64), data34 VARCHAR(64), data35 VARCHAR(64), data36 VARCHAR(64), data37 VARCHAR(64), data38 VARCHAR(64), data39 VARCHAR(64), data40 VARCHAR(64), data41 VARCHAR(64), data42 VARCHAR(64), data43 VARCHAR(64), data44 VARCHAR(64), data45 VARCHAR(64), data46 VARCHAR(64), data47 VARCHAR(64), data48 VARCHAR(64), data49 VARCHAR(64), data50 VARCHAR(64), data51 VARCHAR(64), data52 VARCHAR(64), data53 VARCHAR(64), data54 VARCHAR(64), data55 VARCHAR(64), data56 VARCHAR(64), data57 VARCHAR(64), data58 VARCHAR(64), data59 VARCHAR(64), data60 VARCHAR(64), data61 VARCHAR(64), data62 VARCHAR(64), data63 VARCHAR(64), data64 VARCHAR(64), data65 VARCHAR(64), data66 VARCHAR(64), data67 VARCHAR(64), data68 VARCHAR(64), data69 VARCHAR(64), data70 VARCHAR(64), data71 VARCHAR(64), data72 VARCHAR(64), data73 VARCHAR(64), data74 VARCHAR(64), data75 VARCHAR(64), data76 VARCHAR(64), data77 VARCHAR(64), data78 VARCHAR(64), data79 VARCHAR(64), data80 VARCHAR(64), data81 VARCHAR(64)
+);
+-- fault traces: name, axis, date, time, 8 trace values
+CREATE TABLE IF NOT EXISTS inverterfaultrecord (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64), data4 VARCHAR(64), data5 VARCHAR(64), data6 VARCHAR(64), data7 VARCHAR(64), data8 VARCHAR(64)
+);
+CREATE TABLE IF NOT EXISTS infeedfaultrecord (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64), data4 VARCHAR(64), data5 VARCHAR(64), data6 VARCHAR(64), data7 VARCHAR(64), data8 VARCHAR(64)
+);
+-- customer-defined data: 8 values then 8 bits
+CREATE TABLE IF NOT EXISTS userdefined (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64), data4 VARCHAR(64), data5 VARCHAR(64), data6 VARCHAR(64), data7 VARCHAR(64), data8 VARCHAR(64), data9 VARCHAR(64), data10 VARCHAR(64), data11 VARCHAR(64), data12 VARCHAR(64), data13 VARCHAR(64), data14 VARCHAR(64), data15 VARCHAR(64), data16 VARCHAR(64)
+);
+
+-- Tables only the web back end reads and writes.
+-- per day and table (data3): first Id (data1) and last Id (data2)
+CREATE TABLE IF NOT EXISTS datelist (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  日期 VARCHAR(64), data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64)
+);
+CREATE TABLE IF NOT EXISTS faultsolution (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备类型 VARCHAR(64), 故障报警代码 VARCHAR(64), 故障报警描述 TEXT, 故障报警原因 TEXT, 故障报警解决措施 TEXT, 找答案链接 TEXT, 备件建议 TEXT
+);
+CREATE TABLE IF NOT EXISTS faultsolution_en (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备类型 VARCHAR(64), 故障报警代码 VARCHAR(64), 故障报警描述 TEXT, 故障报警原因 TEXT, 故障报警解决措施 TEXT, 找答案链接 TEXT, 备件建议 TEXT
+);
+-- written by AlarmInfor in this column order
+CREATE TABLE IF NOT EXISTS maintenancerecord (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), 故障报警代码 VARCHAR(64), 故障报警描述 TEXT, 故障报警原因 TEXT, 故障报警解决措施 TEXT, 找答案链接 TEXT, 故障报警最终原因 TEXT, 整改措施 TEXT, 整改结果 TEXT, 整改完成日期 VARCHAR(64), 处理工程师 VARCHAR(64), 处理工程师联系方式 VARCHAR(64), 故障记录Id VARCHAR(64)
+);
+CREATE TABLE IF NOT EXISTS ohisolution (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  指标序号 VARCHAR(64), 指标结果 VARCHAR(64), 解决措施 TEXT
+);
+CREATE TABLE IF NOT EXISTS ohisolution_en (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  指标序号 VARCHAR(64), 指标结果 VARCHAR(64), 解决措施 TEXT
+);
