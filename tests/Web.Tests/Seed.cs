@@ -31,6 +31,17 @@ namespace Web.Tests
             foreach (string t in tables) WebHost.Sql(Db, "DELETE FROM " + t + " WHERE 设备名称=@d", ("@d", device));
         }
 
+        /// <summary>A client logged in as a seeded user with the rights given.</summary>
+        public static System.Net.Http.HttpClient LoggedIn(string user, string rights)
+        {
+            WebHost.Sql(Db, "DELETE FROM usermanagement WHERE username=@u", ("@u", user));
+            WebHost.Sql(Db, "INSERT INTO usermanagement (username,password,userrights,realname,phone) VALUES (@u,'pw',@r,'R','1')", ("@u", user), ("@r", rights));
+            var client = WebHost.NewClient();
+            var form = new Dictionary<string, string> { ["username"] = user, ["password"] = "pw", ["userrights"] = "", ["realname"] = "", ["phone"] = "", ["sc"] = "", ["lk"] = "" };
+            WebHost.Post(client, "/Login/CheckLoginLevel", form);
+            return client;
+        }
+
         /// <summary>A form as the overview page posts it: a leading and trailing field around the axes.</summary>
         public static Dictionary<string, string> AxisForm(params string[] axes)
         {
