@@ -30,6 +30,22 @@ CREATE TABLE IF NOT EXISTS inverterconfig (
   ID INT AUTO_INCREMENT PRIMARY KEY
 );
 
+-- written by position (12 values, then the id); CMS's analysis (001) writes warnings and alarms here;
+-- 003 writes its fault history here too (code F…, value, come, go, …, duration in data7, then "-")
+CREATE TABLE IF NOT EXISTS faultrecord (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(10), 时间 VARCHAR(32),
+  data1 VARCHAR(64), data2 VARCHAR(255), data3 VARCHAR(64), data4 VARCHAR(64), data5 VARCHAR(64), data6 VARCHAR(64), data7 VARCHAR(64),
+  机械类型 VARCHAR(64)
+);
+
+-- template of eventrecordyyyy_MM, written by position (10 values, then the id), by 001 and by 003
+CREATE TABLE IF NOT EXISTS eventrecord (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(10), 时间 VARCHAR(32), 事件类型 VARCHAR(255), 事件类型_en VARCHAR(255),
+  故障代码 VARCHAR(32), 报警代码 VARCHAR(32), 事件等级 VARCHAR(8), 机械类型 VARCHAR(64)
+);
+
 -- Tables the InverterEdge collector (003) writes; values are written as text. Non-realdata tables are
 -- written with every non-key column in table order, so the column count is the value count the code adds.
 -- Monthly tables: realdata…, userdefined, inverterfaultrecord, infeedfaultrecord, eventrecord + yyyy_MM (LIKE the base).
@@ -53,16 +69,6 @@ CREATE TABLE IF NOT EXISTS realdata_slm (
 CREATE TABLE IF NOT EXISTS realdata_blm (
   Id INT AUTO_INCREMENT PRIMARY KEY,
   设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), 状态 VARCHAR(64), 故障代码 VARCHAR(64), 报警代码 VARCHAR(64), 控制字 VARCHAR(64), 状态字 VARCHAR(64), 直流母线电压 VARCHAR(64)
-);
--- fault history: 003 adds 12 values (code F…, value, come, go, …, duration in data7), 001 adds 12 with 机械类型 last
-CREATE TABLE IF NOT EXISTS faultrecord (
-  Id INT AUTO_INCREMENT PRIMARY KEY,
-  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64), data4 VARCHAR(64), data5 VARCHAR(64), data6 VARCHAR(64), data7 VARCHAR(64), 机械类型 VARCHAR(64)
-);
--- events: 10 values from 003 and from 001
-CREATE TABLE IF NOT EXISTS eventrecord (
-  Id INT AUTO_INCREMENT PRIMARY KEY,
-  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), 事件类型 VARCHAR(64), 事件类型_en VARCHAR(64), 故障代码 VARCHAR(64), 报警代码 VARCHAR(64), 事件等级 VARCHAR(64), 机械类型 VARCHAR(64)
 );
 -- assets: 19 values a drive object
 CREATE TABLE IF NOT EXISTS assetrecord (
