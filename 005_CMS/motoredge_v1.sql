@@ -50,11 +50,11 @@ CREATE TABLE IF NOT EXISTS message (
   机械类型 VARCHAR(64)
 );
 
--- Paint: one row per spectrum line; 编号 0 = 12-hour snapshot, 1 = warning, 2 = fault
+-- Paint: one row per spectrum line (X frequency, Y amplitude, as the web reads them); 编号 0 = 12-hour snapshot, 1 = warning, 2 = fault
 CREATE TABLE IF NOT EXISTS acceleration_channel (
   Id INT AUTO_INCREMENT PRIMARY KEY,
   产线名称 VARCHAR(64), 设备名称 VARCHAR(64), 日期 VARCHAR(10), 时间 VARCHAR(32),
-  频率 FLOAT, 幅值 FLOAT, 编号 INT, 故障次数 INT,
+  X FLOAT, Y FLOAT, 编号 INT, 故障次数 INT,
   机械类型 VARCHAR(64)
 );
 
