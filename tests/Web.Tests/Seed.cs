@@ -10,19 +10,24 @@ namespace Web.Tests
         public const string Db = "inverteredge_v4_0_1";
 
         /// <summary>The month table of a base table, made as the collector makes it (LIKE the base).</summary>
-        public static string Month(string baseTable, DateTime day)
+        public static string Month(string baseTable, DateTime day, string db = Db)
         {
             string name = baseTable + day.ToString("yyyy_MM");
-            WebHost.Sql(Db, "CREATE TABLE IF NOT EXISTS " + name + " LIKE " + baseTable);
+            WebHost.Sql(db, "CREATE TABLE IF NOT EXISTS " + name + " LIKE " + baseTable);
             return name;
         }
 
         /// <summary>Inserts one row: column names with their values, bound as parameters.</summary>
         public static void Row(string table, params (string, object)[] values)
         {
+            RowIn(Db, table, values);
+        }
+
+        public static void RowIn(string db, string table, params (string, object)[] values)
+        {
             string cols = string.Join(",", values.Select(v => "`" + v.Item1 + "`"));
             string pars = string.Join(",", values.Select((v, i) => "@v" + i));
-            WebHost.Sql(Db, "INSERT INTO " + table + " (" + cols + ") VALUES (" + pars + ")", values.Select((v, i) => ("@v" + i, v.Item2)).ToArray());
+            WebHost.Sql(db, "INSERT INTO " + table + " (" + cols + ") VALUES (" + pars + ")", values.Select((v, i) => ("@v" + i, v.Item2)).ToArray());
         }
 
         /// <summary>Removes a device's rows from the tables named.</summary>
