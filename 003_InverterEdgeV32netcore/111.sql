@@ -113,7 +113,8 @@ CREATE TABLE IF NOT EXISTS licensekeyculifeday (
 -- the configuration the collectors read (inverterconfig as passed by the licence check), same columns
 CREATE TABLE IF NOT EXISTS inverterconfigfilter LIKE inverterconfig;
 
--- written by position (12 values, then the id); CMS's analysis (001) writes warnings and alarms here
+-- written by position (12 values, then the id); CMS's analysis (001) writes warnings and alarms here;
+-- 003 writes its fault history here too (code F…, value, come, go, …, duration in data7, then "-")
 CREATE TABLE IF NOT EXISTS faultrecord (
   Id INT AUTO_INCREMENT PRIMARY KEY,
   设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(10), 时间 VARCHAR(32),
@@ -121,9 +122,91 @@ CREATE TABLE IF NOT EXISTS faultrecord (
   机械类型 VARCHAR(64)
 );
 
--- template of eventrecordyyyy_MM, written by position (10 values, then the id)
+-- template of eventrecordyyyy_MM, written by position (10 values, then the id), by 001 and by 003
 CREATE TABLE IF NOT EXISTS eventrecord (
   Id INT AUTO_INCREMENT PRIMARY KEY,
   设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(10), 时间 VARCHAR(32), 事件类型 VARCHAR(255), 事件类型_en VARCHAR(255),
   故障代码 VARCHAR(32), 报警代码 VARCHAR(32), 事件等级 VARCHAR(8), 机械类型 VARCHAR(64)
+);
+
+-- Tables the InverterEdge collector (003) writes; values are written as text. Non-realdata tables are
+-- written with every non-key column in table order, so the column count is the value count the code adds.
+-- Monthly tables: realdata…, userdefined, inverterfaultrecord, infeedfaultrecord, eventrecord + yyyy_MM (LIKE the base).
+-- real data, columns as MySQL.WriteInverterDataToMysql names them
+CREATE TABLE IF NOT EXISTS realdata (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), 状态 VARCHAR(64), 故障代码 VARCHAR(64), 报警代码 VARCHAR(64), 控制字 VARCHAR(64), 状态字 VARCHAR(64), 直流母线电压 VARCHAR(64), 速度给定值 VARCHAR(64), 速度实际值 VARCHAR(64), 实际电流 VARCHAR(64), 转矩给定 VARCHAR(64), 转矩实际值 VARCHAR(64), 变频器进风口温度 VARCHAR(64), 电机温度 VARCHAR(64), 变频器温度 VARCHAR(64), 实际功率 VARCHAR(64), 实际励磁电流 VARCHAR(64), 实际转矩电流 VARCHAR(64), 实际运行时间 VARCHAR(64), 变频器散热器温度 VARCHAR(64), 变频器负荷率 VARCHAR(64), 电机负荷率 VARCHAR(64), 脉冲频率 VARCHAR(64), 电动能量消耗 VARCHAR(64), 回馈能量消耗 VARCHAR(64)
+);
+CREATE TABLE IF NOT EXISTS realdata_cu (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), 状态 VARCHAR(64), 故障代码 VARCHAR(64), 报警代码 VARCHAR(64), 控制单元负荷率 VARCHAR(64)
+);
+CREATE TABLE IF NOT EXISTS realdata_alm (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), 状态 VARCHAR(64), 故障代码 VARCHAR(64), 报警代码 VARCHAR(64), 控制字 VARCHAR(64), 状态字 VARCHAR(64), 直流母线电压 VARCHAR(64), 网侧频率 VARCHAR(64), 实际电流 VARCHAR(64), 实际功率 VARCHAR(64), 整流状态字 VARCHAR(64), 线电压UV VARCHAR(64), 线电压VW VARCHAR(64), 调制深度 VARCHAR(64), 电压给定 VARCHAR(64)
+);
+CREATE TABLE IF NOT EXISTS realdata_slm (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), 状态 VARCHAR(64), 故障代码 VARCHAR(64), 报警代码 VARCHAR(64), 控制字 VARCHAR(64), 状态字 VARCHAR(64), 直流母线电压 VARCHAR(64), 网侧频率 VARCHAR(64), 实际电流 VARCHAR(64), 实际功率 VARCHAR(64), 整流状态字 VARCHAR(64), 线电压UV VARCHAR(64), 线电压VW VARCHAR(64)
+);
+CREATE TABLE IF NOT EXISTS realdata_blm (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), 状态 VARCHAR(64), 故障代码 VARCHAR(64), 报警代码 VARCHAR(64), 控制字 VARCHAR(64), 状态字 VARCHAR(64), 直流母线电压 VARCHAR(64)
+);
+-- assets: 19 values a drive object
+CREATE TABLE IF NOT EXISTS assetrecord (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 设备类型 VARCHAR(64), 控制单元名称 VARCHAR(64), 整流单元名称 VARCHAR(64), 传动对象类型 VARCHAR(64), 控制单元型号 VARCHAR(64), 软件版本 VARCHAR(64), 生产日期 VARCHAR(64), firmware版本 VARCHAR(64), 装置订货号 VARCHAR(64), 装置序列号 VARCHAR(64), SN编号 VARCHAR(64), 电机序列号 VARCHAR(64), 电机厂商 VARCHAR(64), 电机型号 VARCHAR(64), 额定功率 VARCHAR(64), 功率单元类型 VARCHAR(64)
+);
+-- fixed parameters: name, axis, date, 24 values
+CREATE TABLE IF NOT EXISTS inverterparameter (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64), data4 VARCHAR(64), data5 VARCHAR(64), data6 VARCHAR(64), data7 VARCHAR(64), data8 VARCHAR(64), data9 VARCHAR(64), data10 VARCHAR(64), data11 VARCHAR(64), data12 VARCHAR(64), data13 VARCHAR(64), data14 VARCHAR(64), data15 VARCHAR(64), data16 VARCHAR(64), data17 VARCHAR(64), data18 VARCHAR(64), data19 VARCHAR(64), data20 VARCHAR(64), data21 VARCHAR(64), data22 VARCHAR(64), data23 VARCHAR(64), data24 VARCHAR(64)
+);
+-- daily KPI rows read by 003's post and the web (data1…data81, numbers the web sums and averages)
+CREATE TABLE IF NOT EXISTS datarecord (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), data1 DOUBLE, data2 DOUBLE, data3 DOUBLE, data4 DOUBLE, data5 DOUBLE, data6 DOUBLE, data7 DOUBLE, data8 DOUBLE, data9 DOUBLE, data10 DOUBLE, data11 DOUBLE, data12 DOUBLE, data13 DOUBLE, data14 DOUBLE, data15 DOUBLE, data16 DOUBLE, data17 DOUBLE, data18 DOUBLE, data19 DOUBLE, data20 DOUBLE, data21 DOUBLE, data22 DOUBLE, data23 DOUBLE, data24 DOUBLE, data25 DOUBLE, data26 DOUBLE, data27 DOUBLE, data28 DOUBLE, data29 DOUBLE, data30 DOUBLE, data31 DOUBLE, data32 DOUBLE, data33 DOUBLE, data34 DOUBLE, data35 DOUBLE, data36 DOUBLE, data37 DOUBLE, data38 DOUBLE, data39 DOUBLE, data40 DOUBLE, data41 DOUBLE, data42 DOUBLE, data43 DOUBLE, data44 DOUBLE, data45 DOUBLE, data46 DOUBLE, data47 DOUBLE, data48 DOUBLE, data49 DOUBLE, data50 DOUBLE, data51 DOUBLE, data52 DOUBLE, data53 DOUBLE, data54 DOUBLE, data55 DOUBLE, data56 DOUBLE, data57 DOUBLE, data58 DOUBLE, data59 DOUBLE, data60 DOUBLE, data61 DOUBLE, data62 DOUBLE, data63 DOUBLE, data64 DOUBLE, data65 DOUBLE, data66 DOUBLE, data67 DOUBLE, data68 DOUBLE, data69 DOUBLE, data70 DOUBLE, data71 DOUBLE, data72 DOUBLE, data73 DOUBLE, data74 DOUBLE, data75 DOUBLE, data76 DOUBLE, data77 DOUBLE, data78 DOUBLE, data79 DOUBLE, data80 DOUBLE, data81 DOUBLE
+);
+-- fault traces: name, axis, date, time, 8 trace values
+CREATE TABLE IF NOT EXISTS inverterfaultrecord (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64), data4 VARCHAR(64), data5 VARCHAR(64), data6 VARCHAR(64), data7 VARCHAR(64), data8 VARCHAR(64)
+);
+CREATE TABLE IF NOT EXISTS infeedfaultrecord (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64), data4 VARCHAR(64), data5 VARCHAR(64), data6 VARCHAR(64), data7 VARCHAR(64), data8 VARCHAR(64)
+);
+-- customer-defined data: 8 values then 8 bits
+CREATE TABLE IF NOT EXISTS userdefined (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64), data4 VARCHAR(64), data5 VARCHAR(64), data6 VARCHAR(64), data7 VARCHAR(64), data8 VARCHAR(64), data9 VARCHAR(64), data10 VARCHAR(64), data11 VARCHAR(64), data12 VARCHAR(64), data13 VARCHAR(64), data14 VARCHAR(64), data15 VARCHAR(64), data16 VARCHAR(64)
+);
+
+-- Tables only the web back end reads and writes.
+-- per day and table (data3): first Id (data1) and last Id (data2)
+CREATE TABLE IF NOT EXISTS datelist (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  日期 VARCHAR(64), data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64)
+);
+CREATE TABLE IF NOT EXISTS faultsolution (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备类型 VARCHAR(64), 故障报警代码 VARCHAR(64), 故障报警描述 TEXT, 故障报警原因 TEXT, 故障报警解决措施 TEXT, 找答案链接 TEXT, 备件建议 TEXT
+);
+CREATE TABLE IF NOT EXISTS faultsolution_en (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备类型 VARCHAR(64), 故障报警代码 VARCHAR(64), 故障报警描述 TEXT, 故障报警原因 TEXT, 故障报警解决措施 TEXT, 找答案链接 TEXT, 备件建议 TEXT
+);
+-- written by AlarmInfor in this column order
+CREATE TABLE IF NOT EXISTS maintenancerecord (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), 故障报警代码 VARCHAR(64), 故障报警描述 TEXT, 故障报警原因 TEXT, 故障报警解决措施 TEXT, 找答案链接 TEXT, 故障报警最终原因 TEXT, 整改措施 TEXT, 整改结果 TEXT, 整改完成日期 VARCHAR(64), 处理工程师 VARCHAR(64), 处理工程师联系方式 VARCHAR(64), 故障记录Id VARCHAR(64)
+);
+CREATE TABLE IF NOT EXISTS ohisolution (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  指标序号 VARCHAR(64), 指标结果 VARCHAR(64), 解决措施 TEXT
+);
+CREATE TABLE IF NOT EXISTS ohisolution_en (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  指标序号 VARCHAR(64), 指标结果 VARCHAR(64), 解决措施 TEXT
 );
