@@ -12,7 +12,10 @@ namespace Web.Tests
         {
             string march = Seed.Month("realdata", new DateTime(2025, 3, 1));
             Seed.Month("realdata", new DateTime(2025, 4, 1));
-            Seed.Clear("ChDev", "datarecord", "faultrecord", march);
+            string trace = Seed.Month("inverterfaultrecord", new DateTime(2025, 3, 1));
+            Seed.Clear("ChDev", "datarecord", "faultrecord", march, trace);
+            Seed.Row(trace, ("设备名称", "ChDev"), ("变频器名称", "Ax1"), ("日期", "2025/03/05"), ("时间", "10:00:00 5ms"), ("data1", "1500"), ("data2", "1499"), ("data3", "600"),
+                ("data4", "20"), ("data5", "12"), ("data6", "7801"), ("data7", "3"), ("data8", "11"));
             Seed.Row(march, ("设备名称", "ChDev"), ("变频器名称", "Ax1"), ("日期", "2025/03/05"), ("时间", "10:00:00"), ("速度给定值", "1500"), ("速度实际值", "1498"),
                 ("转矩给定", "20"), ("转矩实际值", "19"), ("实际电流", "12"), ("实际功率", "3"), ("直流母线电压", "600"), ("状态", "运行"));
             Seed.Row("datarecord", ("设备名称", "ChDev"), ("变频器名称", "Ax1"), ("日期", "2025/03/01"), ("data54", "0.5"), ("data55", "0.25"), ("data56", "0.125"), ("data57", "1"));
@@ -32,6 +35,9 @@ namespace Web.Tests
             string big = WebHost.Get(client, "/ChartData/readRealBigData?taskId=11&axisName=ChDev:Ax1&YearMonth=2025_03&tDay=2025/03/05&openId=0&endId=2000000000&tHour=0&openHour=0&endHour=0&sysLan=1&AIDI=0");
             Assert.EndsWith(";2025/03/05;10:00:00;1500;1498;20;19;12;3;600;运行", big);
             Assert.StartsWith("ID;Date;Time;", big);
+            string traceAnswer = WebHost.Get(client, "/ChartData/readTraceData?taskId=15&axisName=ChDev:Ax1&YearMonth=2025_03&tDay=2025/03/05&openId=0&endId=2000000000&sysLan=1");
+            Assert.StartsWith("Id;Device Name;Inverter Name;Date;Time;Setpoing_r62;", traceAnswer);
+            Assert.EndsWith(";ChDev;Ax1;2025/03/05;10:00:00 5ms;1500;1499;600;20;12;7801;3;11", traceAnswer);
         }
 
         [Fact]
