@@ -36,15 +36,6 @@ CREATE TABLE IF NOT EXISTS inverterconfig (
 INSERT IGNORE INTO systemconfig (id, configname, configvalue, configtext) VALUES
   (1, 'languageoption', '中文', 'system language'), (2, 'loginfree', 'false', 'log in without a password');
 
--- real data of the drives, written by 003 in the column order of MySQL.cs; monthly copies realdatayyyy_MM
-CREATE TABLE IF NOT EXISTS realdata (
-  Id INT AUTO_INCREMENT PRIMARY KEY,
-  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), 状态 VARCHAR(64), 故障代码 VARCHAR(64), 报警代码 VARCHAR(64),
-  控制字 VARCHAR(64), 状态字 VARCHAR(64), 直流母线电压 VARCHAR(64), 速度给定值 VARCHAR(64), 速度实际值 VARCHAR(64), 实际电流 VARCHAR(64), 转矩给定 VARCHAR(64),
-  转矩实际值 VARCHAR(64), 变频器进风口温度 VARCHAR(64), 电机温度 VARCHAR(64), 变频器温度 VARCHAR(64), 实际功率 VARCHAR(64), 实际励磁电流 VARCHAR(64), 实际转矩电流 VARCHAR(64),
-  实际运行时间 VARCHAR(64), 变频器散热器温度 VARCHAR(64), 变频器负荷率 VARCHAR(64), 电机负荷率 VARCHAR(64), 脉冲频率 VARCHAR(64), 电动能量消耗 VARCHAR(64), 回馈能量消耗 VARCHAR(64)
-);
-
 -- upload protocols, by row position: 0 HTTP, 1 MQTT; [2] isactive, [3] cycle, [4..] parameters (also read by 003 and CMS)
 CREATE TABLE IF NOT EXISTS protocoloptions (
   ID INT AUTO_INCREMENT PRIMARY KEY, protocol VARCHAR(32), isactive VARCHAR(8), cycle VARCHAR(16),
@@ -89,11 +80,6 @@ CREATE TABLE IF NOT EXISTS inspectionrecords (
   devicename VARCHAR(255), axisname VARCHAR(255), data1 VARCHAR(255), data2 VARCHAR(255), data3 VARCHAR(255), data4 VARCHAR(255), data5 VARCHAR(255), data6 VARCHAR(255), data7 VARCHAR(255), data8 VARCHAR(255), data9 VARCHAR(255), data10 VARCHAR(255), data11 VARCHAR(255), data12 VARCHAR(255), data13 VARCHAR(255), data14 VARCHAR(255), data15 VARCHAR(255), data16 VARCHAR(255), data17 VARCHAR(255), data18 VARCHAR(255), data19 VARCHAR(255), data20 VARCHAR(255)
 );
 
--- daily records per axis (energy, KPI); 日期 is yyyy/MM/dd
-CREATE TABLE IF NOT EXISTS datarecord (
-  ID INT AUTO_INCREMENT PRIMARY KEY, 设备名称 VARCHAR(255), 变频器名称 VARCHAR(255), 日期 VARCHAR(16),
-  data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64), data4 VARCHAR(64), data5 VARCHAR(64), data6 VARCHAR(64), data7 VARCHAR(64), data8 VARCHAR(64), data9 VARCHAR(64), data10 VARCHAR(64), data11 VARCHAR(64), data12 VARCHAR(64), data13 VARCHAR(64), data14 VARCHAR(64), data15 VARCHAR(64), data16 VARCHAR(64), data17 VARCHAR(64), data18 VARCHAR(64), data19 VARCHAR(64), data20 VARCHAR(64), data21 VARCHAR(64), data22 VARCHAR(64), data23 VARCHAR(64), data24 VARCHAR(64), data25 VARCHAR(64), data26 VARCHAR(64), data27 VARCHAR(64), data28 VARCHAR(64), data29 VARCHAR(64), data30 VARCHAR(64), data31 VARCHAR(64), data32 VARCHAR(64), data33 VARCHAR(64), data34 VARCHAR(64), data35 VARCHAR(64), data36 VARCHAR(64), data37 VARCHAR(64), data38 VARCHAR(64), data39 VARCHAR(64), data40 VARCHAR(64), data41 VARCHAR(64), data42 VARCHAR(64), data43 VARCHAR(64), data44 VARCHAR(64), data45 VARCHAR(64), data46 VARCHAR(64), data47 VARCHAR(64), data48 VARCHAR(64), data49 VARCHAR(64), data50 VARCHAR(64), data51 VARCHAR(64), data52 VARCHAR(64), data53 VARCHAR(64), data54 VARCHAR(64), data55 VARCHAR(64), data56 VARCHAR(64), data57 VARCHAR(64), data58 VARCHAR(64), data59 VARCHAR(64), data60 VARCHAR(64), data61 VARCHAR(64), data62 VARCHAR(64), data63 VARCHAR(64), data64 VARCHAR(64), data65 VARCHAR(64), data66 VARCHAR(64), data67 VARCHAR(64), data68 VARCHAR(64), data69 VARCHAR(64), data70 VARCHAR(64), data71 VARCHAR(64), data72 VARCHAR(64), data73 VARCHAR(64), data74 VARCHAR(64), data75 VARCHAR(64), data76 VARCHAR(64), data77 VARCHAR(64), data78 VARCHAR(64), data79 VARCHAR(64), data80 VARCHAR(64), data81 VARCHAR(64)
-);
 
 -- health indicators per axis and day, and the advice for them (by position: [3] assessment, [4] measure)
 CREATE TABLE IF NOT EXISTS ohirecord (
@@ -201,12 +187,4 @@ CREATE TABLE IF NOT EXISTS faultsolution_en (
 CREATE TABLE IF NOT EXISTS maintenancerecord (
   Id INT AUTO_INCREMENT PRIMARY KEY,
   设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), 故障报警代码 VARCHAR(64), 故障报警描述 TEXT, 故障报警原因 TEXT, 故障报警解决措施 TEXT, 找答案链接 TEXT, 故障报警最终原因 TEXT, 整改措施 TEXT, 整改结果 TEXT, 整改完成日期 VARCHAR(64), 处理工程师 VARCHAR(64), 处理工程师联系方式 VARCHAR(64), 故障记录Id VARCHAR(64)
-);
-CREATE TABLE IF NOT EXISTS ohisolution (
-  Id INT AUTO_INCREMENT PRIMARY KEY,
-  指标序号 VARCHAR(64), 指标结果 VARCHAR(64), 解决措施 TEXT
-);
-CREATE TABLE IF NOT EXISTS ohisolution_en (
-  Id INT AUTO_INCREMENT PRIMARY KEY,
-  指标序号 VARCHAR(64), 指标结果 VARCHAR(64), 解决措施 TEXT
 );
