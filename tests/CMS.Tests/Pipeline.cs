@@ -74,13 +74,10 @@ namespace CMS.Tests
 
         private static void Clean()
         {
-            foreach (string db in new[] { "motoredge_v1", "inverteredge_v4_0_1" })
+            DataTable monthly = Rows("motoredge_v1", "SELECT TABLE_NAME FROM information_schema.TABLES WHERE TABLE_SCHEMA='motoredge_v1' AND TABLE_NAME REGEXP '[0-9]{4}_[0-9]{2}$'");
+            foreach (DataRow r in monthly.Rows)
             {
-                DataTable monthly = Rows(db, "SELECT TABLE_NAME FROM information_schema.TABLES WHERE TABLE_SCHEMA=@db AND TABLE_NAME REGEXP '[0-9]{4}_[0-9]{2}$'", ("@db", db));
-                foreach (DataRow r in monthly.Rows)
-                {
-                    Sql(db, "DROP TABLE `" + r[0] + "`");
-                }
+                Sql("motoredge_v1", "DROP TABLE `" + r[0] + "`");
             }
             foreach (string t in new[] { "asset", "realdata", "processdata", "message", "acceleration_channel", "spetrigger", "realdatacalcu", "eventrecord", "messageindex" })
             {
@@ -89,6 +86,7 @@ namespace CMS.Tests
             Sql("inverteredge_v4_0_1", "TRUNCATE TABLE faultrecord");
             Sql("inverteredge_v4_0_1", "TRUNCATE TABLE eventrecord");
             // The month table InverterEdge's maintenance makes, which 001 writes events to.
+            Sql("inverteredge_v4_0_1", "DROP TABLE IF EXISTS eventrecord" + Month);
             Sql("inverteredge_v4_0_1", "CREATE TABLE eventrecord" + Month + " LIKE eventrecord");
         }
 
