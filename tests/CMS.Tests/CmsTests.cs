@@ -112,8 +112,8 @@ namespace CMS.Tests
 
             Sql("motoredge_v1", "INSERT INTO spetrigger (产线名称,设备名称,日期,时间,事件类型,通道号,状态) VALUES ('LineA','MotorA',@d,'08:00:00','aRMS警告','3','0')", ("@d", Today));
             DataTable lines = WaitRows("motoredge_v1", "SELECT * FROM acceleration_channel3" + Month + " WHERE 产线名称='LineA' ORDER BY Id", 3);
-            Assert.Equal(new[] { 0f, 0.5f, 1f }, lines.AsEnumerable().Select(r => (float)r["频率"]).ToArray());
-            Assert.Equal(new[] { 0.1f, 0.2f, 0.3f }, lines.AsEnumerable().Select(r => (float)r["幅值"]).ToArray());
+            Assert.Equal(new[] { 0f, 0.5f, 1f }, lines.AsEnumerable().Select(r => (float)r["X"]).ToArray());
+            Assert.Equal(new[] { 0.1f, 0.2f, 0.3f }, lines.AsEnumerable().Select(r => (float)r["Y"]).ToArray());
             Assert.All(lines.AsEnumerable(), r => Assert.Equal(1, r["编号"]));
             Thread.Sleep(500);
             Assert.Empty(Rows("motoredge_v1", "SELECT * FROM spetrigger").Rows);
