@@ -36,7 +36,8 @@ CREATE TABLE IF NOT EXISTS inverterconfig (
 INSERT IGNORE INTO systemconfig (id, configname, configvalue, configtext) VALUES
   (1, 'languageoption', '中文', 'system language'), (2, 'loginfree', 'false', 'log in without a password');
 
--- upload protocols, by row position: 0 HTTP, 1 MQTT; [2] isactive, [3] cycle, [4..] parameters (also read by 003 and CMS)
+-- upload protocols, by row position: 0 HTTP, 1 MQTT; [2] isactive, [3] cycle (number and h, m or s), [4..] parameters (also read by 003 and CMS):
+-- HTTP [4] URL [5] device id (eqpId); MQTT [4] broker host [5] port [6] user [7] password [8] topic
 CREATE TABLE IF NOT EXISTS protocoloptions (
   ID INT AUTO_INCREMENT PRIMARY KEY, protocol VARCHAR(32), isactive VARCHAR(8), cycle VARCHAR(16),
   parameter1 VARCHAR(255), parameter2 VARCHAR(255), parameter3 VARCHAR(255), parameter4 VARCHAR(255), parameter5 VARCHAR(255),
@@ -44,7 +45,9 @@ CREATE TABLE IF NOT EXISTS protocoloptions (
 );
 INSERT IGNORE INTO protocoloptions (ID, protocol, isactive, cycle) VALUES (1, 'HTTP', '0', '15m'), (2, 'MQTT', '0', '15m');
 
--- uploaded variables, by position: [3] variablename, [4] type (KPI, MOMO, ALM, SLM), [5] isactive
+-- uploaded variables, by position: [3] variablename, [4] type, [5] isactive; the web updates them by ID. 003 pairs a
+-- group's rows with its values by position: groups in the order KPI (datarecord), MOMO (realdata), ALM, BLM, SLM
+-- (realdata_alm, _blm, _slm), each in its table's column order (rows seeded at the end of this file)
 CREATE TABLE IF NOT EXISTS protocolpost (
   ID INT AUTO_INCREMENT PRIMARY KEY, recordname VARCHAR(64), devicetype VARCHAR(32), variablename VARCHAR(255),
   variabletype VARCHAR(16), isactive VARCHAR(8)
@@ -188,3 +191,11 @@ CREATE TABLE IF NOT EXISTS maintenancerecord (
   Id INT AUTO_INCREMENT PRIMARY KEY,
   设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), 故障报警代码 VARCHAR(64), 故障报警描述 TEXT, 故障报警原因 TEXT, 故障报警解决措施 TEXT, 找答案链接 TEXT, 故障报警最终原因 TEXT, 整改措施 TEXT, 整改结果 TEXT, 整改完成日期 VARCHAR(64), 处理工程师 VARCHAR(64), 处理工程师联系方式 VARCHAR(64), 故障记录Id VARCHAR(64)
 );
+
+-- protocolpost rows, once: one a value of each uploaded table (see protocolpost above), switched off, named as the column
+INSERT INTO protocolpost (recordname, devicetype, variablename, variabletype, isactive)
+SELECT c.COLUMN_NAME, c.TABLE_NAME, c.COLUMN_NAME, g.t, '0' FROM information_schema.COLUMNS c
+  JOIN (SELECT 1 n, 'datarecord' tb, 'KPI' t, 4 k UNION ALL SELECT 2, 'realdata', 'MOMO', 5 UNION ALL SELECT 3, 'realdata_alm', 'ALM', 5
+        UNION ALL SELECT 4, 'realdata_blm', 'BLM', 5 UNION ALL SELECT 5, 'realdata_slm', 'SLM', 5) g ON c.TABLE_NAME = g.tb
+WHERE c.TABLE_SCHEMA = 'inverteredge_v4_0_1' AND c.ORDINAL_POSITION > g.k AND NOT EXISTS (SELECT 1 FROM protocolpost)
+ORDER BY g.n, c.ORDINAL_POSITION;

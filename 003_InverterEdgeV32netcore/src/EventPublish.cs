@@ -183,7 +183,7 @@ namespace InverterEdgeV32netcore
                         {
                             num2++;
                         }
-                        if (Postset.Rows[i][4].ToString() == "SLM")
+                        if (Postset.Rows[i][4].ToString() == "BLM")
                         {
                             num3++;
                         }
@@ -760,13 +760,13 @@ namespace InverterEdgeV32netcore
                     {
                         MySQL.WriteLogMySQL(MySQL.Logpath, "写入offline,"+msg.SQLTabelname + "," + string.Join(",", (string[])msg.Data.ToArray(typeof(string))) + offlinelen.ToString());
 
+                        msg.URL = MySQL.ReadDataFromSQL(InverterEdgeV32.Program.SQLname, DataInterface.SQLprotocolSet).Rows[0][4].ToString();
                         // The count is taken before the loop, so entries added during this pass,
                         // including re-queued failures, wait for a later pass.
                         for (int index=0;index< offlinelen; index++)
                         {
                              // Always sends the head and then removes it, so the queue keeps its
-                             // order. The URL comes from the current reading and is set only when
-                             // HTTP was selected.
+                             // order. The URL is the HTTP row's, as GetBackFromProtocol reads it.
                              result = EventPublish.Post(msg.URL, (Dictionary<string, string>)offlinedata[0]);
                             MySQL.WriteLogMySQL(MySQL.Logpath, result);
                             offlinedata.RemoveAt(0);

@@ -18,7 +18,7 @@ namespace InverterEdgeV32netcore
     /// </summary>
     class DataInterface
     {
-        public static string SQLname = "inverteredge";
+        public static string SQLname = "inverteredge_v4_0_1";
         public static string SQLprotocolSet = "protocoloptions";
         public static string SQLprotocolVariable = "protocolpost";
         /// <summary>
