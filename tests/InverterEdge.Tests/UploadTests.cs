@@ -144,6 +144,8 @@ namespace InverterEdge.Tests
         private static void Prepare()
         {
             Edge.StartOnce();
+            // ThreadMain sets MySQL.Logpath after LogPath (and its process scan): the send and replay log through it
+            Assert.True(Edge.Until(() => MySQL.Logpath != null, 30000));
             Idle();
             Db.Exec($"CREATE TABLE IF NOT EXISTS {Month} LIKE realdata");
             Db.Exec($"DELETE FROM {Month} WHERE 设备名称=@d", ("@d", Device));
