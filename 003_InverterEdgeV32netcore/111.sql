@@ -108,6 +108,15 @@ CREATE TABLE IF NOT EXISTS faultrecord (
   机械类型 VARCHAR(64)
 );
 
+-- latest fault and alarm per drive object (13 values, then the id), found by 设备名称 and 变频器名称; read by position:
+-- [4] fault code [5] its time (ms) [6] its day, [7] alarm code [8] its time (ms) [9] its day (Simotion; S7 and USS keep their own order)
+CREATE TABLE IF NOT EXISTS inforecord (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(32),
+  data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64), data4 VARCHAR(64), data5 VARCHAR(64), data6 VARCHAR(64), data7 VARCHAR(64),
+  data8 VARCHAR(64), data9 VARCHAR(64), data10 VARCHAR(64)
+);
+
 -- template of eventrecordyyyy_MM, written by position (10 values, then the id), by 001 and by 003
 CREATE TABLE IF NOT EXISTS eventrecord (
   Id INT AUTO_INCREMENT PRIMARY KEY,

@@ -221,7 +221,7 @@ namespace InverterEdgeV32netcore
                         LogPath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "\\20_log";
                     }
                     MySQL.Logpath = LogPath;
-                    MySQL.SQLpassword = "<db-password>";
+                    MySQL.SQLpassword = "<SQL_ROOT_PASSWORD>";
                     MethodLibrary.WriteLog(LogPath, "OPC UA进程");
                     if (LicenseStatus.LicesenceOK)
                     {
@@ -372,7 +372,6 @@ namespace InverterEdgeV32netcore
                                                     break;
                                                 case "11":
                                                 case "12":
-                                                    DataToThread[wn].LMType = null;
                                                     DataToThread[wn].ObjectType.Add("S120MM");
                                                     break;
 
@@ -1342,7 +1341,7 @@ namespace InverterEdgeV32netcore
                         {
                             MethodLibrary.WriteLog(LogPath, "永久授权");
                         }
-                        if (InverterEdgeV32.Program.LicenseStatus.LicesenceOK || InverterEdgeV32.Program.LicenseStatus.PermanentLicesence)
+                        if (Data.DataToAux[0].LicenseStatus.LicesenceOK || Data.DataToAux[0].LicenseStatus.PermanentLicesence)
                         {
                             EventOPCAux(DataToThread);//写入事件
                             MethodLibrary.WriteLog(LogPath, "OPC写入故障信息");

@@ -1,6 +1,7 @@
 // Stand-in for an OPC UA server (a vibration module, a CPU or a Simotion controller): an
 // in-process address space per endpoint URL (node id text -> value) that tests fill and that
 // the OpcUaClient stand-in reads, writes and browses. See README (stubs/).
+using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,6 +14,9 @@ namespace OpcUaHelper
         private readonly ConcurrentDictionary<string, object> nodes = new ConcurrentDictionary<string, object>();
 
         public string Url { get; private set; }
+
+        /// <summary>Raised after a client wrote a node (node id, value): a test playing the device answers here.</summary>
+        public event Action<string, object> Written;
 
         /// <summary>Starts (or returns) the server answering at the endpoint URL.</summary>
         public static SimulatedOpcUaServer Start(string url)
@@ -60,6 +64,7 @@ namespace OpcUaHelper
                 return false;
             }
             nodes[nodeId] = value;
+            Written?.Invoke(nodeId, value);
             return true;
         }
 
