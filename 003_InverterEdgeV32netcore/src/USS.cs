@@ -167,11 +167,11 @@ namespace InverterEdgeV32netcore
             DateTime aa = DateTime.Now;
             localTime = aa.ToLocalTime();//记录日志使用本地时间替换UTC时间   
             string time = localTime.ToString("yyyy_MM_dd");//获取客户端时间，用于变为日期
+            // AssetRecod logs its own errors; a failure in AssetInfo or AssetData is logged and
+            // the remaining drives go on.
+            for (int i = 0; i < asset.Count(); i++)
             try
             {
-                // AssetRecod logs its own errors, but a failure in AssetInfo or AssetData ends the
-                // loop for the remaining drives.
-                for (int i = 0; i < asset.Count(); i++)
                 {
                     string[] assladd = asset[i].USSpro.AssetInfo(asset[i].InverterType);
                     assetdata.Add(asset[i].DeviceName);
@@ -186,12 +186,15 @@ namespace InverterEdgeV32netcore
                     assetdata.Add(asset[i].InverterType);
                     assetdata.AddRange(AssetData(assladd, asset[i].InverterType));
                     AssetRecod(assetdata);
-                    assetdata.Clear();
                 }
             }
             catch (Exception ex)
             {
                 MethodLibrary.WriteLog(MySQL.Logpath, "资产处理有误" + ex.Message);
+            }
+            finally
+            {
+                assetdata.Clear();
             }
         }
         static ArrayList AssetData(string[] assetvalue, string vectortype)
@@ -335,9 +338,10 @@ namespace InverterEdgeV32netcore
             string time = localTime.ToString("yyyy_MM_dd");//获取客户端时间，用于变为日期
             string[] fix1 = new string[0];
             string[] fix2 = new string[0];
+            // One try per drive: a drive that fails is logged and the remaining drives go on.
+            for (int i = 0; i < fix.Count(); i++)
             try
             {
-                for (int i = 0; i < fix.Count(); i++)
                 {
                     // Fixed parameters are recorded only for G120 drives.
                     if (fix[i].InverterType == "G120")
@@ -351,22 +355,24 @@ namespace InverterEdgeV32netcore
                         fixdata.AddRange(fix1);
                         fixdata.AddRange(fix2);
                         FixRecod(fixdata);
-                        fixdata.Clear();
                     }
-                    fixdata.Clear();
                 }
             }
             catch (Exception ex)
             {
                 MethodLibrary.WriteLog(MySQL.Logpath, "写入固定参数有误" + ex.Message);
             }
+            finally
+            {
+                fixdata.Clear();
+            }
         }
 
         public static void FixRecod(ArrayList fixdata)
         {
             // The first 26 entries (3 header values plus 23 from FixedParameter) form the stored
-            // row; the rest is the P500 read.
-            ArrayList Recordsheet = fixdata.GetRange(0, 26);
+            // row, copied so that scaling it leaves the P500 read (the rest) readable.
+            ArrayList Recordsheet = new ArrayList(fixdata.GetRange(0, 26));
             ArrayList Parameterchange = fixdata.GetRange(26, fixdata.Count - 26);
             EventPublish.DataToProtocolStruct TemporaryParameters = new EventPublish.DataToProtocolStruct();
 
@@ -753,13 +759,13 @@ namespace InverterEdgeV32netcore
             {
                 USSClientStruct[] dataCenter = (USSClientStruct[])(data);
                 int configconut = 0;
-                string[] Powerdata = new string[0];
+                // P505 and the references of each drive, read on its first pass that answers.
+                string[][] Powerdata = new string[dataCenter.Count()][];
                 MyClass[] mes = new MyClass[dataCenter.Count()];
                 DataToSQLMonitor[] rowsByCondition = new DataToSQLMonitor[dataCenter.Count()];
                 DataToSQLMonitor[] rowsByCondition1 = new DataToSQLMonitor[dataCenter.Count()];
                 for (int i = 0; i < dataCenter.Count(); i++)
                 {
-                    Powerdata = dataCenter[i].USSpro.ParameterP500(dataCenter[i].InverterType);
                     mes[i] = new MyClass();
                     rowsByCondition[i] = new DataToSQLMonitor();
                     rowsByCondition1[i] = new DataToSQLMonitor();
@@ -818,6 +824,7 @@ namespace InverterEdgeV32netcore
 
                         try
                         {
+                            if (Powerdata[i] == null) Powerdata[i] = dataCenter[i].USSpro.ParameterP500(dataCenter[i].InverterType);
                             testdata.Add(dataCenter[i].DeviceName);
                             testdata.Add(dataCenter[i].InverterName);
                             DateTime localTime;
@@ -890,9 +897,9 @@ namespace InverterEdgeV32netcore
                             // Entry 12 is rescaled before the two ratios below so they use the
                             // scaled value; the other rescaled entries come after. A value of 40
                             // with a percentage of 80 becomes "32.00".
-                            if (Powerdata[0].ToString() == "2")
+                            if (Powerdata[i][0].ToString() == "2")
                             {
-                                testdata[12] = (Convert.ToSingle(testdata[12]) * Convert.ToSingle(Powerdata[1]) / 100).ToString("0.00");
+                                testdata[12] = (Convert.ToSingle(testdata[12]) * Convert.ToSingle(Powerdata[i][1]) / 100).ToString("0.00");
                             }
                             // A zero reference power leaves the ratio at 0 instead of dividing by
                             // zero; 7.5 over 15 gives "0.50". The two ratios land at 23 and 24,
@@ -907,17 +914,17 @@ namespace InverterEdgeV32netcore
                             testdata.Add(PBR[21]);
                             testdata.Add(PBR[22]);
                             testdata.Add(PBR[23]);
-                            if (Powerdata[0].ToString() == "2")
+                            if (Powerdata[i][0].ToString() == "2")
                             {
-                                testdata[9] = (Convert.ToSingle(testdata[9]) * Convert.ToSingle(Powerdata[2]) / 100).ToString("0.00");
-                                testdata[10] = (Convert.ToSingle(testdata[10]) * Convert.ToSingle(Powerdata[1]) / 100).ToString("0.00");
-                                testdata[11] = (Convert.ToSingle(testdata[11]) * Convert.ToSingle(Powerdata[1]) / 100).ToString("0.00");
+                                testdata[9] = (Convert.ToSingle(testdata[9]) * Convert.ToSingle(Powerdata[i][2]) / 100).ToString("0.00");
+                                testdata[10] = (Convert.ToSingle(testdata[10]) * Convert.ToSingle(Powerdata[i][1]) / 100).ToString("0.00");
+                                testdata[11] = (Convert.ToSingle(testdata[11]) * Convert.ToSingle(Powerdata[i][1]) / 100).ToString("0.00");
 
-                                testdata[13] = (Convert.ToSingle(testdata[13]) * Convert.ToSingle(Powerdata[2]) / 100).ToString("0.00");
-                                testdata[14] = (Convert.ToSingle(testdata[14]) * Convert.ToSingle(Powerdata[2]) / 100).ToString("0.00");
+                                testdata[13] = (Convert.ToSingle(testdata[13]) * Convert.ToSingle(Powerdata[i][2]) / 100).ToString("0.00");
+                                testdata[14] = (Convert.ToSingle(testdata[14]) * Convert.ToSingle(Powerdata[i][2]) / 100).ToString("0.00");
 
-                                testdata[19] = (Convert.ToSingle(testdata[19]) * Convert.ToSingle(Powerdata[1]) / 100).ToString("0.00");
-                                testdata[20] = (Convert.ToSingle(testdata[20]) * Convert.ToSingle(Powerdata[1]) / 100).ToString("0.00");
+                                testdata[19] = (Convert.ToSingle(testdata[19]) * Convert.ToSingle(Powerdata[i][1]) / 100).ToString("0.00");
+                                testdata[20] = (Convert.ToSingle(testdata[20]) * Convert.ToSingle(Powerdata[i][1]) / 100).ToString("0.00");
 
                                 TemporaryParameters.DatatoMySQL = testdata;
                             }
