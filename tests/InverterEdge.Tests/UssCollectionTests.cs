@@ -113,6 +113,9 @@ namespace InverterEdge.Tests
                 Assert.Equal("10.00", Realdata("USSJOB-0", "直流母线电压"));   // 50 % × r2002 20 / 100
                 Assert.Equal("50.00", Realdata("USSJOB-1", "直流母线电压"));   // p505 1: as read
                 Assert.Equal("G120_0", Realdata("USSJOB-0", "变频器名称"));
+                // a change of r2 (operating display) becomes an event
+                a.SetWord(2, 0, 10);
+                Assert.True(Edge.Until(() => Db.Scalar($"SELECT 事件类型_en FROM eventrecord{Month} WHERE 设备名称 = 'USSJOB-0' ORDER BY Id DESC LIMIT 1") is string e && e.StartsWith("Operation - set"), 10000), "no event");
 
                 Assert.Equal("CU240E-2", Db.Scalar("SELECT 控制单元型号 FROM assetrecord WHERE 设备名称 = 'USSJOB-0'"));
                 Assert.Equal("PM240 (SINAMICS G120/S120)", Db.Scalar("SELECT 装置订货号 FROM assetrecord WHERE 设备名称 = 'USSJOB-1'"));
