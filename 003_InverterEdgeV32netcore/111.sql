@@ -156,12 +156,6 @@ CREATE TABLE IF NOT EXISTS assetrecord (
   Id INT AUTO_INCREMENT PRIMARY KEY,
   设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 设备类型 VARCHAR(64), 控制单元名称 VARCHAR(64), 整流单元名称 VARCHAR(64), 传动对象类型 VARCHAR(64), 控制单元型号 VARCHAR(64), 软件版本 VARCHAR(64), 生产日期 VARCHAR(64), firmware版本 VARCHAR(64), 装置订货号 VARCHAR(64), 装置序列号 VARCHAR(64), SN编号 VARCHAR(64), 电机序列号 VARCHAR(64), 电机厂商 VARCHAR(64), 电机型号 VARCHAR(64), 额定功率 VARCHAR(64), 功率单元类型 VARCHAR(64)
 );
--- latest fault and alarm of each drive (13 values, then read by position: [4] fault code, [5] its time,
--- [7] alarm code, [8] its time): name, axis, time, fault code, ms, day, alarm code, ms, day, counters, two zeros
-CREATE TABLE IF NOT EXISTS inforecord (
-  Id INT AUTO_INCREMENT PRIMARY KEY,
-  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 时间 VARCHAR(64), data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64), data4 VARCHAR(64), data5 VARCHAR(64), data6 VARCHAR(64), data7 VARCHAR(64), data8 VARCHAR(64), data9 VARCHAR(64), data10 VARCHAR(64)
-);
 -- fixed parameters: name, axis, date, 24 values
 CREATE TABLE IF NOT EXISTS inverterparameter (
   Id INT AUTO_INCREMENT PRIMARY KEY,
