@@ -51,10 +51,11 @@ CREATE TABLE IF NOT EXISTS protocolpost (
 );
 
 -- user-defined parameters, by position: [1] device [2] inverter [5] CU [6] drive object [7] parameter [8] index [9] data type
+-- [11] bit of a Bool (003 reads it there)
 CREATE TABLE IF NOT EXISTS userdataconfig (
   ID INT AUTO_INCREMENT PRIMARY KEY, 设备名称 VARCHAR(255), 变频器名称 VARCHAR(255), 参数名称 VARCHAR(255), 单位 VARCHAR(32),
   控制单元名称 VARCHAR(255), 驱动对象号 VARCHAR(16), 参数号 VARCHAR(16), 参数下标 VARCHAR(16), 数据类型 VARCHAR(16),
-  位 VARCHAR(16), 备注 VARCHAR(255)
+  备注 VARCHAR(255), 位 VARCHAR(16)
 );
 
 -- limit thresholds: id, device, inverter, date, three limits
@@ -162,6 +163,17 @@ CREATE TABLE IF NOT EXISTS inverterfaultrecord (
 CREATE TABLE IF NOT EXISTS infeedfaultrecord (
   Id INT AUTO_INCREMENT PRIMARY KEY,
   设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64), data4 VARCHAR(64), data5 VARCHAR(64), data6 VARCHAR(64), data7 VARCHAR(64), data8 VARCHAR(64)
+);
+-- latest fault and alarm of each drive object (003, by position): time, [4]-[6] last fault code, ms, day,
+-- [7]-[9] last alarm code, ms, day, [10] fault counter, [11] alarm counter, two spare
+CREATE TABLE IF NOT EXISTS inforecord (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 时间 VARCHAR(64), data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64), data4 VARCHAR(64), data5 VARCHAR(64), data6 VARCHAR(64), data7 VARCHAR(64), data8 VARCHAR(64), data9 VARCHAR(64), data10 VARCHAR(64)
+);
+-- current traces: name, axis, date, time, 4 trace values
+CREATE TABLE IF NOT EXISTS currentrecord (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64), data4 VARCHAR(64)
 );
 -- customer-defined data: 8 values then 8 bits
 CREATE TABLE IF NOT EXISTS userdefined (

@@ -53,7 +53,7 @@ namespace InverterEdgeV32netcore
                     DataTable dt = MySQL.ReadDataFromSQL(Program.SQLname, CONFIGKEYNAME);
                     if (dt.Rows.Count != 0)
                     {
-                        MySQL.UpdateLifeDays(Program.SQLname, Program.SQLInverterConfig, "UpdateFlag", "id", "0");
+                        MySQL.UpdateLifeDays(Program.SQLname, Program.SQLInverterConfig, "UpdateFlag", "1", "0");
                         string? keyConfig = dt.Rows[0][1].ToString();//get the key from database
                         string keyDec = enc.DesDecrypt(keyConfig);
                         int KEYLEN = keyDec.Length;

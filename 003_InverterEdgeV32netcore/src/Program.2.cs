@@ -113,7 +113,7 @@ namespace InverterEdgeV32netcore
                                 MethodLibrary.WriteLog(LogPath, "配置发生变化");
                                 // The flag is cleared before the restart so that the next instance
                                 // does not detect the same change and restart again.
-                                MySQL.UpdateLifeDays(SQLname, SQLInverterConfig, "UpdateFlag", "id", "0");
+                                MySQL.UpdateLifeDays(SQLname, SQLInverterConfig, "UpdateFlag", "1", "0");
 
                                 MySQL.TruncateTable(SQLname, SQLAsset);
                                 boolValue = true;
@@ -123,9 +123,9 @@ namespace InverterEdgeV32netcore
                                 // ends itself.
                                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
                                 {
-                                    // 在Linux上重新启动另一个二进制文件
+                                    // 在Linux上重新启动另一个二进制文件: the dll runs under dotnet
 
-                                    Process.Start(System.IO.Path.Combine(Environment.CurrentDirectory, "InverterEdgeNetCore.dll"));
+                                    Process.Start("dotnet", System.IO.Path.Combine(AppContext.BaseDirectory, "InverterEdgeNetCore.dll"));
                                     Process.GetCurrentProcess().Kill();
                                 }
                                 else

@@ -651,6 +651,7 @@ namespace InverterEdgeV32netcore
                                             DTPS_2.SQLTableName = SQLFaultSheetName;
                                             DTPS_2.DatatoMySQL = Alarm_NEW;
                                             DTPS_2.Update = false;
+                                            EventPublish.DataToProtocols(DTPS_2);
                                             Alarm_NEW.Clear();
                                         }
                                     }

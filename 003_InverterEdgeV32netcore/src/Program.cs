@@ -124,7 +124,7 @@ namespace InverterEdgeV32netcore
                             }
                             else
                             {
-                                MySQL.UpdateLifeDays(SQLname, SQLInverterConfig, "UpdateFlag", "id", "0");
+                                MySQL.UpdateLifeDays(SQLname, SQLInverterConfig, "UpdateFlag", "1", "0");
                                 configok = true;
                                 // Clone copies only the schema, so rows from allip can be added
                                 // through their ItemArray.
