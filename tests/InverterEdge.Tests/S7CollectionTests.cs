@@ -57,7 +57,7 @@ namespace InverterEdge.Tests
                     ("@d", Device), ("@ip", Ip), ("@cu", Cu), ("@lm", Lm), ("@ax", Axis), ("@off", OffDevice), ("@offip", OffIp));
                 // as the web writes it, by position: device, inverter, name, unit, CU, drive object, parameter, index, type, remark, bit
                 Db.Exec("INSERT INTO userdataconfig VALUES (NULL, @d, @ax, 'speed', 'rpm', @cu, '2', '63', '0', 'Float', '', '0')," +
-                        " (NULL, @d, @ax, 'hours', 'h', @cu, '2', '251', '0', 'Uint32', '', '0'), (NULL, @d, @ax, 'ready', '', @cu, '2', '899', '0', 'Bool', '', '3')",
+                        " (NULL, @d, @ax, 'hours', 'h', @cu, '2', '251', '0', 'Uint32', '', '0'), (NULL, @d, @ax, 'ready', '', @cu, '2', '899', '0', 'Bool', '', '4')",
                     ("@d", Device), ("@ax", Axis), ("@cu", Cu));
                 Db.Exec("UPDATE capacitor.ip_address SET ip_control='0', ip_cu0=@ip WHERE ip_addresscol='1'", ("@ip", CapacitorIp));
                 LogFrom = Edge.LogLength;
@@ -205,6 +205,50 @@ namespace InverterEdge.Tests
             Assert.True(Edge.LogHas(S7Edge.LogFrom, "S7建立连接失败", 1000));
             Assert.Equal(0, S7Edge.Rows("SELECT * FROM assetrecord WHERE 设备名称=@d", ("@d", S7Edge.OffDevice)).Rows.Count);
             Assert.Equal(0, S7Edge.Rows($"SELECT * FROM {realdata} WHERE 设备名称=@d", ("@d", S7Edge.OffDevice)).Rows.Count);
+        }
+
+        [Fact]
+        public void CustomerDefinedRowsCarryTheConfiguredParametersThenTheBits()
+        {
+            S7Edge.Start();
+            string table = "userdefined" + S7Edge.Month;
+            Assert.True(Edge.Until(() => S7Edge.Rows($"SELECT * FROM {table} WHERE 设备名称=@d", ("@d", S7Edge.Device)).Rows.Count > 0, 10000));
+            // r63 (Float), r251 (Uint32), padding to eight values, then bit 4 of r899 (0xEF37) and padding
+            string[] row = S7Edge.Values(S7Edge.Rows($"SELECT * FROM {table} WHERE 设备名称=@d LIMIT 1", ("@d", S7Edge.Device)).Rows[0]);
+            Assert.Equal(new[] { S7Edge.Device, S7Edge.Axis, DateTime.Now.ToString("yyyy/MM/dd") }, row.Take(3));
+            Assert.Equal(new[] { "1448.25", "123456", "0", "0", "0", "0", "0", "0", "1", "0", "0", "0", "0", "0", "0", "0" }, row.Skip(4));
+        }
+
+        [Fact]
+        public void CapacitorThreadRunsMainEntryOnTheCapacitorDrives()
+        {
+            S7Edge.Start();
+            try
+            {
+                Assert.True(Edge.LogHas(S7Edge.LogFrom, "电容辅助线程", 5000));
+                Assert.True(Edge.Until(() =>
+                {
+                    using var fs = new FileStream(S7Edge.CapacitorLog, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                    fs.Seek(S7Edge.CapacitorLogFrom, SeekOrigin.Begin);
+                    string text = new StreamReader(fs).ReadToEnd();
+                    return text.Contains("_ip:" + S7Edge.CapacitorIp + ",") && text.Contains("_驱动系统0_" + S7Edge.CapacitorIp + ":Connection failed");
+                }, 10000));
+            }
+            finally
+            {
+                Db.Exec("UPDATE capacitor.ip_address SET ip_control='1', ip_cu0='' WHERE ip_addresscol='1'");
+            }
+        }
+
+        [Fact]
+        public void FaultRecordRunAgainWithNoNewFaultWritesNothing()
+        {
+            S7Edge.Start();
+            string count = "SELECT (SELECT COUNT(*) FROM faultrecord WHERE 设备名称=@d) * 100 + (SELECT COUNT(*) FROM inforecord WHERE 设备名称=@d)";
+            Assert.Equal(401L, Convert.ToInt64(Db.Scalar(count, ("@d", S7Edge.Device))));
+            // the daily pass finds the stored last fault and alarm unchanged
+            Program.FaultAlarmRecord(Program.DataToThread);
+            Assert.Equal(401L, Convert.ToInt64(Db.Scalar(count, ("@d", S7Edge.Device))));
         }
     }
 }
