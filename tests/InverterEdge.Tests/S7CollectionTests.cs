@@ -46,7 +46,7 @@ namespace InverterEdge.Tests
                 // the config watch restarts the program on UpdateFlag 1; no test sets it
                 Db.Exec("UPDATE inverterconfig SET UpdateFlag='0'");
                 foreach (string table in new[] { "assetrecord", "inverterparameter", "faultrecord", "inforecord", "realdata" + Month, "realdata_alm" + Month,
-                    "realdata_cu" + Month, "eventrecord" + Month, "userdefined" + Month })
+                    "realdata_cu" + Month, "eventrecord" + Month, "userdefined" + Month, "infeedfaultrecord" + Month, "currentrecord" })
                 {
                     try { Db.Exec($"DELETE FROM {table} WHERE 设备名称 IN (@a, @b)", ("@a", Device), ("@b", OffDevice)); }
                     catch (MySqlException) { } // month not made yet
@@ -238,6 +238,64 @@ namespace InverterEdge.Tests
             {
                 Db.Exec("UPDATE capacitor.ip_address SET ip_control='1', ip_cu0='' WHERE ip_addresscol='1'");
             }
+        }
+
+        [Fact]
+        public void TracesAreRecordedWhenTheDriveReportsThemDone()
+        {
+            S7Edge.Start();
+            SimulatedDrive d = S7Edge.Drive;
+            for (int t = 0; t < 1024; t++)
+                for (int i = 0; i < 8; i++)
+                {
+                    d.SetReal(4740 + i, 1, t, i * 10 + t % 10);
+                    if (i < 4) d.SetReal(4750 + i, 1, t, i + t);
+                }
+            string fault = "infeedfaultrecord" + S7Edge.Month, cu = $"SELECT COUNT(*) FROM realdata_cu{S7Edge.Month} WHERE 设备名称=@d";
+            // fault trace armed (r4705 2 with p4710 8), then done (4): 1024 samples of r4740 … r4747 of the traced infeed
+            S7Edge.Set(d, 1, 4710, 0, 8);
+            S7Edge.Set(d, 1, 4705, 0, 2);
+            long passes = Convert.ToInt64(Db.Scalar(cu, ("@d", S7Edge.Device)));
+            Assert.True(Edge.Until(() => Convert.ToInt64(Db.Scalar(cu, ("@d", S7Edge.Device))) > passes + 1, 5000));
+            S7Edge.Set(d, 1, 4705, 0, 4);
+            Assert.True(Edge.Until(() => Convert.ToInt64(Db.Scalar($"SELECT COUNT(*) FROM {fault} WHERE 设备名称=@d", ("@d", S7Edge.Device))) == 1024, 15000));
+            S7Edge.Set(d, 1, 4705, 0, 1);
+            DataTable samples = S7Edge.Rows($"SELECT * FROM {fault} WHERE 设备名称=@d ORDER BY Id", ("@d", S7Edge.Device));
+            Assert.Equal(new[] { S7Edge.Lm, "0.0000", "10.0000", "20.0000", "30.0000", "40.0000", "50.0000", "60.0000", "70.0000" }, S7Edge.Values(samples.Rows[0]).Skip(1).Where((v, i) => i > 2 || i == 0));
+            Assert.Equal("73.0000", samples.Rows[1023]["data8"].ToString());
+
+            // current trace done (r4705[1] 4): 1024 samples of r4750 … r4753, then the trace is stopped (p4700[1] 0)
+            S7Edge.Set(d, 1, 4700, 1, 1);
+            S7Edge.Set(d, 1, 4705, 1, 4);
+            Assert.True(Edge.Until(() => d.GetDWord(4700, 1, 1) == 0, 10000));
+            S7Edge.Set(d, 1, 4705, 1, 0);
+            Assert.True(Edge.Until(() => Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM currentrecord WHERE 设备名称=@d", ("@d", S7Edge.Device))) >= 1024, 5000));
+            DataRow last = S7Edge.Rows("SELECT * FROM currentrecord WHERE 设备名称=@d ORDER BY Id LIMIT 1023, 1", ("@d", S7Edge.Device)).Rows[0];
+            Assert.Equal(new[] { S7Edge.Lm, "1023.00", "1024.00", "1025.00", "1026.00" }, new[] { last["变频器名称"], last["data1"], last["data2"], last["data3"], last["data4"] }.Select(v => v.ToString()));
+        }
+
+        [Fact]
+        public void DailyPassRecordsEachDriveObjectsStateAndDropsRowsWithStatusWordZero()
+        {
+            S7Edge.Start();
+            string events = "eventrecord" + S7Edge.Month, realdata = "realdata" + S7Edge.Month;
+            S7Edge.Set(S7Edge.Drive, 1, 2132, 0, 7965);
+            long running = Convert.ToInt64(Db.Scalar($"SELECT COUNT(*) FROM {events} WHERE 变频器名称=@l AND 事件类型_en='Running'", ("@l", S7Edge.Lm)));
+            Db.Exec($"INSERT INTO {realdata} (设备名称, 变频器名称, 日期, 时间, 状态字) VALUES (@d, 'S7Stale', @day, '00:00:00 0ms', '0')", ("@d", S7Edge.Device), ("@day", DateTime.Now.ToString("yyyy/MM/dd")));
+            try
+            {
+                Program.AuxEvent(Program.DataToThread);
+                Program.DelValidData();
+            }
+            finally
+            {
+                S7Edge.Set(S7Edge.Drive, 1, 2132, 0, 0);
+            }
+
+            Assert.Equal(1L, Convert.ToInt64(Db.Scalar($"SELECT COUNT(*) FROM {events} WHERE 变频器名称=@c AND 事件类型='报警' AND 报警代码='A7965' AND 事件等级='1'", ("@c", S7Edge.Cu))));
+            Assert.Equal(running + 1, Convert.ToInt64(Db.Scalar($"SELECT COUNT(*) FROM {events} WHERE 变频器名称=@l AND 事件类型_en='Running'", ("@l", S7Edge.Lm))));
+            Assert.Equal(0L, Convert.ToInt64(Db.Scalar($"SELECT COUNT(*) FROM {realdata} WHERE 变频器名称='S7Stale'")));
+            Assert.True(Convert.ToInt64(Db.Scalar($"SELECT COUNT(*) FROM {realdata} WHERE 变频器名称=@a", ("@a", S7Edge.Axis))) > 0);
         }
 
         [Fact]
