@@ -299,6 +299,26 @@ namespace InverterEdge.Tests
         }
 
         [Fact]
+        public void CollectionSwitchedOffInTheConfigurationConnectsNothing()
+        {
+            S7Edge.Start();
+            long from = Edge.LogLength;
+            // the first configured row's data switch (column 17) decides for all drives
+            Db.Exec("UPDATE inverterconfigfilter SET dataon='false' WHERE 设备名称=@d", ("@d", S7Edge.Device));
+            try
+            {
+                var drives = Program.Intialization();
+                Assert.False(Program.dataon);
+                Assert.Null(drives[0]);
+                Assert.True(Edge.LogHas(from, "系统状态设置中未激活数据采集", 2000));
+            }
+            finally
+            {
+                Db.Exec("UPDATE inverterconfigfilter SET dataon='true' WHERE 设备名称=@d", ("@d", S7Edge.Device));
+            }
+        }
+
+        [Fact]
         public void FaultRecordRunAgainWithNoNewFaultWritesNothing()
         {
             S7Edge.Start();
