@@ -25,6 +25,7 @@ namespace InverterEdgeV32netcore
         //定义记录日志info
         public static string MethodLibLoginfo;
         public static string loginfo = "";
+        public static readonly object LogLock = new object();
         private static Dec.Enc enc = new Dec.Enc();
         public struct DataToEvent
         {
@@ -38,6 +39,9 @@ namespace InverterEdgeV32netcore
             #region 将文字写入日志
 
             //判断（存储到日志文件的信息是否与最近一次存储到日志文件的内容相同）
+            // One writer at a time: each call appends at the end it finds, so two threads at once
+            // wrote over each other's line.
+            lock (LogLock)
             if (loginfo != info)
             {
                 string path_Exist = $"{path}";

@@ -2134,7 +2134,9 @@ namespace InverterEdgeV32netcore//MySQL
         /// <param name="info">信息</param>
         public static void WriteLogMySQL(string path, string info)
         {
-            // Only an immediate repeat is suppressed. A, B, A writes all three lines.
+            // Only an immediate repeat is suppressed. A, B, A writes all three lines. The same file
+            // as MethodLibrary.WriteLog, so the same lock.
+            lock (MethodLibrary.LogLock)
             if (SQLinfo != info)
             {
                 string folder = path;

@@ -86,7 +86,7 @@ namespace InverterEdge.Tests
             else d.SetDWord(parameter, driveObject, index, unchecked((uint)Convert.ToInt32(value)));
         }
 
-        static void Fill(SimulatedDrive d)
+        public static void Fill(SimulatedDrive d)
         {
             // control unit: drive object list (p107 type, p101 number), r964 identity, serial numbers, RTC, CU data
             int[] types = { 1, 10, 11, 0 }, numbers = { 1, 3, 2, 0 };
@@ -281,6 +281,8 @@ namespace InverterEdge.Tests
             string events = "eventrecord" + S7Edge.Month, realdata = "realdata" + S7Edge.Month;
             S7Edge.Set(S7Edge.Drive, 1, 2132, 0, 7965);
             long running = Convert.ToInt64(Db.Scalar($"SELECT COUNT(*) FROM {events} WHERE 变频器名称=@l AND 事件类型_en='Running'", ("@l", S7Edge.Lm)));
+            // DelValidData takes the day from the month's first and last rows; rows without a date (other tests') stop it
+            Db.Exec($"DELETE FROM {realdata} WHERE 日期 IS NULL OR 日期=''");
             Db.Exec($"INSERT INTO {realdata} (设备名称, 变频器名称, 日期, 时间, 状态字) VALUES (@d, 'S7Stale', @day, '00:00:00 0ms', '0')", ("@d", S7Edge.Device), ("@day", DateTime.Now.ToString("yyyy/MM/dd")));
             try
             {
@@ -316,6 +318,26 @@ namespace InverterEdge.Tests
             {
                 Db.Exec("UPDATE inverterconfigfilter SET dataon='true' WHERE 设备名称=@d", ("@d", S7Edge.Device));
             }
+        }
+
+        [Fact]
+        public void ReaderReconnectsWhenTheDriveIsBack()
+        {
+            S7Edge.Start();
+            string realdata = "realdata" + S7Edge.Month, count = $"SELECT COUNT(*) FROM {realdata} WHERE 变频器名称=@a";
+            // the customer-defined thread has no reconnect: let it store its rows first
+            Assert.True(Edge.Until(() => S7Edge.Rows($"SELECT * FROM userdefined{S7Edge.Month} WHERE 设备名称=@d", ("@d", S7Edge.Device)).Rows.Count > 0, 10000));
+            long from = Edge.LogLength;
+            SimulatedDrive.Remove(S7Edge.Ip);
+            Assert.True(Edge.LogHas(from, "断线重新连接" + S7Edge.Ip, 5000));
+            long rows = Convert.ToInt64(Db.Scalar(count, ("@a", S7Edge.Axis)));
+            Thread.Sleep(300);
+            Assert.Equal(rows, Convert.ToInt64(Db.Scalar(count, ("@a", S7Edge.Axis))));
+
+            SimulatedDrive back = SimulatedDrive.Add(S7Edge.Ip);
+            S7Edge.Fill(back);
+            S7Edge.Drive = back;
+            Assert.True(Edge.Until(() => Convert.ToInt64(Db.Scalar(count, ("@a", S7Edge.Axis))) > rows, 5000));
         }
 
         [Fact]
