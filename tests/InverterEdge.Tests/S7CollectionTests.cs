@@ -61,22 +61,32 @@ namespace InverterEdge.Tests
                     ("@d", Device), ("@ax", Axis), ("@cu", Cu));
                 Db.Exec("UPDATE capacitor.ip_address SET ip_control='0', ip_cu0=@ip WHERE ip_addresscol='1'", ("@ip", CapacitorIp));
                 LogFrom = Edge.LogLength;
-                // as on ThreadMain's own thread: the program's async void uploads are not xunit's to wait for
-                SynchronizationContext.SetSynchronizationContext(null);
                 CapacitorLogFrom = File.Exists(CapacitorLog) ? new FileInfo(CapacitorLog).Length : 0;
 
-                Program.CreatNewAllTableOneYear();
-                Program.Backup();
-                Program.DataToThread = Program.Intialization();
-                Assert.True(Program.dataon && Program.DataToThread[0] != null, "Intialization found no drive");
-                Assert.True(MySQL.MySQLStatus(Program.SQLname));
-                Program.AessettoMySQL(Program.DataToThread);
-                Program.FixParameters(Program.DataToThread);
-                Program.FaultAlarmRecord(Program.DataToThread);
-                Program.DataToThread = (InverterEdgeV32.ThreadParameterStruct[][])typeof(Program)
-                    .GetMethod("ReorganizeArray", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { Program.DataToThread });
-                new Thread(() => Program.Thread(Program.hourstart, Program.minitestart, 0)) { IsBackground = true }.Start();
+                Run(() =>
+                {
+                    Program.CreatNewAllTableOneYear();
+                    Program.Backup();
+                    Program.DataToThread = Program.Intialization();
+                    Assert.True(Program.dataon && Program.DataToThread[0] != null, "Intialization found no drive");
+                    Assert.True(MySQL.MySQLStatus(Program.SQLname));
+                    Program.AessettoMySQL(Program.DataToThread);
+                    Program.FixParameters(Program.DataToThread);
+                    Program.FaultAlarmRecord(Program.DataToThread);
+                    Program.DataToThread = (InverterEdgeV32.ThreadParameterStruct[][])typeof(Program)
+                        .GetMethod("ReorganizeArray", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { Program.DataToThread });
+                    new Thread(() => Program.Thread(Program.hourstart, Program.minitestart, 0)) { IsBackground = true }.Start();
+                });
             }
+        }
+
+        /// <summary>Runs program steps as on ThreadMain's own thread: the program's async void uploads are not xunit's to wait for.</summary>
+        public static void Run(Action steps)
+        {
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            try { steps(); }
+            finally { SynchronizationContext.SetSynchronizationContext(context); }
         }
 
         /// <summary>Sets a parameter of a drive object: a float as a real, any other value as a (16 or 32 bit) word.</summary>
@@ -286,8 +296,11 @@ namespace InverterEdge.Tests
             Db.Exec($"INSERT INTO {realdata} (设备名称, 变频器名称, 日期, 时间, 状态字) VALUES (@d, 'S7Stale', @day, '00:00:00 0ms', '0')", ("@d", S7Edge.Device), ("@day", DateTime.Now.ToString("yyyy/MM/dd")));
             try
             {
-                Program.AuxEvent(Program.DataToThread);
-                Program.DelValidData();
+                S7Edge.Run(() =>
+                {
+                    Program.AuxEvent(Program.DataToThread);
+                    Program.DelValidData();
+                });
             }
             finally
             {
@@ -309,7 +322,8 @@ namespace InverterEdge.Tests
             Db.Exec("UPDATE inverterconfigfilter SET dataon='false' WHERE 设备名称=@d", ("@d", S7Edge.Device));
             try
             {
-                var drives = Program.Intialization();
+                InverterEdgeV32.ThreadParameterStruct[][] drives = null;
+                S7Edge.Run(() => drives = Program.Intialization());
                 Assert.False(Program.dataon);
                 Assert.Null(drives[0]);
                 Assert.True(Edge.LogHas(from, "系统状态设置中未激活数据采集", 2000));
@@ -347,7 +361,7 @@ namespace InverterEdge.Tests
             string count = "SELECT (SELECT COUNT(*) FROM faultrecord WHERE 设备名称=@d) * 100 + (SELECT COUNT(*) FROM inforecord WHERE 设备名称=@d)";
             Assert.Equal(401L, Convert.ToInt64(Db.Scalar(count, ("@d", S7Edge.Device))));
             // the daily pass finds the stored last fault and alarm unchanged
-            Program.FaultAlarmRecord(Program.DataToThread);
+            S7Edge.Run(() => Program.FaultAlarmRecord(Program.DataToThread));
             Assert.Equal(401L, Convert.ToInt64(Db.Scalar(count, ("@d", S7Edge.Device))));
         }
     }
