@@ -285,6 +285,28 @@ namespace InverterEdge.Tests
         }
 
         [Fact]
+        public void TraceOfAMotorModuleIsSetUpOnTheControlUnitThenStarted()
+        {
+            S7Edge.Start();
+            // a drive of its own, so the reader's isn't touched; it reports the trace waiting for its trigger
+            SimulatedDrive d = SimulatedDrive.Add("127.0.6.4");
+            S7Edge.Set(d, 1, 4705, 0, 1);
+            var client = new MethodLibrary.S7Struct { client = new S7Client() };
+            client.client.ConnectTo("127.0.6.4", 0, 0);
+            client.s7multivar = new S7MultiVar(client.client);
+
+            Assert.True(Program.Trace1Active(client, 2, "S120MM", S7Edge.Axis));
+
+            // signals r62, r63, r70 … of drive object 2 (signal × 65536 + object × 1024), settings, trigger r2139.3, started
+            Assert.Equal(new uint[] { 62 * 65536 + 2048, 63 * 65536 + 2048, 70 * 65536 + 2048, 77 * 65536 + 2048 }, new[] { 4730, 4731, 4732, 4737 }.Select(p => d.GetDWord(p, 1, 0)));
+            Assert.Equal(new uint[] { 6, 8, 8 }, new[] { 4710, 4715, 4716 }.Select(p => d.GetDWord(p, 1, 0)));
+            Assert.Equal(new[] { 4f, 4096f, -2048f, 4f }, new[] { 4720, 4721, 4722, 4723 }.Select(p => d.GetReal(p, 1, 0)));
+            Assert.Equal(2139u * 65536 + 2048 + 3, d.GetDWord(4711, 1, 0));
+            Assert.Equal(1u, d.GetDWord(4700, 1, 0));
+            SimulatedDrive.Remove("127.0.6.4");
+        }
+
+        [Fact]
         public void DailyPassRecordsEachDriveObjectsStateAndDropsRowsWithStatusWordZero()
         {
             S7Edge.Start();
