@@ -176,12 +176,6 @@ CREATE TABLE IF NOT EXISTS infeedfaultrecord (
   Id INT AUTO_INCREMENT PRIMARY KEY,
   设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64), data4 VARCHAR(64), data5 VARCHAR(64), data6 VARCHAR(64), data7 VARCHAR(64), data8 VARCHAR(64)
 );
--- latest fault and alarm of each drive object (003, by position): time, [4]-[6] last fault code, ms, day,
--- [7]-[9] last alarm code, ms, day, [10] fault counter, [11] alarm counter, two spare
-CREATE TABLE IF NOT EXISTS inforecord (
-  Id INT AUTO_INCREMENT PRIMARY KEY,
-  设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 时间 VARCHAR(64), data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64), data4 VARCHAR(64), data5 VARCHAR(64), data6 VARCHAR(64), data7 VARCHAR(64), data8 VARCHAR(64), data9 VARCHAR(64), data10 VARCHAR(64)
-);
 -- current traces: name, axis, date, time, 4 trace values
 CREATE TABLE IF NOT EXISTS currentrecord (
   Id INT AUTO_INCREMENT PRIMARY KEY,

@@ -820,9 +820,12 @@ namespace InverterEdgeV32netcore
 
         public static void Delayms(int ms)
         {
-            // Sleeps: spinning on the clock kept a core busy for the whole delay (the watch loop for
-            // ever, an upload task for its interval) and starved the thread pool that runs the timers
-            System.Threading.Thread.Sleep(Math.Max(ms, 0));
+            DateTime startTime = DateTime.Now.ToLocalTime();
+            TimeSpan elapsed;
+            do
+            {
+                elapsed = DateTime.Now.ToLocalTime() - startTime;
+            } while (!(elapsed.TotalMilliseconds > ms));
         }
 
         public static void RealdataTime()

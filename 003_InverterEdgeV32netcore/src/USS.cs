@@ -790,12 +790,12 @@ namespace InverterEdgeV32netcore
                         // this one also stops every other worker thread.
                         if (config == "1")//20231117
                         {
-                            MySQL.UpdateLifeDays(SQLname, SQLInverterConfig, "UpdateFlag", "id", "0");
+                            MySQL.UpdateLifeDays(SQLname, SQLInverterConfig, "UpdateFlag", "1", "0");
                             MySQL.TruncateTable(SQLname, SQLAsset);
                             MethodLibrary.WriteLog(LogPath, "配置发生变化");
                             if (!windowsSystem)
                             {
-                                Process.Start(Path.Combine(Environment.CurrentDirectory, "InverterEdgeNetCore.dll"));//从主程序开始
+                                Process.Start("dotnet", Path.Combine(AppContext.BaseDirectory, "InverterEdgeNetCore.dll"));//从主程序开始
 
                                 Process.GetCurrentProcess().Kill();
                             }

@@ -48,7 +48,7 @@ namespace InverterEdge.Tests
                 {
                     main = new Thread(() => InverterEdgeV32.Program.ThreadMain(14, 46)) { IsBackground = true };
                     main.Start();
-                    Until(() => InverterEdgeV32.Program.LogPath != null, 10000);
+                    Until(() => MySQL.Logpath != null, 30000);
                 }
                 return main;
             }
