@@ -2218,7 +2218,7 @@ namespace CMSDataAnalysisCore
         /// </summary>
         public Dictionary<string, string> checkChannelName(string productLineName, string deviceName)
         {
-            MySqlConnection connection = new MySqlConnection(WebConStr.GetConnStr());
+            MySqlConnection connection = new MySqlConnection("server=localhost;user id=root;password=<password>;database=motoredge_v1;pooling=true;SslMode=none;AllowPublicKeyRetrieval=True;");
             connection.Open();
             MySqlCommand command = new MySqlCommand("select * from asset where 产线名称=@productLineName and 设备名称=@deviceName", connection);
             command.Parameters.AddWithValue("@productLineName", productLineName);

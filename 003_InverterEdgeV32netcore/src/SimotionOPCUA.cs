@@ -221,7 +221,7 @@ namespace InverterEdgeV32netcore
                         LogPath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "\\20_log";
                     }
                     MySQL.Logpath = LogPath;
-                    MySQL.SQLpassword = "<SQL_ROOT_PASSWORD>";
+                    MySQL.SQLpassword = "<db-password>";
                     MethodLibrary.WriteLog(LogPath, "OPC UA进程");
                     if (LicenseStatus.LicesenceOK)
                     {

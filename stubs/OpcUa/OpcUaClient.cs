@@ -65,7 +65,7 @@ namespace OpcUaHelper
             foreach (string child in s.Children(tag))
             {
                 int start = child.IndexOf(";s=", StringComparison.Ordinal);
-                references.Add(new ReferenceDescription(new NodeId(child), start < 0 ? child : child.Substring(start + 3)));
+                references.Add(new ReferenceDescription(start < 0 ? child : child.Substring(start + 3)));
             }
             return references.ToArray();
         }

@@ -21,16 +21,6 @@ namespace Opc.Ua
         {
             return text;
         }
-
-        public override bool Equals(object obj)
-        {
-            return obj is NodeId other && other.text == text;
-        }
-
-        public override int GetHashCode()
-        {
-            return text.GetHashCode();
-        }
     }
 
     /// <summary>Value read from a node; null when the node is unknown to the server.</summary>
@@ -53,19 +43,16 @@ namespace Opc.Ua
     /// <summary>A child found by browsing a node.</summary>
     public class ReferenceDescription
     {
-        public ReferenceDescription(NodeId nodeId, string displayName)
+        private readonly string displayName;
+
+        public ReferenceDescription(string displayName)
         {
-            NodeId = nodeId;
-            DisplayName = displayName;
+            this.displayName = displayName;
         }
-
-        public NodeId NodeId { get; }
-
-        public string DisplayName { get; }
 
         public override string ToString()
         {
-            return DisplayName;
+            return displayName;
         }
     }
 }

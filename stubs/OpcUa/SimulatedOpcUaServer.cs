@@ -30,11 +30,6 @@ namespace OpcUaHelper
             servers.TryRemove(url, out _);
         }
 
-        public static void StopAll()
-        {
-            servers.Clear();
-        }
-
         internal static SimulatedOpcUaServer Find(string url)
         {
             return url != null && servers.TryGetValue(url, out SimulatedOpcUaServer server) ? server : null;

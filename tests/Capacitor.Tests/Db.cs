@@ -12,16 +12,18 @@ namespace Capacitor.Tests
     /// <summary>The capacitor database and a simulated drive with a charging curve.</summary>
     public static class Db
     {
-        public static object Scalar(string sql)
+        public static object Scalar(string sql, params (string, object)[] args)
         {
             using var conn = new MySqlConnection(capacitor_alone_dll.Capacitor.connect_string_drvie);
             conn.Open();
-            return new MySqlCommand(sql, conn).ExecuteScalar();
+            var cmd = new MySqlCommand(sql, conn);
+            foreach (var (name, value) in args) cmd.Parameters.AddWithValue(name, value);
+            return cmd.ExecuteScalar();
         }
 
-        public static void Sql(string sql)
+        public static void Sql(string sql, params (string, object)[] args)
         {
-            Scalar(sql);
+            Scalar(sql, args);
         }
 
         /// <summary>Empties the records of drive cu and puts its score rows back to the first row of 100s.</summary>

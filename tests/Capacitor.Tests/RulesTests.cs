@@ -24,7 +24,7 @@ namespace Capacitor.Tests
             try
             {
                 // The curve gives 196: 11 % below 220 is dropped, 4 % below 205 is kept.
-                Db.Sql("INSERT INTO rc_info_2 (rc_time1,date_info) VALUES (220,'" + today + "')");
+                Db.Sql("INSERT INTO rc_info_2 (rc_time1,date_info) VALUES (220,@d)", ("@d", today));
                 RC.RCStream.ReadData(client, capacitor_alone_dll.Capacitor.connect_string_drvie, 2, 0, Math.Sqrt(2));
                 Assert.Equal(1, Records(2));
                 Db.Sql("UPDATE rc_info_2 SET rc_time1=205");
@@ -34,7 +34,7 @@ namespace Capacitor.Tests
 
                 // A last record 60 days old stops storage, even of the same time.
                 Db.Sql("TRUNCATE TABLE rc_info_2");
-                Db.Sql("INSERT INTO rc_info_2 (rc_time1,date_info) VALUES (196,'" + DateTime.Now.AddDays(-60).ToString("yyyy/MM/dd") + "')");
+                Db.Sql("INSERT INTO rc_info_2 (rc_time1,date_info) VALUES (196,@d)", ("@d", DateTime.Now.AddDays(-60).ToString("yyyy/MM/dd")));
                 RC.RCStream.ReadData(client, capacitor_alone_dll.Capacitor.connect_string_drvie, 2, 0, Math.Sqrt(2));
                 Assert.Equal(1, Records(2));
             }
@@ -56,13 +56,13 @@ namespace Capacitor.Tests
             foreach (int cu in new[] { 3, 4 })
             {
                 Db.Reset(cu);
-                Db.Sql("INSERT INTO rc_info_" + cu + " (rc_time1,date_info) VALUES (100,'2026/01/01'),(" + (cu == 3 ? 90 : 75) + ",'" + today + "')");
+                Db.Sql("INSERT INTO rc_info_" + cu + " (rc_time1,date_info) VALUES (100,'2026/01/01'),(@t,@d)", ("@t", cu == 3 ? 90 : 75), ("@d", today));
             }
             // Half of 87600 run hours; 85 °C on axes 0 and 1, 90 °C on axis 2; axis 1 starts from scores of 40.
             Db.Sql("UPDATE run_time_info SET run_time_cu3_axis0=43800, run_time_cu3_axis1=43800, run_time_cu3_axis2=43800, run_time_cu4_axis0=43800");
-            Db.Sql("INSERT INTO run_data_cu3_axis0 (r370_max,date_info) VALUES (85,'" + today + "')");
-            Db.Sql("INSERT INTO run_data_cu3_axis1 (r370_max,date_info) VALUES (85,'" + today + "')");
-            Db.Sql("INSERT INTO run_data_cu3_axis2 (r370_max,date_info) VALUES (90,'" + today + "')");
+            Db.Sql("INSERT INTO run_data_cu3_axis0 (r370_max,date_info) VALUES (85,@d)", ("@d", today));
+            Db.Sql("INSERT INTO run_data_cu3_axis1 (r370_max,date_info) VALUES (85,@d)", ("@d", today));
+            Db.Sql("INSERT INTO run_data_cu3_axis2 (r370_max,date_info) VALUES (90,@d)", ("@d", today));
             Db.Sql("INSERT INTO score_info_cu3_axis1 VALUES (2,40,40,40,40,'2026/01/01')");
             string[] ip = new string[10];
             ip[3] = "127.0.0.3";

@@ -19,7 +19,7 @@ namespace InverterEdge.Tests
         private static readonly string Month = DateTime.Now.ToString("yyyy_MM");
 
         /// <summary>A licence as a passed check leaves it (the test's own value; nothing is stored).</summary>
-        private static CheckLisence.Licesences Passed => new CheckLisence.Licesences { LicesenceOK = true, PermanentLicesence = true };
+        private static CheckLisence.Licesences Passed => new CheckLisence.Licesences { LicesenceOK = true };
 
         /// <summary>
         /// Runs the program's code on a thread of its own, as the program does, off the test's synchronization

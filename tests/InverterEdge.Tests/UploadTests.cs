@@ -81,14 +81,12 @@ namespace InverterEdge.Tests
                 Func<bool> kept = () => EventPublish.offlinedata.ToArray().Any(d => ((Dictionary<string, string>)d).ContainsValue(plc("1")));
 
                 // target down: the post fails and is kept
-                EventPublish.DataToProtocols(Reading(Month, false, "1"));
+                Assert.True(HandOn(Reading(Month, false, "1"), kept), "failed post not kept");
                 Idle();
-                Assert.True(kept(), "failed post not kept");
 
                 using var target = new Target(port);
-                EventPublish.DataToProtocols(Reading(Month, false, "2"));
+                Assert.True(HandOn(Reading(Month, false, "2"), () => { lock (target.Bodies) return target.Bodies.Any(b => b.EndsWith("&plc=" + plc("2"))); }), "post not received");
                 Assert.True(target.Has(b => b.StartsWith("timestamp=") && b.EndsWith("&plc=" + plc("1"))), "kept post not replayed");
-                Assert.True(target.Has(b => b.EndsWith("&plc=" + plc("2"))), "post not received");
                 Idle();
                 Assert.False(kept());
 
@@ -96,8 +94,8 @@ namespace InverterEdge.Tests
                 string slm = "realdata_slm" + DateTime.Now.ToString("yyyy_MM");
                 Db.Exec($"CREATE TABLE IF NOT EXISTS {slm} LIKE realdata_slm");
                 var values = new ArrayList { Device, Axis, "2026/12/01", "10:00:00", "0", "7", "12", "1", "2", "3", "4", "5", "6", "7", "8", "9" };
-                EventPublish.DataToProtocols(new EventPublish.DataToProtocolStruct { SQLname = Db.Name, SQLTableName = slm, DatatoMySQL = values, DeviceName = Device, InverterName = Axis });
-                Assert.True(target.Has(b => b.EndsWith("&plc=" + plc("0"))));
+                var slmReading = new EventPublish.DataToProtocolStruct { SQLname = Db.Name, SQLTableName = slm, DatatoMySQL = values, DeviceName = Device, InverterName = Axis };
+                Assert.True(HandOn(slmReading, () => { lock (target.Bodies) return target.Bodies.Any(b => b.EndsWith("&plc=" + plc("0"))); }));
             }
             finally
             {
@@ -126,9 +124,7 @@ namespace InverterEdge.Tests
 
                 var reading = Reading(Month, false, "3");
                 string payload = Device + "," + Axis + "," + string.Join(",", reading.DatatoMySQL.ToArray());
-                EventPublish.DataToProtocols(reading);
-
-                Assert.True(Edge.Until(() => { lock (received) return received.Contains(("edge/realdata", payload)); }, 15000), "not published");
+                Assert.True(HandOn(reading, () => { lock (received) return received.Contains(("edge/realdata", payload)); }), "not published");
                 Idle();
             }
             finally
@@ -151,6 +147,20 @@ namespace InverterEdge.Tests
             Db.Exec($"DELETE FROM {Month} WHERE 设备名称=@d", ("@d", Device));
             Db.Exec("UPDATE protocoloptions SET isactive='0', cycle='0s'");
             EventPublish.offlinedata.Clear();
+        }
+
+        /// <summary>
+        /// Hands the reading on until done: other tests' collectors may still hand on readings, and a reading that
+        /// comes while their send runs is only stored.
+        /// </summary>
+        private static bool HandOn(EventPublish.DataToProtocolStruct reading, Func<bool> done)
+        {
+            return Edge.Until(() =>
+            {
+                if (done()) return true;
+                if (!EventPublish.MQTTstart) EventPublish.DataToProtocols(reading);
+                return false;
+            }, 15000);
         }
 
         /// <summary>Waits until no send or replay is running.</summary>

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using Xunit;
 
 namespace Web.Tests
@@ -9,8 +12,11 @@ namespace Web.Tests
 
         private static void Record(string axis, string date, string values)
         {
-            WebHost.Sql(Db, "INSERT INTO datarecord (设备名称,变频器名称,日期,data54,data55,data56,data57,data68,data70,data71,data72,data73,data74,data75,data79) VALUES ('LineE',@a,@d," + values + ")",
-                ("@a", axis), ("@d", date));
+            string[] v = values.Split(',');
+            var args = new List<(string, object)> { ("@a", axis), ("@d", date) };
+            for (int i = 0; i < v.Length; i++) args.Add(("@v" + i, double.Parse(v[i].Trim(), CultureInfo.InvariantCulture)));
+            WebHost.Sql(Db, "INSERT INTO datarecord (设备名称,变频器名称,日期,data54,data55,data56,data57,data68,data70,data71,data72,data73,data74,data75,data79) VALUES ('LineE',@a,@d,"
+                + string.Join(",", v.Select((_, i) => "@v" + i)) + ")", args.ToArray());
         }
 
         [Fact]

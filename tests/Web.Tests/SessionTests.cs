@@ -16,7 +16,7 @@ namespace Web.Tests
         private static void SeedUser(string name, string rights)
         {
             WebHost.Sql(Db, "DELETE FROM usermanagement WHERE username=@u", ("@u", name));
-            WebHost.Sql(Db, "INSERT INTO usermanagement (username,password,userrights,realname,phone) VALUES (@u,'pw','" + rights + "','Real','555')", ("@u", name));
+            WebHost.Sql(Db, "INSERT INTO usermanagement (username,password,userrights,realname,phone) VALUES (@u,'pw',@r,'Real','555')", ("@u", name), ("@r", rights));
         }
 
         private static string Token(string user, string rToken, double ageSeconds)
