@@ -685,10 +685,11 @@ namespace InverterEdgeV32netcore
                             data.WriteToInterface(datatomqtt, msg);
                         }
 
+                        // The selected protocol's row holds the interval (row 0 when none is selected).
                         // The interval is a number followed by h, m or s. Example: "15m" gives 900
                         // seconds, so the task waits 900000 ms. Any other suffix means no delay,
                         // and a non-numeric number throws into the catch below.
-                        string interval = MySQL.ReadDataFromSQL(InverterEdgeV32.Program.SQLname, DataInterface.SQLprotocolSet).Rows[0][3].ToString();//读取上传间隔
+                        string interval = MySQL.ReadDataFromSQL(InverterEdgeV32.Program.SQLname, DataInterface.SQLprotocolSet).Rows[selectprotocol == 10 ? 0 : selectprotocol][3].ToString();//读取所选协议的上传间隔
                         string timeout = "";
                         switch (interval.Substring(interval.Length - 1, 1))//获取上传间隔
                         {

@@ -150,7 +150,7 @@ namespace InverterEdgeV32netcore
 
         static readonly string[,] assetInfo = { { "203", "i16", "0" }, { "200", "u16", "0" }, { "300", "i16", "0" }, { "301", "u16", "0" }, { "304", "float", "0" }, { "305", "float", "0" }, { "307", "float", "0" }, { "310", "float", "0" }, { "311", "float", "0" }, { "400", "i16", "0" }, { "964", "u16", "0" }, { "964", "u16", "1" }, { "964", "u16", "2" }, { "964", "u16", "3" }, { "964", "u16", "4" }, { "964", "u16", "5" }, { "964", "u16", "6" } };
         static readonly string[,] fixedParameter = { { "296", "u16", "0" }, { "297", "u16", "0" }, { "18", "u32", "0" }, { "251", "u32", "0" }, { "252", "u32", "0" }, { "650", "u32", "0" }, { "651", "u32", "0" }, { "39", "float", "0" }, { "207", "float", "0" }, { "67", "float", "0" }, { "305", "float", "0" }, { "333", "float", "0" }, { "1084", "float", "0" }, { "1087", "float", "0" }, { "1530", "float", "0" }, { "1531", "float", "0" }, { "1538", "float", "0" }, { "1539", "float", "0" }, { "2002", "float", "0" }, { "2003", "float", "0" }, { "1800", "float", "0" }, { "210", "u16", "0" }, { "9976", "float", "0" } };
-        static readonly string[,] parameterP500 = { { "505", "i16", "0" }, { "2001", "float", "0" }, { "2002", "float", "0" }, { "2003", "float", "0" }, { "2004", "float", "0" }, { "2005", "float", "0" }, { "2006", "float", "0" } };
+        static readonly string[,] parameterP500 = { { "505", "i16", "0" }, { "2000", "float", "0" }, { "2001", "float", "0" }, { "2002", "float", "0" }, { "2003", "float", "0" }, { "2004", "float", "0" } };
         static readonly string[,] realTimeData = { { "2", "i16", "0" }, { "2131", "u16", "0" }, { "2132", "u16", "0" }, { "898", "u16", "0" }, { "899", "u16", "0" }, { "70", "float", "0" }, { "62", "float", "0" }, { "63", "float", "0" }, { "68", "float", "0" }, { "31", "float", "0" }, { "33", "float", "0" }, { "37", "float", "3" }, { "35", "float", "0" }, { "37", "float", "0" }, { "32", "float", "0" }, { "76", "float", "0" }, { "78", "float", "0" }, { "251", "u32", "0" }, { "37", "float", "0" }, { "207", "float", "0" }, { "305", "float", "0" }, { "1801", "float", "0" }, { "39", "float", "1" }, { "39", "float", "2" } };
         static readonly string[,] lastFaultPro = { { "945", "u16", "0" }, { "948", "u32", "0" }, { "2130", "u16", "0" }, { "2122", "u16", "0" }, { "2123", "u32", "0" }, { "2145", "u16", "0" }, { "952", "u16", "0" }, { "2111", "u16", "0" } };
         static readonly string[,] faultColumns = { { "945", "u16" }, { "949", "u32" } };
@@ -162,7 +162,7 @@ namespace InverterEdgeV32netcore
         public string[] AssetInfo(string type) { return ReadList(assetInfo); }
         /// <summary>The 23 fixed parameters of a G120 row, S7 order, the sampling time left to the caller.</summary>
         public string[] FixedParameter(string type) { return ReadList(fixedParameter); }
-        /// <summary>p505 (unit system, "2" = percent) then the reference values r2001 … r2006.</summary>
+        /// <summary>p505 (unit system, "2" = percent) then the reference values p2000 … p2004 (speed, voltage, current, torque, power).</summary>
         public string[] ParameterP500(string type) { return ReadList(parameterP500); }
         /// <summary>24 values: status, fault/alarm numbers, control words, actual values, quality, references.</summary>
         public string[] RealTimeData(string type) { return ReadList(realTimeData); }

@@ -1558,7 +1558,7 @@ namespace InverterEdgeV32netcore
                             }
                             FaultRecord(FaultIdNums, AlarmIdNums, LastFault, FaultData[i].opcUaClient, FaultData[i].UAaddress, FaultData[i].CUName, FaultData[i].DeviceName, FaultData[i].LMName);
                         }
-                        else
+                        // then every axis, with or without an infeed
                         {
                             for (int j = 0; j < FaultData[i].VectorName.Count(); j++)
                             {

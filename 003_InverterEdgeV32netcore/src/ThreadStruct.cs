@@ -710,6 +710,7 @@ namespace InverterEdgeV32netcore
 
                         for (int i = 0; i < userDefinedStruct.UserCU.Count(); i++)
                         {
+                            if (!ReturnResults[i].success) continue;
                             for (int j = 0; j < ReturnResults[i].Readresult.Count(); j++)
                             {
                                 if (userDefinedStruct.UserCU[i].parameters[j].IsBool)

@@ -384,17 +384,17 @@ namespace InverterEdgeV32netcore
                 TemporaryParameters.SQLTableName = SQLInverterParameter;
                 TemporaryParameters.DeviceName = fixdata[0].ToString();
                 TemporaryParameters.InverterName = fixdata[1].ToString();
-                // When the first P500 value is "2", the listed fields are multiplied by a P500
-                // value and divided by 100; 40 with 80 gives "32.00".
+                // When p505 is "2" (percent), each listed field is multiplied by its reference
+                // (p2000 … p2004 at 1 … 5) and divided by 100; 40 with 80 gives "32.00".
                 if (Parameterchange[0].ToString() == "2")
                 {
-                    Recordsheet[12] = (Convert.ToSingle(Recordsheet[12]) * Convert.ToSingle(Parameterchange[2]) / 100).ToString("0.00");
-                    Recordsheet[15] = (Convert.ToSingle(Recordsheet[15]) * Convert.ToSingle(Parameterchange[0]) / 100).ToString("0.00");
-                    Recordsheet[16] = (Convert.ToSingle(Recordsheet[16]) * Convert.ToSingle(Parameterchange[0]) / 100).ToString("0.00");
-                    Recordsheet[17] = (Convert.ToSingle(Recordsheet[17]) * Convert.ToSingle(Parameterchange[4]) / 100).ToString("0.00");
-                    Recordsheet[18] = (Convert.ToSingle(Recordsheet[18]) * Convert.ToSingle(Parameterchange[4]) / 100).ToString("0.00");
-                    Recordsheet[19] = (Convert.ToSingle(Recordsheet[19]) * Convert.ToSingle(Parameterchange[3]) / 100).ToString("0.00");
-                    Recordsheet[20] = (Convert.ToSingle(Recordsheet[20]) * Convert.ToSingle(Parameterchange[3]) / 100).ToString("0.00");
+                    Recordsheet[12] = (Convert.ToSingle(Recordsheet[12]) * Convert.ToSingle(Parameterchange[3]) / 100).ToString("0.00");
+                    Recordsheet[15] = (Convert.ToSingle(Recordsheet[15]) * Convert.ToSingle(Parameterchange[1]) / 100).ToString("0.00");
+                    Recordsheet[16] = (Convert.ToSingle(Recordsheet[16]) * Convert.ToSingle(Parameterchange[1]) / 100).ToString("0.00");
+                    Recordsheet[17] = (Convert.ToSingle(Recordsheet[17]) * Convert.ToSingle(Parameterchange[5]) / 100).ToString("0.00");
+                    Recordsheet[18] = (Convert.ToSingle(Recordsheet[18]) * Convert.ToSingle(Parameterchange[5]) / 100).ToString("0.00");
+                    Recordsheet[19] = (Convert.ToSingle(Recordsheet[19]) * Convert.ToSingle(Parameterchange[4]) / 100).ToString("0.00");
+                    Recordsheet[20] = (Convert.ToSingle(Recordsheet[20]) * Convert.ToSingle(Parameterchange[4]) / 100).ToString("0.00");
                     TemporaryParameters.DatatoMySQL = Recordsheet;
                 }
                 else
@@ -899,7 +899,7 @@ namespace InverterEdgeV32netcore
                             // with a percentage of 80 becomes "32.00".
                             if (Powerdata[i][0].ToString() == "2")
                             {
-                                testdata[12] = (Convert.ToSingle(testdata[12]) * Convert.ToSingle(Powerdata[i][1]) / 100).ToString("0.00");
+                                testdata[12] = (Convert.ToSingle(testdata[12]) * Convert.ToSingle(Powerdata[i][3]) / 100).ToString("0.00");
                             }
                             // A zero reference power leaves the ratio at 0 instead of dividing by
                             // zero; 7.5 over 15 gives "0.50". The two ratios land at 23 and 24,
@@ -920,11 +920,11 @@ namespace InverterEdgeV32netcore
                                 testdata[10] = (Convert.ToSingle(testdata[10]) * Convert.ToSingle(Powerdata[i][1]) / 100).ToString("0.00");
                                 testdata[11] = (Convert.ToSingle(testdata[11]) * Convert.ToSingle(Powerdata[i][1]) / 100).ToString("0.00");
 
-                                testdata[13] = (Convert.ToSingle(testdata[13]) * Convert.ToSingle(Powerdata[i][2]) / 100).ToString("0.00");
-                                testdata[14] = (Convert.ToSingle(testdata[14]) * Convert.ToSingle(Powerdata[i][2]) / 100).ToString("0.00");
+                                testdata[13] = (Convert.ToSingle(testdata[13]) * Convert.ToSingle(Powerdata[i][4]) / 100).ToString("0.00");
+                                testdata[14] = (Convert.ToSingle(testdata[14]) * Convert.ToSingle(Powerdata[i][4]) / 100).ToString("0.00");
 
-                                testdata[19] = (Convert.ToSingle(testdata[19]) * Convert.ToSingle(Powerdata[i][1]) / 100).ToString("0.00");
-                                testdata[20] = (Convert.ToSingle(testdata[20]) * Convert.ToSingle(Powerdata[i][1]) / 100).ToString("0.00");
+                                testdata[19] = (Convert.ToSingle(testdata[19]) * Convert.ToSingle(Powerdata[i][3]) / 100).ToString("0.00");
+                                testdata[20] = (Convert.ToSingle(testdata[20]) * Convert.ToSingle(Powerdata[i][3]) / 100).ToString("0.00");
 
                                 TemporaryParameters.DatatoMySQL = testdata;
                             }

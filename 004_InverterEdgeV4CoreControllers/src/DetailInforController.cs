@@ -591,7 +591,8 @@ namespace InverterEdgeV4Core.Controllers
                         string[] arr1 = faultValue.Split(',');
                         for (int i = 0; i < rowlength; i++)
                         {
-                            string[] arr2 = arr1[i].Split("/");
+                            // the value posted with this row's own code (rows come in table order)
+                            string[] arr2 = arr1[Array.FindIndex(arr, c => c.Substring(1) == ds.Tables[0].Rows[i][0].ToString().Substring(1))].Split("/");
                             for (int n = 0; n < arr2.Length; n++)
                             {
                                 arr2[n] = WebUtility.HtmlEncode(arr2[n]);

@@ -19,7 +19,7 @@ namespace InverterEdge.Tests
             (203, 1, 'w'), (200, 1, 'w'), (300, 1, 'w'), (301, 1, 'w'), (304, 1, 'f'), (305, 1, 'f'), (307, 1, 'f'), (310, 1, 'f'), (311, 1, 'f'), (400, 1, 'w'), (964, 7, 'w'),
             (296, 1, 'w'), (297, 1, 'w'), (18, 1, 'd'), (251, 1, 'd'), (252, 1, 'd'), (650, 1, 'd'), (651, 1, 'd'), (39, 3, 'f'), (207, 1, 'f'), (67, 1, 'f'), (333, 1, 'f'),
             (1084, 1, 'f'), (1087, 1, 'f'), (1530, 1, 'f'), (1531, 1, 'f'), (1538, 1, 'f'), (1539, 1, 'f'), (1800, 1, 'f'), (210, 1, 'w'), (9976, 1, 'f'),
-            (505, 1, 'w'), (2001, 1, 'f'), (2002, 1, 'f'), (2003, 1, 'f'), (2004, 1, 'f'), (2005, 1, 'f'), (2006, 1, 'f'),
+            (505, 1, 'w'), (2000, 1, 'f'), (2001, 1, 'f'), (2002, 1, 'f'), (2003, 1, 'f'), (2004, 1, 'f'),
             (2, 1, 'w'), (2131, 1, 'w'), (2132, 1, 'w'), (898, 1, 'w'), (899, 1, 'w'), (70, 1, 'f'), (62, 1, 'f'), (63, 1, 'f'), (68, 1, 'f'), (31, 1, 'f'), (33, 1, 'f'),
             (37, 4, 'f'), (35, 1, 'f'), (32, 1, 'f'), (76, 1, 'f'), (78, 1, 'f'), (1801, 1, 'f'),
             (945, 8, 'w'), (949, 8, 'd'), (948, 8, 'd'), (2130, 8, 'w'), (2109, 8, 'd'), (2136, 8, 'w'), (3120, 8, 'd'), (3122, 8, 'd'),
@@ -28,7 +28,7 @@ namespace InverterEdge.Tests
 
         private static string Month => DateTime.Now.ToString("yyyy_MM");
 
-        /// <summary>A running G120 drive: p505 as given, r2002 = 20, r70 = 50, r67 = 50, drive clock at day 812 12:00.</summary>
+        /// <summary>A running G120 drive: p505 as given, p2001 = 20 V, p2002 = 30 A, r70 = 50, r67 = 50, drive clock at day 812 12:00.</summary>
         private static UssDrive NewDrive(int p505)
         {
             var d = new UssDrive();
@@ -45,7 +45,8 @@ namespace InverterEdge.Tests
             int[] r964 = { 42, 6213, 47, 7, 1203, 0, 1000 };
             for (int i = 0; i < r964.Length; i++) d.SetWord(964, i, r964[i]);
             d.SetWord(505, 0, p505);
-            d.SetFloat(2002, 0, 20);
+            d.SetFloat(2001, 0, 20);
+            d.SetFloat(2002, 0, 30);
             d.SetFloat(70, 0, 50);
             d.SetFloat(67, 0, 50);
             d.SetWord(898, 0, 0x047F);
@@ -110,7 +111,7 @@ namespace InverterEdge.Tests
                 RunUss("USSJOB", a, b);
 
                 Assert.True(Edge.Until(() => Realdata("USSJOB-0", "Id") != null && Realdata("USSJOB-1", "Id") != null, 20000), "no real data rows");
-                Assert.Equal("10.00", Realdata("USSJOB-0", "直流母线电压"));   // 50 % × r2002 20 / 100
+                Assert.Equal("10.00", Realdata("USSJOB-0", "直流母线电压"));   // 50 % × p2001 20 V / 100
                 Assert.Equal("50.00", Realdata("USSJOB-1", "直流母线电压"));   // p505 1: as read
                 Assert.Equal("G120_0", Realdata("USSJOB-0", "变频器名称"));
                 // a change of r2 (operating display) becomes an event
@@ -121,7 +122,7 @@ namespace InverterEdge.Tests
                 Assert.Equal("PM240 (SINAMICS G120/S120)", Db.Scalar("SELECT 装置订货号 FROM assetrecord WHERE 设备名称 = 'USSJOB-1'"));
                 Assert.Equal("400.00V/10.00A/5.50KW/50.00Hz/1450.00rpm", Db.Scalar("SELECT 电机型号 FROM assetrecord WHERE 设备名称 = 'USSJOB-0'"));
 
-                Assert.Equal("10.00", Db.Scalar("SELECT data10 FROM inverterparameter WHERE 设备名称 = 'USSJOB-0'"));
+                Assert.Equal("15.00", Db.Scalar("SELECT data10 FROM inverterparameter WHERE 设备名称 = 'USSJOB-0'"));   // p67 50 % × p2002 30 A
                 Assert.Equal("50.00", Db.Scalar("SELECT data10 FROM inverterparameter WHERE 设备名称 = 'USSJOB-1'"));
                 Assert.Equal("500", Db.Scalar("SELECT data21 FROM inverterparameter WHERE 设备名称 = 'USSJOB-1'"));
 

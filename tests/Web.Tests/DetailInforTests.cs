@@ -22,9 +22,9 @@ namespace Web.Tests
             Assert.Equal("1450;12.5;60;600;40;55", WebHost.Get(client, "/DetailInfor/readGaugeData?axisName=DeDev:Ax1&axisType=S120MM"));
             Assert.Equal("2026/01/02 08:00:01;Fault;F7801;2", WebHost.Get(client, "/DetailInfor/readEventData?axisName=DeDev:Ax1&sysLan=1"));
             var solution = System.Text.Json.JsonSerializer.Deserialize<System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, string>>>(
-                WebHost.Get(client, "/DetailInfor/readFaultSolution?faultCode=F7802&faultValue=1/1/1&sysLan=0&axisType=S120MM"));
+                WebHost.Get(client, "/DetailInfor/readFaultSolution?faultCode=F30005,F7802&faultValue=2/2/2,1/1/1&sysLan=0&axisType=S120MM"));
             Assert.Equal("check cable", Assert.Single(solution)["故障报警解决措施"]);
-            Assert.Contains("十进制：1", solution[0]["故障报警代码"]);
+            Assert.Contains("十进制：1", solution[0]["故障报警代码"]);   // F7802's own value; F30005 has no solution row
         }
     }
 }

@@ -324,9 +324,16 @@ namespace CMS
                         }
                         data[i].UAAdress = "opc.tcp://" + data[i].ModuleIP + ":4840";    //第3列模块IP
                         data[i].opcUaClient = new OpcUaClient();
-                        // Blocks until connected; a failed connect throws and is logged below, and
-                        // the entries after it are left default.
-                        data[i].opcUaClient.ConnectServer(data[i].UAAdress).Wait();
+                        // Blocks until connected; a failed connect is logged and the module left
+                        // unconnected, and the modules after it are connected.
+                        try
+                        {
+                            data[i].opcUaClient.ConnectServer(data[i].UAAdress).Wait();
+                        }
+                        catch (Exception e)
+                        {
+                            InverterEdgeV32netcore.MySQL.WriteLogMySQL(Logpath, "初始化出错：" + e);
+                        }
 
                     }
                 }
