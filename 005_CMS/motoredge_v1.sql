@@ -89,6 +89,20 @@ CREATE TABLE IF NOT EXISTS messageindex (
   表名 VARCHAR(64), 起始Id INT
 );
 
+-- 001: one open (事件确认 '0') warning/fault event per line, device, type, channel; updated [3] 日期 [4] 时间 [7] onset count, [8] read as text; [9]-[12] written blank
+CREATE TABLE IF NOT EXISTS eventdatacalcu (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  产线名称 VARCHAR(64), 设备名称 VARCHAR(64), 日期 VARCHAR(10), 时间 VARCHAR(32), 事件类型 VARCHAR(64), 通道号 VARCHAR(8),
+  事件次数 INT, 事件确认 VARCHAR(8), 备注1 VARCHAR(64), 备注2 VARCHAR(64), 备注3 VARCHAR(64), 备注4 VARCHAR(64),
+  机械类型 VARCHAR(64)
+);
+
+-- 001: where processdata reading resumes per line and device: [3] processdata table [4] last Id read
+CREATE TABLE IF NOT EXISTS processdataindex (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  产线名称 VARCHAR(64), 设备名称 VARCHAR(64), 表名 VARCHAR(64), 起始Id INT
+);
+
 -- CMS licence: [1] encrypted serial [4] CPU IP; isvalidate and lifedays are written by the check
 CREATE TABLE IF NOT EXISTS licensekey (
   id INT AUTO_INCREMENT PRIMARY KEY,

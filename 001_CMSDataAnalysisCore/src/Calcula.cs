@@ -1634,6 +1634,8 @@ namespace CMSDataAnalysisCore
                 {
                     eventCount = CountFault(rows.Select(row => int.Parse(row.Field<string>(sourceDataColumnName))).ToList());
                 }
+                // On a resumed run (startId > 1) the first row was read last time: its status is no new onset.
+                if (startId > 1 && rows[0].Field<string>(sourceDataColumnName) == status) { eventCount--; }
                 // With no open event of this type and channel, a new one is inserted with
                 // confirmation "0", so the next run finds and updates it.
                 if (result2 == null)
@@ -1705,9 +1707,7 @@ namespace CMSDataAnalysisCore
                     int startId = 1;
                     string tableName1 = "processdata" + yearMonth1;
                     DataTable dataTable = Repository.ReadDataFromSQL(SQLSchemaName, "eventdatacalcu");
-                    // This filters on 机械类型 in processdataindex, but EventDataCau writes only four
-                    // columns there. Whether a match is found depends on that table's schema.
-                    var rows2 = Repository.ReadDataFromSQL(SQLSchemaName, "processdataindex").AsEnumerable().Where(c => c.Field<string>("产线名称") == rows[i].productLineName && c.Field<string>("设备名称") == rows[i].deviceName && c.Field<string>("机械类型") == rows[i].mechmicalType).ToList();
+                    var rows2 = Repository.ReadDataFromSQL(SQLSchemaName, "processdataindex").AsEnumerable().Where(c => c.Field<string>("产线名称") == rows[i].productLineName && c.Field<string>("设备名称") == rows[i].deviceName).ToList();
                     if (rows2.Count > 0)
                     {
                         tableName1 = (string)rows2[0][3];

@@ -22,6 +22,7 @@ namespace CMSDataAnalysisCore
             //2、计算新实时数据
             new Calcula().RealDataCalAll();
             new Calcula().EventRecordCalAll2();
+            new Calcula().EventDataCalAll();
 
         }
     }

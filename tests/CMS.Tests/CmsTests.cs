@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using OpcUaHelper;
 using Xunit;
 using static CMS.Tests.Pipeline;
 
@@ -110,13 +111,29 @@ namespace CMS.Tests
             Assert.Contains("realdata" + old6, tables);
             Assert.DoesNotContain("realdata" + old7, tables);
 
+            object last = Rows("motoredge_v1", "SELECT IFNULL(MAX(Id),0) FROM acceleration_channel3" + Month).Rows[0][0];
             Sql("motoredge_v1", "INSERT INTO spetrigger (产线名称,设备名称,日期,时间,事件类型,通道号,状态) VALUES ('LineA','MotorA',@d,'08:00:00','aRMS警告','3','0')", ("@d", Today));
-            DataTable lines = WaitRows("motoredge_v1", "SELECT * FROM acceleration_channel3" + Month + " WHERE 产线名称='LineA' ORDER BY Id", 3);
+            DataTable lines = WaitRows("motoredge_v1", "SELECT * FROM acceleration_channel3" + Month + " WHERE 产线名称='LineA' AND Id>@id ORDER BY Id", 3, 40, ("@id", last));
             Assert.Equal(new[] { 0f, 0.5f, 1f }, lines.AsEnumerable().Select(r => (float)r["X"]).ToArray());
             Assert.Equal(new[] { 0.1f, 0.2f, 0.3f }, lines.AsEnumerable().Select(r => (float)r["Y"]).ToArray());
             Assert.All(lines.AsEnumerable(), r => Assert.Equal(1, r["编号"]));
             Thread.Sleep(500);
             Assert.Empty(Rows("motoredge_v1", "SELECT * FROM spetrigger").Rows);
+        }
+
+        [Fact]
+        public void AWarningThenAFaultOnAChannelRecordItsSpectrumNumbered1Then2()
+        {
+            // channel 1's acceleration spectrum status turns from 1 to warning (2), then to fault (3)
+            SimulatedOpcUaServer a = SimulatedOpcUaServer.Start(UrlA);
+            a.Set("ns=2;s=Spectra.Channel1.Acceleration", new[] { 1.5, 2.5 });
+            foreach (int number in new[] { 1, 2 })
+            {
+                a.Set("ns=2;s=Spectra.Channel1.Acceleration.Monitoring Status", number + 1f);
+                DataTable lines = WaitRows("motoredge_v1", "SELECT * FROM acceleration_channel1" + Month + " WHERE 产线名称='LineA' AND 编号=@n AND Y>1 ORDER BY Id", 2, 60, ("@n", number));
+                Assert.Equal(new object[] { 0f, 0.5f, 1.5f, 2.5f }, new[] { lines.Rows[0]["X"], lines.Rows[1]["X"], lines.Rows[0]["Y"], lines.Rows[1]["Y"] });
+            }
+            WaitRows("motoredge_v1", NoTrigger);
         }
 
         private static DateTime Day(int offset)

@@ -70,7 +70,12 @@ namespace CMS.Tests
             new Thread(threads.RealThread) { IsBackground = true }.Start(data);
             new Thread(threads.ProcessThread) { IsBackground = true }.Start(data);
             new Thread(threads.AnalyseCMS) { IsBackground = true }.Start();
+            // A's statuses served from the start are onsets: wait until the analysis has indexed A and its spectra are recorded.
+            WaitRows("motoredge_v1", "SELECT * FROM processdataindex WHERE 产线名称='LineA'");
+            WaitRows("motoredge_v1", NoTrigger);
         }
+
+        public const string NoTrigger = "SELECT 1 FROM DUAL WHERE NOT EXISTS (SELECT * FROM spetrigger)";
 
         private static void Clean()
         {
@@ -79,7 +84,7 @@ namespace CMS.Tests
             {
                 Sql("motoredge_v1", "DROP TABLE `" + r[0] + "`");
             }
-            foreach (string t in new[] { "asset", "realdata", "processdata", "message", "acceleration_channel", "spetrigger", "realdatacalcu", "eventrecord", "messageindex" })
+            foreach (string t in new[] { "asset", "realdata", "processdata", "message", "acceleration_channel", "spetrigger", "realdatacalcu", "eventrecord", "messageindex", "eventdatacalcu", "processdataindex" })
             {
                 Sql("motoredge_v1", "TRUNCATE TABLE " + t);
             }
