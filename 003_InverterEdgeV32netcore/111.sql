@@ -186,13 +186,13 @@ CREATE TABLE IF NOT EXISTS userdefined (
   Id INT AUTO_INCREMENT PRIMARY KEY,
   设备名称 VARCHAR(64), 变频器名称 VARCHAR(64), 日期 VARCHAR(64), 时间 VARCHAR(64), data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64), data4 VARCHAR(64), data5 VARCHAR(64), data6 VARCHAR(64), data7 VARCHAR(64), data8 VARCHAR(64), data9 VARCHAR(64), data10 VARCHAR(64), data11 VARCHAR(64), data12 VARCHAR(64), data13 VARCHAR(64), data14 VARCHAR(64), data15 VARCHAR(64), data16 VARCHAR(64)
 );
-
--- Tables only the web back end reads and writes.
--- per day and table (data3): first Id (data1) and last Id (data2)
+-- per day and month table (data3 0..7 as the web's readDatesFromYM numbers them), kept by MySQL's writers: first Id (data1) and last Id (data2)
 CREATE TABLE IF NOT EXISTS datelist (
   Id INT AUTO_INCREMENT PRIMARY KEY,
   日期 VARCHAR(64), data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64)
 );
+
+-- Tables only the web back end reads and writes.
 CREATE TABLE IF NOT EXISTS faultsolution (
   Id INT AUTO_INCREMENT PRIMARY KEY,
   设备类型 VARCHAR(64), 故障报警代码 VARCHAR(64), 故障报警描述 TEXT, 故障报警原因 TEXT, 故障报警解决措施 TEXT, 找答案链接 TEXT, 备件建议 TEXT

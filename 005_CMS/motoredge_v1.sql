@@ -25,6 +25,12 @@ CREATE TABLE IF NOT EXISTS realdata (
   机械类型 VARCHAR(64)
 );
 
+-- per day of the realdata month tables (data3 '0'), kept by CMS's MySQL writer: first Id (data1) and last Id (data2)
+CREATE TABLE IF NOT EXISTS datelist (
+  Id INT AUTO_INCREMENT PRIMARY KEY,
+  日期 VARCHAR(64), data1 VARCHAR(64), data2 VARCHAR(64), data3 VARCHAR(64)
+);
+
 -- ProcessThread: speed, messages, per channel DKW/aRMS/vRMS x (Monitoring Status, Alarm Level, Warning Level, Quality),
 -- then per channel the three spectra statuses; 67 values
 CREATE TABLE IF NOT EXISTS processdata (

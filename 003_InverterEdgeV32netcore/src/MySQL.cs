@@ -193,6 +193,7 @@ namespace InverterEdgeV32netcore//MySQL
                     mysqlCommand.Parameters.AddWithValue(insertParams[i], insertValues[i]);
                 }
                 mysqlCommand.ExecuteNonQuery();
+                KeepDateList(conn, null, sheetName, new List<string[]> { insertValues }, new List<long> { mysqlCommand.LastInsertedId });
                 mysqlCommand.Dispose();
                 conn.Close();
 
@@ -776,6 +777,7 @@ namespace InverterEdgeV32netcore//MySQL
 
                 List<string> SQLStringList1 = new List<string>();
                 List<string[]> SQLValueList = new List<string[]>();
+                List<long> ids = new List<long>();
                 //字段数据的insert 语句逐条转换为完整字符串
                 for (int i=0;i< SQLStringList.Count;i++)
                 {
@@ -822,6 +824,7 @@ namespace InverterEdgeV32netcore//MySQL
                         }
 
                         myCmd.ExecuteNonQuery();
+                        ids.Add(myCmd.LastInsertedId);
 
                     }
                     // Commits happen at every index divisible by 1500 after the first, and at the
@@ -832,6 +835,8 @@ namespace InverterEdgeV32netcore//MySQL
                     {
                         if (i % 1500 == 0 || i == SQLStringList1.Count - 1)
                         {
+                            // 最后一批与整批的日期列表一起提交
+                            if (i == SQLStringList1.Count - 1) { KeepDateList(conn, myTrans, SheetName, SQLValueList, ids); }
                             myTrans.Commit();
                             // A new transaction is begun after every commit. After the final
                             // commit it holds no statements.
@@ -857,6 +862,40 @@ namespace InverterEdgeV32netcore//MySQL
             }
 
 
+        }
+
+        //日期列表datelist按表号(data3)记录的月表：网页readDatesFromYM的编号0..7
+        static readonly string[] DateListTables = { "realdata", "realdata_blm", "realdata_slm", "realdata_alm", "userdefined", "inverterfaultrecord", "infeedfaultrecord", "eventrecord" };
+        static readonly object DateListLock = new object();
+
+        /// <summary>
+        /// 月表(表名+yyyy_MM)写入行后更新日期列表datelist：每天每表一行，日期为行的日期(第3列)，data1当天第一条Id，data2当天最后一条Id；trans为写入月表的事务(没有为null)
+        /// </summary>
+        static void KeepDateList(MySqlConnection conn, MySqlTransaction trans, string sheetName, List<string[]> rows, List<long> ids)
+        {
+            int table = sheetName.Length > 7 ? Array.IndexOf(DateListTables, sheetName.Substring(0, sheetName.Length - 7)) : -1;
+            if (table < 0) { return; }
+            //多个线程同时写入：锁住避免同一天写两行；Id先后不定，取最小和最大
+            lock (DateListLock)
+            {
+                for (int i = 0, first = 0; i < ids.Count; i++)
+                {
+                    //同一天的连续行合为一段
+                    if (i < ids.Count - 1 && rows[i + 1][2] == rows[i][2]) { continue; }
+                    MySqlCommand command = new MySqlCommand("update datelist set data1=least(data1+0,@first),data2=greatest(data2+0,@last) where 日期=@date and data3=@table", conn, trans);
+                    command.Parameters.AddWithValue("@date", rows[i][2]);
+                    command.Parameters.AddWithValue("@first", ids[first]);
+                    command.Parameters.AddWithValue("@last", ids[i]);
+                    command.Parameters.AddWithValue("@table", table.ToString());
+                    if (command.ExecuteNonQuery() == 0)
+                    {
+                        command.CommandText = "insert into datelist (日期,data1,data2,data3) values (@date,@first,@last,@table)";
+                        command.ExecuteNonQuery();
+                    }
+                    command.Dispose();
+                    first = i + 1;
+                }
+            }
         }
 
         /// <summary>

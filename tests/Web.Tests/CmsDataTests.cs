@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Data;
 using System.Linq;
 using System.Text.Json;
 using Xunit;
@@ -62,6 +64,35 @@ namespace Web.Tests
             Assert.Equal(new[] { "1.23" }, Strings(curve.GetProperty("ydata")[0]));
             long ms = long.Parse(curve.GetProperty("xdata")[0].GetString());
             Assert.Equal(250, ms % 1000);
+        }
+
+        [Fact]
+        public void DaysOfCmsRealDataAreListedWithTheIdRangesCmsWrote()
+        {
+            // what CMS's Main sets before its writers run (Linux)
+            InverterEdgeV32netcore.MySQL.SQLname = CMS.CMSOPC.SQLnameCMS;
+            InverterEdgeV32netcore.MySQL.SQLhost = "datamysql";
+            InverterEdgeV32netcore.MySQL.SQLpassword = CMS.CMSOPC.SQLpassword;
+            InverterEdgeV32netcore.MySQL.Logpath = "/mnt/CMS/20_log";
+            WebHost.Sql(Dt, "DELETE FROM asset WHERE 产线名称='DlLine'");
+            WebHost.Sql(Dt, "DROP TABLE IF EXISTS realdata2025_02");
+            WebHost.Sql(Dt, "DELETE FROM datelist WHERE 日期 LIKE '2025/02/%'");
+            Asset("DlLine", "M1", "Motor", "DE");
+            foreach (var (day, v) in new[] { ("2025/02/03", "1.5"), ("2025/02/03", "1.75"), ("2025/02/04", "2.5"), ("2025/02/04", "2.75") })
+            {
+                var data = new ArrayList { "DlLine", "M1", day, "10:00:00 0ms" };
+                data.AddRange(Enumerable.Repeat(v, 16).ToArray());
+                data.Add("Motor");
+                CMS.EventPublish.DataToProtocols(new CMS.EventPublish.DataToProtocolStruct { SQLname = Dt, SQLTableName = "realdata2025_02", DatatoMySQL = data });
+            }
+            string[] id = Rows.Read(Dt, "SELECT Id FROM realdata2025_02 ORDER BY Id").AsEnumerable().Select(r => r[0].ToString()).ToArray();
+
+            var client = WebHost.NewClient();
+            Assert.Equal($"[{{\"distinctDate\":\"2025/02/04\",\"endId\":\"{id[3]}\",\"openId\":\"{id[2]}\"}},{{\"distinctDate\":\"2025/02/03\",\"endId\":\"{id[1]}\",\"openId\":\"{id[0]}\"}}]",
+                WebHost.Get(client, "/AlarmInfor/readDatesFromYMDT?taskId=101&axisName=DlLine:M1&YearMonth=2025_02"));
+            var curve = JsonDocument.Parse(WebHost.Get(client,
+                $"/AlarmInfor/readTimeCurve1?axisName=DlLine:M1&YearMonth=2025_02&tDay=2025/02/03&openId={id[0]}&endId={id[1]}&sysLan=0&MOption=Motor")).RootElement;
+            Assert.Equal(new[] { "1.5", "1.75" }, Strings(curve.GetProperty("ydata")[0]));
         }
 
         [Fact]

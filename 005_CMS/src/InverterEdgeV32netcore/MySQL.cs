@@ -100,6 +100,7 @@ namespace InverterEdgeV32netcore
                     dtSql.Parameters.AddWithValue("@p" + k, values[k]);
                 }
                 dtSql.ExecuteNonQuery();
+                KeepDateList(conn, sheetName, values, dtSql.LastInsertedId);
                 conn.Close();
             }
             catch (MySqlConnector.MySqlException ex)
@@ -113,6 +114,29 @@ namespace InverterEdgeV32netcore
             finally
             {
                 conn?.Dispose();
+            }
+        }
+
+        private static readonly object DateListLock = new object();
+
+        /// <summary>
+        /// After a row of the realdata month table (realdata+yyyy_MM): datelist keeps one row per day, data3 '0'
+        /// (as the web's readDatesFromYMDT numbers realdata), 日期 the row's date (third value), data1 the day's first Id and
+        /// data2 its last. The lock keeps two threads from adding the same day twice; Ids may come in any order.
+        /// </summary>
+        private static void KeepDateList(MySqlConnection conn, string sheetName, string[] values, long id)
+        {
+            if (sheetName.Length <= 7 || sheetName.Substring(0, sheetName.Length - 7) != "realdata") return;
+            lock (DateListLock)
+            {
+                var cmd = new MySqlCommand("update datelist set data1=least(data1+0,@id),data2=greatest(data2+0,@id) where 日期=@date and data3='0'", conn);
+                cmd.Parameters.AddWithValue("@date", values[2]);
+                cmd.Parameters.AddWithValue("@id", id);
+                if (cmd.ExecuteNonQuery() == 0)
+                {
+                    cmd.CommandText = "insert into datelist (日期,data1,data2,data3) values (@date,@id,@id,'0')";
+                    cmd.ExecuteNonQuery();
+                }
             }
         }
 
