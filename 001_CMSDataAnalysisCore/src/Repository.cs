@@ -44,7 +44,7 @@ namespace CMSDataAnalysisCore
             {
                 int countArr = insertList.Count;
                 string strValue_InsertWPS = "";//属性添加，默认属性列不用添加
-                List<string> insertValues = new List<string>();
+                List<object> insertValues = new List<object>();
                 //转换为sql值形式
                 for (int i = 0; i < countArr; i++)
                 {
@@ -54,7 +54,7 @@ namespace CMSDataAnalysisCore
                     {
                         // Each item gets its own placeholder @v0, @v1, ..., in list order.
                         strValue_InsertWPS += "@v" + i + ",";
-                        insertValues.Add("null");
+                        insertValues.Add(DBNull.Value);
 
                     }
                     else
@@ -191,9 +191,8 @@ namespace CMSDataAnalysisCore
 
                 for (int i = 0; i < ds.Tables[sheetName].Rows.Count; i++)
                 {
-                    // Needs at least three columns; otherwise the exception is logged and an empty
-                    // table returned.
-                    cols[i] = ds.Tables[sheetName].Rows[i][2].ToString();//文件名
+                    // Tables with fewer than three columns get an empty file name here.
+                    cols[i] = ds.Tables[sheetName].Columns.Count > 2 ? ds.Tables[sheetName].Rows[i][2].ToString() : "";//文件名
 
                 }
                 conn.Close();//关闭连接

@@ -173,7 +173,7 @@ namespace CMS.Tests
 
             // the module's warning, stored by RealThread, becomes an event in both databases and a fault record
             DataRow ev = WaitRows("motoredge_v1", "SELECT * FROM eventrecord WHERE 设备名称='LineA'").Rows[0];
-            Assert.Equal(new object[] { "MotorA", "DE: DKW warning", "null", "M0001", "1" }, new[] { ev["变频器名称"], ev["事件类型"], ev["故障代码"], ev["报警代码"], ev["事件等级"] });
+            Assert.Equal(new object[] { "MotorA", "DE: DKW warning", DBNull.Value, "M0001", "1" }, new[] { ev["变频器名称"], ev["事件类型"], ev["故障代码"], ev["报警代码"], ev["事件等级"] });
             WaitRows("inverteredge_v4_0_1", "SELECT * FROM eventrecord" + Month + " WHERE 设备名称='LineA' AND 事件类型='DE: DKW warning'");
             DataRow fault = WaitRows("inverteredge_v4_0_1", "SELECT * FROM faultrecord WHERE 设备名称='LineA'").Rows[0];
             Assert.Equal(new object[] { "M0001", "DE:DKW警告" }, new[] { fault["data1"], fault["data2"] });
@@ -190,7 +190,7 @@ namespace CMS.Tests
                     ("@d", Today), ("@t", time), ("@y", type), ("@x", text));
             }
             DataTable events = WaitRows("motoredge_v1", "SELECT * FROM eventrecord WHERE 设备名称='LineC' ORDER BY 时间", 3);
-            Assert.Equal(new object[] { "C3: aRMS alarm", "M0004", "null", "2" }, new[] { events.Rows[0]["事件类型"], events.Rows[0]["故障代码"], events.Rows[0]["报警代码"], events.Rows[0]["事件等级"] });
+            Assert.Equal(new object[] { "C3: aRMS alarm", "M0004", DBNull.Value, "2" }, new[] { events.Rows[0]["事件类型"], events.Rows[0]["故障代码"], events.Rows[0]["报警代码"], events.Rows[0]["事件等级"] });
             Assert.Equal(new object[] { "C2: Acquisition started", "0" }, new[] { events.Rows[1]["事件类型"], events.Rows[1]["事件等级"] });
             Assert.Equal(new object[] { "M0012", "2" }, new[] { events.Rows[2]["故障代码"], events.Rows[2]["事件等级"] });
             DataTable faults = WaitRows("inverteredge_v4_0_1", "SELECT * FROM faultrecord WHERE 设备名称='LineC' ORDER BY 时间", 2);
