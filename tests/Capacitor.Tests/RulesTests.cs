@@ -12,7 +12,7 @@ namespace Capacitor.Tests
         }
 
         [Fact]
-        public void NewRcTimeIsStoredOnlyWithinEightPercentBelowTheLastAndSixtyDays()
+        public void NewRcTimeIsStoredWithinEightPercentBelowTheLastOrAfterSixtyDays()
         {
             Db.OpenLog();
             Db.Reset(2);
@@ -32,11 +32,11 @@ namespace Capacitor.Tests
                 Assert.Equal(2, Records(2));
                 Assert.Equal(196.0, Convert.ToDouble(Db.Scalar("SELECT rc_time1 FROM rc_info_2 WHERE record_num=2")));
 
-                // A last record 60 days old stops storage, even of the same time.
+                // After a last record 60 days old, the new time is stored even 11 % below it.
                 Db.Sql("TRUNCATE TABLE rc_info_2");
-                Db.Sql("INSERT INTO rc_info_2 (rc_time1,date_info) VALUES (196,@d)", ("@d", DateTime.Now.AddDays(-60).ToString("yyyy/MM/dd")));
+                Db.Sql("INSERT INTO rc_info_2 (rc_time1,date_info) VALUES (220,@d)", ("@d", DateTime.Now.AddDays(-60).ToString("yyyy/MM/dd")));
                 RC.RCStream.ReadData(client, capacitor_alone_dll.Capacitor.connect_string_drvie, 2, 0, Math.Sqrt(2));
-                Assert.Equal(1, Records(2));
+                Assert.Equal(2, Records(2));
             }
             finally
             {

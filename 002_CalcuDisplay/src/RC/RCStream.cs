@@ -268,12 +268,11 @@ namespace RC
                         }
                         else
                         {
-                            // A new value is kept only if the last record is under 60 days old and
-                            // the new time is not more than 8% below the last one, e.g. old 100
-                            // and new 91 passes (0.09 is not < 0.08 is false... 1 - 0.91 = 0.09,
-                            // rejected), while new 93 passes. Values longer than the last always
-                            // pass.
-                            if (((DateTime.Now - DateTime.Parse(date_old1)).Days < 60) && (1 - (ripple_time1 / ripple_time_old1)) < 0.08)  //100    清除复位键可一定程度上使纹波开通时间缩短，所以取了0.08；原代码 2020/12/02
+                            // A new value is kept if the last record is 60 or more days old, or if
+                            // the new time is not more than 8% below the last one, e.g. with old
+                            // 100, new 91 is rejected (1 - 0.91 = 0.09) and new 93 is kept. Values
+                            // longer than the last always pass.
+                            if (((DateTime.Now - DateTime.Parse(date_old1)).Days >= 60) || (1 - (ripple_time1 / ripple_time_old1)) < 0.08)  //100    清除复位键可一定程度上使纹波开通时间缩短，所以取了0.08；原代码 2020/12/02
                             {
                                 str1 = "rc_info_" + drive_id.ToString();
                                 RecordData.WriteAndRead.WriteRC(connect_string, str1, tansju, start_up632, start_up863, ripple_time1, ripple_score1);
