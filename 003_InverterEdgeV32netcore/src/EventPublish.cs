@@ -395,7 +395,7 @@ namespace InverterEdgeV32netcore
             }
             catch(Exception e)
             {
-                MySQL.WriteLogMySQL(MySQL.Logpath, "发送有误,"+string.Join(",", (string[])removenum.ToArray(typeof(string)))+e.ToString()+","+data.SQLTabelname+"，变量内容，"
+                MySQL.WriteLogMySQL(MySQL.Logpath, "发送有误,"+string.Join(",", removenum.ToArray())+e.ToString()+","+data.SQLTabelname+"，变量内容，"
                     +string.Join(",",(string[])addname.ToArray(typeof(string)))+e.ToString());
                 // Failures are queued for resend, whatever caused them.
                 offlinedata.Add(postvalue);
@@ -518,6 +518,7 @@ namespace InverterEdgeV32netcore
         
             catch (Exception ex)
             {
+                offlinedata.Add(dic);
                 MySQL.WriteLogMySQL(MySQL.Logpath, "写post出错," + dic.ToString()+ " 出错原因：" + ex.ToString());
             }
 
@@ -595,7 +596,10 @@ namespace InverterEdgeV32netcore
                 if (MQTTstart == false)
                 {
                     MethodAsync(msg);
-                    MethodOffline(msg);
+                    if (OfflineExist == false)
+                    {
+                        MethodOffline(msg);
+                    }
                 }
                 // Replay starts only when none is running, the queue is not empty, and the last
                 // post got a response.
