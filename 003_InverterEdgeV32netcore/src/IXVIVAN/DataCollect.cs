@@ -34,6 +34,8 @@ namespace IXVIVAN
         public static bool configok = false;
 
         public static int CUnumber;
+        private static string tableMonth;
+        private static readonly object tableLock = new object();
         /// <summary>
         /// Sized at type initialization while CUnumber is still 0. Datacollect replaces it with the
         /// result of Initalization.
@@ -256,7 +258,7 @@ namespace IXVIVAN
                                 }
                                 else
                                 {
-                                    CUnumber--;
+                                    allretruns[i] = new ThreadParameterStruct[inverternu];
                                     WriteLog(LogPath, "S7建立连接失败");
                                 }
                             }
@@ -314,7 +316,7 @@ namespace IXVIVAN
             ThreadParameterStruct[] DataToArray = new ThreadParameterStruct[2];
             for (int i = 0; i < DataToThread.Count(); i++)
             {
-                if (DataToThread[i].Count() != 0)
+                if (DataToThread[i] != null && DataToThread[i].Count() != 0)
                 {
                     DataToArray = new ThreadParameterStruct[DataToThread[i].Count()];
                     for (int j = 0; j < DataToThread[i].Count(); j++)
@@ -324,6 +326,7 @@ namespace IXVIVAN
                         DataToArray[j] = DataToThread[i][j];
                     }
                     LowthreadToarray[i] = new Thread(ThreadToarray.ThreadLowRealData);
+                    LowthreadToarray[i].Start(DataToArray);
                 }
 
 
@@ -331,7 +334,7 @@ namespace IXVIVAN
             }
             for (int i = 0; i < DataToThread.Count(); i++)
             {
-                if (DataToThread[i].Count() != 0)
+                if (DataToThread[i] != null && DataToThread[i].Count() != 0)
                 {
                     DataToArray = new ThreadParameterStruct[DataToThread[i].Count()];
                     for (int j = 0; j < DataToThread[i].Count(); j++)
@@ -340,13 +343,14 @@ namespace IXVIVAN
 
                         DataToArray[j] = DataToThread[i][j];
                     }
+                    //需要高速采集的线程
+                    HighthreadToarray = new Thread[DataToArray.Count()];
+                    for (int k = 0; k < DataToArray.Count(); k++)
+                    {
+                        HighthreadToarray[k] = new Thread(ThreadToarray.ThreadHighRealData);
+                        HighthreadToarray[k].Start(DataToArray[k]);
+                    }
                 }
-            }
-            //需要高速采集的线程
-            for (int i = 0; i < DataToArray.Count(); i++)
-            {
-                HighthreadToarray[i] = new Thread(ThreadToarray.ThreadHighRealData);
-                HighthreadToarray[i].Start(DataToArray[i]);
             }
 
         }
@@ -369,10 +373,10 @@ namespace IXVIVAN
             // Expects DataToSQL as set by ThreadHighRealData: IP, inverter number and vector name.
             if (r2EventToSQL.DataToSQL.Count > 2)
             {
+                S7Struct clientsO = new S7Struct();
                 try
                 {
                     string ip = r2EventToSQL.DataToSQL[0].ToString();
-                    S7Struct clientsO;
                     clientsO = new S7Struct();
                     clientsO.client = new S7Client();
                     clientsO.s7multivar = new S7MultiVar(clientsO.client);
@@ -517,6 +521,13 @@ namespace IXVIVAN
                 catch (Exception e)
                 {
                     WriteLog(LogPath, "r2事件处理有误，," + e.ToString());
+                }
+                finally
+                {
+                    if (clientsO.client != null)
+                    {
+                        clientsO.client.Disconnect();
+                    }
                 }
             }
 
@@ -695,6 +706,14 @@ namespace IXVIVAN
                             // table ahead of time.
                             string time1 = DateTime.Now.ToLocalTime().ToString("yyyy_MM_dd");
                             string Month = time1.Substring(0, 7);
+                            lock (tableLock)
+                            {
+                                if (tableMonth != Month)
+                                {
+                                    tableMonth = Month;
+                                    CreatNeTableOneYear();
+                                }
+                            }
                             returns.Add(time1.Replace("_", "/"));
                             returns.Add($"{DateTime.Now.ToLocalTime():HH:mm:ss} {DateTime.Now.ToLocalTime().Millisecond.ToString()}ms");
                             if (_Lreturns[i].VectorType == "S120MM")//矢量单元类型
