@@ -230,14 +230,15 @@ namespace InverterEdgeV32netcore
                     // Elapsed ms from the fault coming to the drive clock: (RTC day − come day) ×
                     // 86,400,000 + RTC ms − come ms. Example: RTC day 10 at 3,600,000 ms and come
                     // day 9 at 82,800,000 ms give 86,400,000 + 3,600,000 − 82,800,000 = 7,200,000
-                    // ms, which is 2 h. All terms are UInt32, so these values wrap around instead
-                    // of going negative: a day gap of 50 or more (50 × 86,400,000 is above
-                    // 4,294,967,295), or a come time later than the RTC.
-                    UInt32 result = ((Convert.ToUInt32(getRtc[1]) - Convert.ToUInt32(cometimeday)) * 86400000 + Convert.ToUInt32(getRtc[0]) - Convert.ToUInt32(comtimems));
-                    UInt32 day1 = result / 86400000;
-                    UInt32 hour1 = result % 86400000 / 3600000;
-                    UInt32 minute1 = result % 86400000 % 3600000 / 60000;
-                    UInt32 seconds1 = result % 86400000 % 3600000 % 60000 / 1000;
+                    // ms, which is 2 h. The come and go times are computed in Int64 and do not
+                    // wrap. The duration below uses UInt32 terms, so it wraps around instead of
+                    // going negative: a day gap of 50 or more (50 × 86,400,000 is above
+                    // 4,294,967,295), or a go time before the come time.
+                    Int64 result = ((Convert.ToInt64(getRtc[1]) - Convert.ToInt64(cometimeday)) * 86400000 + Convert.ToInt64(getRtc[0]) - Convert.ToInt64(comtimems));
+                    Int64 day1 = result / 86400000;
+                    Int64 hour1 = result % 86400000 / 3600000;
+                    Int64 minute1 = result % 86400000 % 3600000 / 60000;
+                    Int64 seconds1 = result % 86400000 % 3600000 % 60000 / 1000;
                     // Sub-second ms are dropped, so the result is accurate to the whole second.
                     // DateTime.Now is already local, so ToLocalTime leaves it unchanged.
                     DateTime dtTmp1 = DateTime.Now;
@@ -249,11 +250,11 @@ namespace InverterEdgeV32netcore
                     // ToString uses the current culture's date format.
                     FaultTime[0] = dt.ToString();
 
-                    result = ((Convert.ToUInt32(getRtc[1]) - Convert.ToUInt32(gotimeday)) * 86400000 + Convert.ToUInt32(getRtc[0]) - Convert.ToUInt32(gotimems));
-                    UInt32 day = result / 86400000;
-                    UInt32 hour = result % 86400000 / 3600000;
-                    UInt32 minute = result % 86400000 % 3600000 / 60000;
-                    UInt32 seconds = result % 86400000 % 3600000 % 60000 / 1000;
+                    result = ((Convert.ToInt64(getRtc[1]) - Convert.ToInt64(gotimeday)) * 86400000 + Convert.ToInt64(getRtc[0]) - Convert.ToInt64(gotimems));
+                    Int64 day = result / 86400000;
+                    Int64 hour = result % 86400000 / 3600000;
+                    Int64 minute = result % 86400000 % 3600000 / 60000;
+                    Int64 seconds = result % 86400000 % 3600000 % 60000 / 1000;
                     DateTime dtTmp = DateTime.Now;
                     dtTmp = dtTmp.ToLocalTime();
                     dtTmp = dtTmp.AddDays(-day);
