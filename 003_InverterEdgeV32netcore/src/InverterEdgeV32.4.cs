@@ -28,6 +28,7 @@ namespace InverterEdgeV32netcore
                 {
 
                     DataTable dtdata = MySQL.ReadDataFromSQL(SQLname, SQLInverterConfigKey);
+                    DataTable dtconfig = dtdata.Copy();
                     // Only Deviceinfo[0][0] carries the offline list. An empty list leaves every
                     // configured row in place.
                     if (Deviceinfo[0][0].OfflineNO.Count != 0)//判断是否连接上PLC
@@ -47,15 +48,15 @@ namespace InverterEdgeV32netcore
 
                     List<string> configinfo = new List<string>();
                     List<string> explugprotectinfo = new List<string>();
-                    for (int i = 0; i < dtdata.Rows.Count; i++)
+                    for (int i = 0; i < dtconfig.Rows.Count; i++)
                     {
 
-                        configinfo.Add(dtdata.Rows[i][0].ToString());
+                        configinfo.Add(dtconfig.Rows[i][0].ToString());
                         // Columns 3 to 10 of each configuration row hold names compared with the
                         // asset inverter names. DBNull cells give "" and are stripped below.
                         for (int j = 0; j < 8; j++)
                         {
-                            explugprotectinfo.Add(dtdata.Rows[i][j + 3].ToString());
+                            explugprotectinfo.Add(dtconfig.Rows[i][j + 3].ToString());
                         }
                         int Nullnum = 0;
                         // The bound grows by one per removal while j - Nullnum stays on the next

@@ -51,6 +51,8 @@ namespace InverterEdge.Tests
                     try { Db.Exec($"DELETE FROM {table} WHERE 设备名称 IN (@a, @b)", ("@a", Device), ("@b", OffDevice)); }
                     catch (MySqlException) { } // month not made yet
                 }
+                // an asset row the drive that does not answer left on an earlier start
+                Db.Exec("INSERT INTO assetrecord (设备名称, 变频器名称, 装置序列号, 功率单元类型) VALUES (@off, 'S7OffAxis', 'T-OFF0001', '0')", ("@off", OffDevice));
                 // by position: device, type, address, CU, LM, axis 1 … 6, brake, trace 1/2 axis, speed, UpdateFlag, trace on, data on
                 Db.Exec("INSERT INTO inverterconfigfilter VALUES (@d, 'S120', @ip, @cu, @lm, @ax, '', '', '', '', '', '0', '', '', '', '0', 'false', 'true', NULL)," +
                         " (@off, 'S120', @offip, 'S7OffCU', '', 'S7OffAxis', '', '', '', '', '', '0', '', '', '', '0', 'false', 'true', NULL)",
@@ -211,9 +213,9 @@ namespace InverterEdge.Tests
             S7Edge.Set(S7Edge.Drive, 2, 2, 0, 41);
             Assert.True(Edge.Until(() => S7Edge.Rows($"SELECT * FROM {events} WHERE 设备名称=@d AND 变频器名称=@a AND 事件类型_en LIKE '%Switching on inhibited - set （ON/OFF1 ）=0%'", ("@d", S7Edge.Device), ("@a", S7Edge.Axis)).Rows.Count == 1, 5000));
 
-            // the drive that does not answer is logged and left out
+            // the drive that does not answer is logged and left out; its stored asset row is kept
             Assert.True(Edge.LogHas(S7Edge.LogFrom, "S7建立连接失败", 1000));
-            Assert.Equal(0, S7Edge.Rows("SELECT * FROM assetrecord WHERE 设备名称=@d", ("@d", S7Edge.OffDevice)).Rows.Count);
+            Assert.Equal("T-OFF0001", S7Edge.Rows("SELECT * FROM assetrecord WHERE 设备名称=@d", ("@d", S7Edge.OffDevice)).Rows.Cast<DataRow>().Single()["装置序列号"]);
             Assert.Equal(0, S7Edge.Rows($"SELECT * FROM {realdata} WHERE 设备名称=@d", ("@d", S7Edge.OffDevice)).Rows.Count);
         }
 
