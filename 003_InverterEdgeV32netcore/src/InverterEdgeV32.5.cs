@@ -340,10 +340,10 @@ namespace InverterEdgeV32netcore
             public static ThreadParameterStruct[][] ReorganizeData(ThreadParameterStruct[][] dataToThread, int newGroupSize)
             {
                 int numOfOldGroups = dataToThread.Length;
-                // All old groups are assumed to be the length of the first one, and an empty outer
-                // array throws here. For example, 4 groups of 3 with newGroupSize 5 give
+                // The unit count is summed over all old groups. For example, 4 groups of 3 with
+                // newGroupSize 5 give
                 // ceil(12/5) = 3 new groups.
-                int numOfNewGroups = (int)Math.Ceiling((double)(numOfOldGroups * dataToThread[0].Length) / newGroupSize);
+                int numOfNewGroups = (int)Math.Ceiling((double)dataToThread.Sum(g => g.Length) / newGroupSize);
                 ThreadParameterStruct[][] newArrays = new ThreadParameterStruct[numOfNewGroups][];
 
                 int index = 0;
