@@ -140,7 +140,7 @@ namespace InverterEdgeV32netcore
                                             parameters[0][j].ParameterIndex = Convert.ToInt32(G120Paramters[j, 2]);
                                         }
                                         cu[i][0].parameters = parameters[0];
-                                        cu[0][0].NoAxis = true;
+                                        cu[i][0].NoAxis = true;
                                     }
                                     else
                                     {
@@ -368,7 +368,7 @@ namespace InverterEdgeV32netcore
                                                 invaidNO.Add(j);
                                             }
 
-                                            if (readresult[0].Readresult[j] == "12" || readresult[0].Readresult[j] == "11" || readresult[0].Readresult[j] == "13")
+                                            if (readresult[0].Readresult[j] == "12" || readresult[0].Readresult[j] == "11")
                                             {
                                                 parameters[j] = new ParameterStruct[S120MMParamters.Length / 3];
                                                 for (int k = 0; k < S120MMParamters.Length / 3; k++)
@@ -412,9 +412,8 @@ namespace InverterEdgeV32netcore
                                                 invaidNO.Add(j);
                                             }
 
-                                            // Code 13 also satisfies the block above. Because this
-                                            // block runs second, for code 13 the type set here is
-                                            // the one that remains.
+                                            // Code 13 is handled only by this block, so its type
+                                            // is the one set here.
                                             if (readresult[0].Readresult[j] == "13" || readresult[0].Readresult[j] == "14" || readresult[0].Readresult[j] == "18")
                                             {
                                                 parameters[j] = new ParameterStruct[S120MMParamters.Length / 3];
