@@ -182,6 +182,7 @@ namespace InverterEdgeV32netcore
                     {
 
                         var row = worksheet.GetRow(i);
+                        if (row == null) continue;
 
                         DataRow dataRow = data.NewRow();
 
@@ -364,7 +365,7 @@ namespace InverterEdgeV32netcore
                 {
                     readdatacount[batchNo] = new string[indexnumber];
                     readdata = readdatacount[batchNo];
-                    int ReadResult = ClientName.client.ReadDrvArea(1, Convert.ToInt32(Paramters[batchNo].ParameterNo), 0, indexnumber, 8, buffer);
+                    int ReadResult = ClientName.client.ReadDrvArea(Paramters[batchNo].InverterNo, Convert.ToInt32(Paramters[batchNo].ParameterNo), 0, indexnumber, 8, buffer);
                     if (ReadResult == 0)
                     {
                         resultcode = 0;
@@ -1507,6 +1508,7 @@ namespace InverterEdgeV32netcore
                 WriteLog(MethodLibLogpath, error);
 
                 p.WaitForExit();
+                int exitCode = p.ExitCode;
                 p.Close();
 
                 if (command == "ipconfig")
@@ -1514,7 +1516,7 @@ namespace InverterEdgeV32netcore
                     Console.WriteLine(output);
                 }
 
-                if (p.ExitCode == 0)
+                if (exitCode == 0)
                 {
                     WriteLog(MethodLibLogpath, "执行数据库成功！" + command);
                     return true;
