@@ -48,8 +48,8 @@ namespace InverterEdgeV32netcore//MySQL
                 #region 将需要保存的变频器数据转换为字符串
                 for (int i = 0; i < i_insertArrayList; i++)
                 {
-                    // An empty item becomes the text null. It is later bound as a string parameter
-                    // like any other item.
+                    // An empty item becomes the text null. It is later bound as a database null
+                    // rather than as a string.
                     string thisString = insertList[i].ToString();
                     if (thisString == "")
                     {
@@ -190,7 +190,7 @@ namespace InverterEdgeV32netcore//MySQL
                 MySqlCommand mysqlCommand = new MySqlCommand("insert into " + sheetName + " (" + backQuoteString3 + ")values (" + string.Join(",", insertParams) + ")", conn);
                 for (int i = 0; i < insertValues.Length; i++)
                 {
-                    mysqlCommand.Parameters.AddWithValue(insertParams[i], insertValues[i]);
+                    mysqlCommand.Parameters.AddWithValue(insertParams[i], insertValues[i] == "null" ? (object)DBNull.Value : insertValues[i]);
                 }
                 mysqlCommand.ExecuteNonQuery();
                 KeepDateList(conn, null, sheetName, new List<string[]> { insertValues }, new List<long> { mysqlCommand.LastInsertedId });
@@ -1846,10 +1846,10 @@ namespace InverterEdgeV32netcore//MySQL
                 //完全匹配是变频器数据表{SheetName =“LowSecondData”}，比较精确
                 for (int i = 0; i < liu.TableNumber; i++)
                 {
-                    // Matches SheetName followed by the first two digits of the current year, such
-                    // as "realdata20". A name like "LowSecondDataAlarm2024_05" does not contain
-                    // "LowSecondData20", so it is not matched.
-                    if (liu.TableNames[i].Contains(SheetName + DateTime.Now.ToString("yyyy_MM_dd").Substring(0, 2)))
+                    // Matches names beginning with SheetName followed by the first two digits of
+                    // the current year, such as "realdata20". A name like "LowSecondDataAlarm2024_05"
+                    // does not begin with "LowSecondData20", so it is not matched.
+                    if (liu.TableNames[i].StartsWith(SheetName + DateTime.Now.ToString("yyyy_MM_dd").Substring(0, 2)))
                     {
                         dbTableNames.Add(liu.TableNames[i]);
                     }
