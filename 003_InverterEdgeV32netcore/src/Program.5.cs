@@ -471,7 +471,7 @@ namespace InverterEdgeV32netcore
                     // An impossible month such as 13 still throws FormatException from ParseExact,
                     // and the catch below logs it.
                     List<string> tableList = FilterTables(MySQL.GetAllTableName(SQLname, TableString).TableNames).Where(s => Regex.IsMatch(s, @"\d{4}_\d{2}$")).OrderBy(s => GetDateTimeFromSuffix(s)).ToList();
-                    if (RemainSize < MinDiskSize)
+                    if (RemainSize >= 0 && RemainSize < MinDiskSize)
                     {
                         //如果磁盘剩余空间比设置的阈值小，就删除过去的几个月份数据表
                         MethodLibrary.WriteLog(LogPath, "数据库所在盘空间不足50G");
@@ -495,6 +495,10 @@ namespace InverterEdgeV32netcore
                                 }
                                 RemainSize = GetHardDiskSpace(LogDiskpath.Substring(0, 1));
                                 n++;
+                                if (RemainSize < 0)
+                                {
+                                    break;
+                                }
                             }
                             else
                             {
@@ -588,8 +592,8 @@ namespace InverterEdgeV32netcore
             */
             public static long GetHardDiskSpace(string str_HardDiskName)
             {
-                // This stays 0 when no drive name matches.
-                long totalSize = 0;
+                // This stays -1 when no drive name matches.
+                long totalSize = -1;
 
                 // 判断当前操作系统是否为Windows
                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows)) // Windows系统检测
@@ -599,7 +603,7 @@ namespace InverterEdgeV32netcore
                     str_HardDiskName = str_HardDiskName + ":\\";
                     foreach (System.IO.DriveInfo drive in System.IO.DriveInfo.GetDrives())
                     {
-                        if (drive.Name == str_HardDiskName)
+                        if (string.Equals(drive.Name, str_HardDiskName, StringComparison.OrdinalIgnoreCase))
                         {
                             // Integer division truncates to whole gigabytes, so 53.9 GB free gives
                             // 53.
@@ -625,9 +629,9 @@ namespace InverterEdgeV32netcore
             /// <returns></returns>
             public static long GetDiskFreeSpaceForLogDirectory()
             {
-                // This returns 0 when the mount point is empty, the df output does not match, or
+                // This returns -1 when the mount point is empty, the df output does not match, or
                 // the command fails.
-                long availableSpace = 0L;
+                long availableSpace = -1L;
                 string mountPoint = GetMountPoint("/mnt/InverterEdge/20_log");
 
                 // 检查获取的挂载点是否为空
