@@ -106,15 +106,16 @@ namespace InverterEdgeV32netcore
                         // Rebuilt each pass. Each branch fills it for one entry, publishes it and
                         // clears it.
                         ArrayList DatatoMySQL = new ArrayList();
-                        // One carrier is shared by all entries of the pass. Fields a branch does
-                        // not set, such as DeviceName, InverterName or MQTTtopic, keep whatever an
-                        // earlier entry in the same pass left on it.
+                        // A fresh carrier is made for each entry of the pass. Fields a branch does
+                        // not set, such as DeviceName, InverterName or MQTTtopic, keep their
+                        // defaults.
                         EventPublish.DataToProtocolStruct datatosql = new EventPublish.DataToProtocolStruct();
 
                         try
                         {
                             for (int t1 = 0; t1 < Enumerable.Count(_data); t1++)
                             {
+                                datatosql = new EventPublish.DataToProtocolStruct();
 
                                 // The link of the first entry gates every entry in this pass. When
                                 // it is down, the else branch reconnects that client and this
@@ -692,9 +693,8 @@ namespace InverterEdgeV32netcore
                                             datatosql.DeviceName = DatatoMySQL[0].ToString();
                                             datatosql.InverterName = DatatoMySQL[1].ToString();
                                             Voltage = DatatoMySQL[9].ToString();
-                                            // Because the carrier is shared for the whole pass,
-                                            // this topic stays set for entries published after
-                                            // this one in the same pass.
+                                            // The carrier is renewed for each entry, so this
+                                            // topic applies only to this row.
                                             datatosql.MQTTtopic = "Realdata_ALM";
                                             MethodLibrary.Delayms(Delayms);
                                             EventPublish.DataToProtocols(datatosql);
