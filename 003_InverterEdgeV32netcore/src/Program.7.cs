@@ -136,6 +136,7 @@ namespace InverterEdgeV32netcore
                     };
 
                     process.Start();
+                    process.BeginErrorReadLine();
                     process.StandardInput.WriteLine(command);//向StandardInput写入内容
                     // Without "exit" the shell keeps waiting for input and the ReadToEnd below
                     // never returns.
