@@ -750,7 +750,7 @@ namespace InverterEdgeV32netcore
                 catch (Exception ex)
                 {
                     MethodLibrary.WriteLog(LogPath, "资产管理错误：" + ex);
-                    string errLineNum = ex.StackTrace.Substring(ex.StackTrace.IndexOf("line"), ex.StackTrace.Length - ex.StackTrace.IndexOf("line")); //"line"为程序中含有代码的开头单词
+                    string errLineNum = ex.StackTrace != null && ex.StackTrace.IndexOf("line") >= 0 ? ex.StackTrace.Substring(ex.StackTrace.IndexOf("line"), ex.StackTrace.Length - ex.StackTrace.IndexOf("line")) : ""; //"line"为程序中含有代码的开头单词
                     MethodLibrary.WriteLog(LogPath, "行数：" + errLineNum + "||||" + ex.ToString() + "初始化实时数据有误：" + ex);
                 }
             }
@@ -966,6 +966,7 @@ namespace InverterEdgeV32netcore
                             }
                             FaultOPCClasss.OnMyValueChanged += new FaultOPCClass.MyValueChanged(FaultAndAlarmOPC);
                             enventOPC.Set();
+                            Stopwatch stopwatch90 = new Stopwatch();
                             while (true)
                             {
                                 try
@@ -974,7 +975,6 @@ namespace InverterEdgeV32netcore
                                     if (PM.opcUaClient.Connected)
                                     {
                                         Stopwatch stopwatch = new Stopwatch();
-                                        Stopwatch stopwatch90 = new Stopwatch();
                                         stopwatch90.Start();
                                         stopwatch.Start();
                                         List<DataValue> AlmData = PM.opcUaClient.ReadNodes(AlmNodeIds.ToArray());
@@ -1012,7 +1012,7 @@ namespace InverterEdgeV32netcore
                                         List<DataValue> timedvs = new List<DataValue>();
                                         if (!TraceStatus)
                                         {
-                                            Trace1ActiveOPC(PM.opcUaClient, PM.UAaddress, PM.CUName, traceaddress);
+                                            Trace1ActiveOPC(PM.opcUaClient, PM.UAaddress, PM.CUName, PM.ObjectNumber[traceaddress]);
                                             MethodLibrary.Delayms(1000);
                                             timeids.Add(new NodeId("ns=2;s=" + PM.UAaddress + PM.CUName + ".Params.4705"));
                                             timedvs = PM.opcUaClient.ReadNodes(timeids.ToArray());
@@ -1031,7 +1031,7 @@ namespace InverterEdgeV32netcore
                                             stopwatch90.Restart();
                                             if (traceaddress + 1 < PM.ObjectCount) { traceaddress = traceaddress + 1; }
                                             else { traceaddress = 0; }
-                                            Trace1ActiveOPC(PM.opcUaClient, PM.UAaddress, PM.CUName, traceaddress);
+                                            Trace1ActiveOPC(PM.opcUaClient, PM.UAaddress, PM.CUName, PM.ObjectNumber[traceaddress]);
                                         }
                                         if (timedvs[0].ToString() == "4")
                                         {
@@ -1045,7 +1045,7 @@ namespace InverterEdgeV32netcore
                                                 {
                                                     ReadTraceData(PM.opcUaClient, PM.UAaddress, PM.CUName, PM.DeviceName, PM.VectorName[traceaddress], PM.ObjectType[traceaddress]);//读取TRACE数据
                                                 }
-                                                    Trace1ActiveOPC(PM.opcUaClient, PM.UAaddress, PM.CUName, traceaddress);
+                                                    Trace1ActiveOPC(PM.opcUaClient, PM.UAaddress, PM.CUName, PM.ObjectNumber[traceaddress]);
                                                     TraceStatus = false;
                                             }
                                         }
@@ -1270,6 +1270,7 @@ namespace InverterEdgeV32netcore
                                         {
                                             MethodLibrary.WriteLog(LogPath, "采集实时数据尝试重新连接错误2：" + ex2);
                                         }
+                                        ShareClient(PM);
                                         MethodLibrary.WriteLog(LogPath, "OPC无法连接，请检查设备状态");
                                     }
                                 }
@@ -1286,6 +1287,7 @@ namespace InverterEdgeV32netcore
                                     {
                                         MethodLibrary.WriteLog(LogPath, "采集实时数据尝试重新连接错误3：" + ex2);
                                     }
+                                    ShareClient(PM);
 
                                 }
 
@@ -1306,6 +1308,16 @@ namespace InverterEdgeV32netcore
                             MethodLibrary.WriteLog(LogPath, "采集实时数据尝试重新连接错误：" + ex1);
                         }
                         MethodLibrary.WriteLog(LogPath, "采集实时数据报错：" + ex);
+                    }
+                }
+                private static void ShareClient(SimotionThreadStruct pm)
+                {
+                    for (int i = 0; i < DataToThread.Length; i++)
+                    {
+                        if (DataToThread[i].OPCAddress == pm.OPCAddress && DataToThread[i].DeviceName == pm.DeviceName)
+                        {
+                            DataToThread[i].opcUaClient = pm.opcUaClient;
+                        }
                     }
                 }
                 /// <summary>

@@ -161,6 +161,8 @@ namespace InverterEdge.Tests
 
                 // the trace is armed (4700 = 1, the CU answers 4705 = 2); once the reader has seen it armed, the CU fills and ends it
                 Assert.True(Edge.Until(() => "2".Equals(Get(s, "CU_I", "4705")?.ToString()), 10000));
+                // on the infeed's drive object (2): signal r62 in bits 16…, the object in bits 10…
+                Assert.Equal((62 << 16 | 2 << 10).ToString(), Get(s, "CU_I", "4730")?.ToString());
                 string cuRows = $"SELECT COUNT(*) FROM {cu} WHERE 设备名称=@d";
                 long armed = Count(cuRows, ("@d", Device));
                 Assert.True(Edge.Until(() => Count(cuRows, ("@d", Device)) >= armed + 2, 10000));
