@@ -248,7 +248,7 @@ namespace InverterEdgeV32netcore
                                             // has the type "S120MM".
                                             if (OutResults[j][0].trace1.VectorType[Auxnumber[j]].ToString()=="S120MM")
                                             {
-                                                Trace2Active(OutResults[j][0].trace2.TraceS7Client, Convert.ToInt16(OutResults[j][0].trace2.TraceInverterNo[Auxnumber2[j]]), OutResults[j][0].VectorName[Auxnumber2[j]].ToString(), ListJT[j]);
+                                                Trace2Active(OutResults[j][0].trace2.TraceS7Client, Convert.ToInt16(OutResults[j][0].trace2.TraceInverterNo[Auxnumber2[j]]), OutResults[j][0].trace2.VectorType[Auxnumber2[j]].ToString(), ListJT[j]);
                                             
                                                 MethodLibrary.WriteLog(LogPath, "trace2设置，" + Auxnumber2[j].ToString() + "," + OutResults[j][0].trace2.VectorName[Auxnumber2[j]].ToString() + "，自定义速度：" + ListJT[j]);
                                             }
