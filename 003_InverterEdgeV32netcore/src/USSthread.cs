@@ -222,8 +222,8 @@ namespace InverterEdgeV32netcore
                     // example, 50 with factor 80 gives "40.00". Convert.ToSingle parses using the
                     // current culture.
                     record[12] = (Convert.ToSingle(record[12]) * Convert.ToSingle((coefficient[2])) / 100).ToString("0.00"); //有功功率
-                    record[15] = (Convert.ToSingle(record[15]) * Convert.ToSingle((coefficient[0])) / 100).ToString("0.00");//UasRMS
-                    record[16] = (Convert.ToSingle(record[16]) * Convert.ToSingle((coefficient[0])) / 100).ToString("0.00");//UbsRMS
+                    record[15] = (Convert.ToSingle(record[15]) * Convert.ToSingle((coefficient[1])) / 100).ToString("0.00");//UasRMS
+                    record[16] = (Convert.ToSingle(record[16]) * Convert.ToSingle((coefficient[1])) / 100).ToString("0.00");//UbsRMS
                     record[17] = (Convert.ToSingle(record[17]) * Convert.ToSingle(coefficient[4]) / 100).ToString("0.00");//InomPara
                     record[18] = (Convert.ToSingle(record[18]) * Convert.ToSingle(coefficient[4]) / 100).ToString("0.00");//InomMotor
                     record[19] = (Convert.ToSingle(record[19]) * Convert.ToSingle(coefficient[3]) / 100).ToString("0.00");//UdcFil
@@ -399,6 +399,7 @@ namespace InverterEdgeV32netcore
 
                 for (int i = 0; i < count; i++)
                 {
+                    faultquexiandata = new ArrayList();
                     faultquexiandata.Add(faultdata.DeviceName);
                     faultquexiandata.Add(faultdata.VectorName);
                     faultquexiandata.Add(string.Format("{0:yyyy/MM/dd}", DateTime.Now.ToLocalTime()));
@@ -687,7 +688,7 @@ namespace InverterEdgeV32netcore
                                         if (!InverterEdgeV32.Program.windowsSystem)
                                         {
 
-                                            Process.Start(Path.Combine(Environment.CurrentDirectory, "InverterEdgeNetCore.dll"));
+                                            Process.Start("dotnet", "\"" + Path.Combine(Environment.CurrentDirectory, "InverterEdgeNetCore.dll") + "\"");
                                             // Kill ends the process and every polling thread at
                                             // once, so all the database work above must already be
                                             // done by this point.
@@ -788,6 +789,7 @@ namespace InverterEdgeV32netcore
                                                     CURecord[i].MyValue = report[4].ToString();
                                                     monitor[i].r2Data.DeviceName = USSClientSturct[i].DeviceName;
                                                     monitor[i].r2Data.InverterName = USSClientSturct[i].InverterName;
+                                                    monitor1[i].r2Data = USSClientSturct[i];
                                                     
                                                     // monitor raises FaultToLastFaultrecord when the
                                                     // fault number drops from non-zero to "0", and
