@@ -1126,6 +1126,12 @@ namespace InverterEdgeV4Core.Controllers
         [HttpPost]
         public string deleteUserRecord()
         {
+            //权限控制
+            if (checkMaintenanceRight(HttpContext) == false)
+            {
+                return "无操作权限！";
+            }
+
             string[,] notifyText =
             {
                 {"删除用户记录成功！", "The record is deleted successfully!"},
@@ -1639,7 +1645,7 @@ namespace InverterEdgeV4Core.Controllers
             bool tFlag = false;
 
             string tUserRights = context.Session.GetString("userrights");
-            if (tUserRights == "仅查看")
+            if (tUserRights == null || tUserRights == "仅查看")
             {
                 tFlag = false;
             }

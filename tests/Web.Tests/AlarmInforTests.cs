@@ -44,13 +44,17 @@ namespace Web.Tests
         }
 
         [Fact]
-        public void ViewOnlyUserCannotAddOrEditMaintenance()
+        public void ViewOnlyUserCannotAddEditOrDeleteMaintenance()
         {
-            WebHost.Sql(Seed.Db, "DELETE FROM maintenancerecord WHERE 故障记录Id='902'");
+            WebHost.Sql(Seed.Db, "DELETE FROM maintenancerecord WHERE 故障记录Id IN ('902','903')");
             var viewer = Seed.LoggedIn("almviewer", "仅查看");
             Assert.Equal("无操作权限！", WebHost.Post(viewer, "/AlarmInfor/createMaintenanceRecord", Maintenance("902", "x")));
             Assert.Equal("无操作权限！", WebHost.Post(viewer, "/AlarmInfor/updateMaintenanceRecord", Maintenance("902", "x")));
             Assert.Equal("no Data", WebHost.Get(viewer, "/AlarmInfor/readUserSolution?Id=902"));
+
+            Assert.Equal("添加处理记录成功！", WebHost.Post(Seed.LoggedIn("almadmin", "管理员"), "/AlarmInfor/createMaintenanceRecord", Maintenance("903", "fan worn")));
+            Assert.Equal("无操作权限！", WebHost.Post(viewer, "/AlarmInfor/deleteUserRecord", new Dictionary<string, string> { ["sysLan"] = "0", ["Id"] = "903" }));
+            Assert.Contains("\"故障报警最终原因\":\"fan worn\"", WebHost.Get(viewer, "/AlarmInfor/readUserSolution?Id=903"));
         }
     }
 }
