@@ -434,22 +434,22 @@ namespace InverterEdgeV4Core.Controllers
             string sSql = "SELECT DATE_FORMAT(日期,'%Y/%m/%d') as Date";
             // A channel with a blank name adds no columns. A named channel adds two aliases,
             // "<name>_vRSM_Max" and "<name>_vRSM_Avg", which become the series titles. The alias
-            // text comes straight from the asset row.
+            // text comes from the asset row, quoted as one identifier.
             if (!string.IsNullOrWhiteSpace(channelNames["channel1"]))
             {
-                sSql = sSql + ", 振动速度最大值Channel1 as " + channelNames["channel1"] + "_vRSM_Max,振动速度平均值Channel1 as " + channelNames["channel1"] + "_vRSM_Avg ";
+                sSql = sSql + ", 振动速度最大值Channel1 as " + QuoteName(channelNames["channel1"] + "_vRSM_Max") + ",振动速度平均值Channel1 as " + QuoteName(channelNames["channel1"] + "_vRSM_Avg") + " ";
             }
             if (!string.IsNullOrWhiteSpace(channelNames["channel2"]))
             {
-                sSql = sSql + ", 振动速度最大值Channel2 as " + channelNames["channel2"] + "_vRSM_Max,振动速度平均值Channel2 as " + channelNames["channel2"] + "_vRSM_Avg ";
+                sSql = sSql + ", 振动速度最大值Channel2 as " + QuoteName(channelNames["channel2"] + "_vRSM_Max") + ",振动速度平均值Channel2 as " + QuoteName(channelNames["channel2"] + "_vRSM_Avg") + " ";
             }
             if (!string.IsNullOrWhiteSpace(channelNames["channel3"]))
             {
-                sSql = sSql + ", 振动速度最大值Channel3 as " + channelNames["channel3"] + "_vRSM_Max,振动速度平均值Channel3 as " + channelNames["channel3"] + "_vRSM_Avg ";
+                sSql = sSql + ", 振动速度最大值Channel3 as " + QuoteName(channelNames["channel3"] + "_vRSM_Max") + ",振动速度平均值Channel3 as " + QuoteName(channelNames["channel3"] + "_vRSM_Avg") + " ";
             }
             if (!string.IsNullOrWhiteSpace(channelNames["channel4"]))
             {
-                sSql = sSql + ", 振动速度最大值Channel4 as " + channelNames["channel4"] + "_vRSM_Max,振动速度平均值Channel4 as " + channelNames["channel4"] + "_vRSM_Avg ";
+                sSql = sSql + ", 振动速度最大值Channel4 as " + QuoteName(channelNames["channel4"] + "_vRSM_Max") + ",振动速度平均值Channel4 as " + QuoteName(channelNames["channel4"] + "_vRSM_Avg") + " ";
             }
             sSql = sSql + " FROM realdatacalcu ";
             string tY = tYear;
@@ -617,19 +617,19 @@ namespace InverterEdgeV4Core.Controllers
             string sSql = "SELECT DATE_FORMAT(日期,'%Y/%m/%d') as Date";
             if (!string.IsNullOrWhiteSpace(channelNames["channel1"]))
             {
-                sSql = sSql + ", 振动加速度最大值Channel1 as " + channelNames["channel1"] + "_aRSM_Max,振动加速度平均值Channel1 as " + channelNames["channel1"] + "_aRSM_Avg ";
+                sSql = sSql + ", 振动加速度最大值Channel1 as " + QuoteName(channelNames["channel1"] + "_aRSM_Max") + ",振动加速度平均值Channel1 as " + QuoteName(channelNames["channel1"] + "_aRSM_Avg") + " ";
             }
             if (!string.IsNullOrWhiteSpace(channelNames["channel2"]))
             {
-                sSql = sSql + ", 振动加速度最大值Channel2 as " + channelNames["channel2"] + "_aRSM_Max,振动加速度平均值Channel2 as " + channelNames["channel2"] + "_aRSM_Avg ";
+                sSql = sSql + ", 振动加速度最大值Channel2 as " + QuoteName(channelNames["channel2"] + "_aRSM_Max") + ",振动加速度平均值Channel2 as " + QuoteName(channelNames["channel2"] + "_aRSM_Avg") + " ";
             }
             if (!string.IsNullOrWhiteSpace(channelNames["channel3"]))
             {
-                sSql = sSql + ", 振动加速度最大值Channel3 as " + channelNames["channel3"] + "_aRSM_Max,振动加速度平均值Channel3 as " + channelNames["channel3"] + "_aRSM_Avg ";
+                sSql = sSql + ", 振动加速度最大值Channel3 as " + QuoteName(channelNames["channel3"] + "_aRSM_Max") + ",振动加速度平均值Channel3 as " + QuoteName(channelNames["channel3"] + "_aRSM_Avg") + " ";
             }
             if (!string.IsNullOrWhiteSpace(channelNames["channel4"]))
             {
-                sSql = sSql + ", 振动加速度最大值Channel4 as " + channelNames["channel4"] + "_aRSM_Max,振动加速度平均值Channel4 as " + channelNames["channel4"] + "_aRSM_Avg ";
+                sSql = sSql + ", 振动加速度最大值Channel4 as " + QuoteName(channelNames["channel4"] + "_aRSM_Max") + ",振动加速度平均值Channel4 as " + QuoteName(channelNames["channel4"] + "_aRSM_Avg") + " ";
             }
             sSql = sSql + " FROM realdatacalcu ";
             string tY = tYear;
@@ -788,19 +788,19 @@ namespace InverterEdgeV4Core.Controllers
             string sSql = "SELECT DATE_FORMAT(日期,'%Y/%m/%d') as Date";
             if (!string.IsNullOrWhiteSpace(channelNames["channel1"]))
             {
-                sSql = sSql + ", 轴承指标最大值Channel1 as " + channelNames["channel1"] + "_DKW_Max,轴承指标平均值Channel1 as " + channelNames["channel1"] + "_DKW_Avg ";
+                sSql = sSql + ", 轴承指标最大值Channel1 as " + QuoteName(channelNames["channel1"] + "_DKW_Max") + ",轴承指标平均值Channel1 as " + QuoteName(channelNames["channel1"] + "_DKW_Avg") + " ";
             }
             if (!string.IsNullOrWhiteSpace(channelNames["channel2"]))
             {
-                sSql = sSql + ", 轴承指标最大值Channel2 as " + channelNames["channel2"] + "_DKW_Max,轴承指标平均值Channel2 as " + channelNames["channel2"] + "_DKW_Avg ";
+                sSql = sSql + ", 轴承指标最大值Channel2 as " + QuoteName(channelNames["channel2"] + "_DKW_Max") + ",轴承指标平均值Channel2 as " + QuoteName(channelNames["channel2"] + "_DKW_Avg") + " ";
             }
             if (!string.IsNullOrWhiteSpace(channelNames["channel3"]))
             {
-                sSql = sSql + ", 轴承指标最大值Channel3 as " + channelNames["channel3"] + "_DKW_Max,轴承指标平均值Channel3 as " + channelNames["channel3"] + "_DKW_Avg ";
+                sSql = sSql + ", 轴承指标最大值Channel3 as " + QuoteName(channelNames["channel3"] + "_DKW_Max") + ",轴承指标平均值Channel3 as " + QuoteName(channelNames["channel3"] + "_DKW_Avg") + " ";
             }
             if (!string.IsNullOrWhiteSpace(channelNames["channel4"]))
             {
-                sSql = sSql + ", 轴承指标最大值Channel4 as " + channelNames["channel4"] + "_DKW_Max,轴承指标平均值Channel4 as " + channelNames["channel4"] + "_DKW_Avg ";
+                sSql = sSql + ", 轴承指标最大值Channel4 as " + QuoteName(channelNames["channel4"] + "_DKW_Max") + ",轴承指标平均值Channel4 as " + QuoteName(channelNames["channel4"] + "_DKW_Avg") + " ";
             }
             sSql = sSql + " FROM realdatacalcu ";
             string tY = tYear;

@@ -40,6 +40,11 @@ namespace Web.Tests
             Assert.Equal(new[] { "DE_vRSM_Max", "DE_vRSM_Avg" }, Strings(trend.GetProperty("titles")));
             Assert.Equal(new[] { "2025/03/01" }, Strings(trend.GetProperty("xdata")));
             Assert.Equal(new[] { "2.5" }, Strings(trend.GetProperty("ydata")[0]));
+            // a channel name the configuration allows, but not a bare SQL name
+            WebHost.Sql(Dt, "UPDATE asset SET 通道1名称='G-in' WHERE 产线名称='VbLine'");
+            trend = JsonDocument.Parse(WebHost.Get(client, "/CUData/readvRSM?axisName=VbLine:M1&tYear=2025&tMonth=03&tWeek=0&MachineType=Motor")).RootElement;
+            Assert.Equal(new[] { "G-in_vRSM_Max", "G-in_vRSM_Avg" }, Strings(trend.GetProperty("titles")));
+            Assert.Equal(new[] { "2.5" }, Strings(trend.GetProperty("ydata")[0]));
 
             Assert.Contains("2025/03", WebHost.Get(client, "/CUData/readYearMonth?taskId=0&axisName=VbLine:M1&tableNamePrefix=velocity_channel1").Split(';'));
             Assert.Equal("[\"2025/03/05\"]", WebHost.Get(client, "/CUData/readDatesFromYM?taskId=0&axisName=VbLine:M1&tableName=" + table + "&machineType=Motor"));
