@@ -129,6 +129,7 @@ namespace InverterEdgeV4Core.Controllers
                 // them apart by content.
                 string message = e.Message;
                 txt.Append(message);
+                myCon.Dispose();
                 
             }
             return txt.ToString();
@@ -365,6 +366,7 @@ namespace InverterEdgeV4Core.Controllers
             {
                 string message = e.Message;
                 txt.Append(message);
+                myCon.Dispose();
             }
             return txt.ToString();
             
