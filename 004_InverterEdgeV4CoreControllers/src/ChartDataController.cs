@@ -139,6 +139,7 @@ namespace InverterEdgeV4Core.Controllers
                 // from data except that it lacks the header.
                 string o = e.Message;
                 result.Append(o);
+                con.Dispose();
             }
 
             return result.ToString();
@@ -263,6 +264,7 @@ namespace InverterEdgeV4Core.Controllers
             catch (Exception e)
             {
                 string c = e.Message; // debug
+                con.Dispose();
                 // Every failure here, including a timeout, gives the fixed text "noNewData!" and
                 // not the message.
                 result.Append("noNewData!");
@@ -444,6 +446,7 @@ namespace InverterEdgeV4Core.Controllers
             {
                 string c = e.Message;
                 result.Append(c);
+                con.Dispose();
             }
             return result.ToString();
         }
