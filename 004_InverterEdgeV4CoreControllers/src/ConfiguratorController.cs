@@ -419,7 +419,7 @@ namespace InverterEdgeV4Core.Controllers
                 int n = 0;
                 for (i = 0; i < cu_count * 24; i++)
                 {
-                    if (assetView_DT[i, 2].Trim() != "")//IP非空数据
+                    if ((assetView_DT[i, 2] ?? "").Trim() != "")//IP非空数据
                     {
                         n++;
                     }
@@ -445,7 +445,7 @@ namespace InverterEdgeV4Core.Controllers
                             int m = 1;
                             for (i = 0; i < cu_count * 24; i++)
                             {
-                                if (assetView_DT[i, 2].Trim() == "")
+                                if ((assetView_DT[i, 2] ?? "").Trim() == "")
                                 {
                                     continue;
                                 }
