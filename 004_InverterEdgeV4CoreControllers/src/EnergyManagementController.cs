@@ -22,7 +22,7 @@ namespace InverterEdgeV4Core.Controllers
             StringBuilder SB = new StringBuilder();
 
             string conn = WebConStr.GetConnStr();
-            MySqlConnection mydb = new MySqlConnection(conn);
+            using MySqlConnection mydb = new MySqlConnection(conn);
 
             // Each entry is separated by '^' and has the form "device:inverter"; an entry without
             // ':' throws at str4[1], and the catch below returns that exception message as the
@@ -214,7 +214,7 @@ namespace InverterEdgeV4Core.Controllers
             String SQL = "";
 
             String conn = WebConStr.GetConnStr();
-            MySqlConnection mydb = new MySqlConnection(conn);
+            using MySqlConnection mydb = new MySqlConnection(conn);
 
             string[] str3 = axisNameAry.Split('^');
             int m = str3.Length;
