@@ -358,13 +358,13 @@ namespace InverterEdgeV4Core.Controllers
                 returnString.Append(getTableDataByUD(axisList[i], ctrler, UD_isNull, UD_ds, UD_Count));
                 //DataTable
                 ctrler = axisList[i].configuredMachines.Contains('M');
-                returnString.Append(getTableDataByDT(axisList[i], "M", ctrler, DT_isNull, DT_ds, DT_CountM));
+                returnString.Append(getTableDataByDT(axisList[i], "M", ctrler, DT_isNull, selectDTColumns(DT_ds, DT_isNull, classifyPara(paraList, "MCHM")), DT_CountM));
                 ctrler = axisList[i].configuredMachines.Contains('C');
-                returnString.Append(getTableDataByDT(axisList[i], "C", ctrler, DT_isNull, DT_ds, DT_CountC));
+                returnString.Append(getTableDataByDT(axisList[i], "C", ctrler, DT_isNull, selectDTColumns(DT_ds, DT_isNull, classifyPara(paraList, "MCHC")), DT_CountC));
                 ctrler = axisList[i].configuredMachines.Contains('G');
-                returnString.Append(getTableDataByDT(axisList[i], "G", ctrler, DT_isNull, DT_ds, DT_CountG));
+                returnString.Append(getTableDataByDT(axisList[i], "G", ctrler, DT_isNull, selectDTColumns(DT_ds, DT_isNull, classifyPara(paraList, "MCHG")), DT_CountG));
                 ctrler = axisList[i].configuredMachines.Contains('L');
-                returnString.Append(getTableDataByDT(axisList[i], "L", ctrler, DT_isNull, DT_ds, DT_CountL));
+                returnString.Append(getTableDataByDT(axisList[i], "L", ctrler, DT_isNull, selectDTColumns(DT_ds, DT_isNull, classifyPara(paraList, "MCHL")), DT_CountL));
 
                 returnString.Remove(returnString.Length - 1, 1);
                 returnString.Append("\r\n");
@@ -615,6 +615,8 @@ namespace InverterEdgeV4Core.Controllers
             catch (Exception ea)
             {
                 string a = ea.Message;
+                if (ds.Tables.Count == 0)
+                    ds.Tables.Add(new DataTable());
             }
             return ds;
         }
@@ -824,6 +826,16 @@ namespace InverterEdgeV4Core.Controllers
         private string currentYearMonth()
         {
             return DateTime.Now.ToString("yyyy_MM");
+        }
+
+        private DataSet selectDTColumns(DataSet ds, bool isNull, string paraName)
+        {
+            if (isNull || paraName == "0" || ds.Tables.Count == 0 || ds.Tables[0].Rows.Count == 0)
+                return ds;
+            string[] cols = new[] { "产线名称", "设备名称", "机械类型" }.Concat(paraName.Split(',')).ToArray();
+            DataSet result = new DataSet();
+            result.Tables.Add(new DataView(ds.Tables[0]).ToTable(false, cols));
+            return result;
         }
         #endregion
     }
