@@ -18,7 +18,7 @@ namespace CMS
         public static bool MQTTstart = false;
         public static bool PostStart = false;
         public static bool OfflineExist = false;
-        public static ArrayList offlinedata = new ArrayList();
+        public static ArrayList offlinedata = ArrayList.Synchronized(new ArrayList());
         public static bool Online = false;
         public static bool test = false;
         public class DataToProtocolStruct
@@ -118,6 +118,7 @@ namespace CMS
             int momoLeng = 0;
             int almLeng = 0;
             int slmLeng = 0;
+            int blmLeng = 0;
             int length = 0;
             Dictionary<string, string> offlinedatatoPost = new Dictionary<string, string>();
 
@@ -149,6 +150,11 @@ namespace CMS
                         if (protocolvar.Rows[i][3].ToString() == "SLM")
                         {
                             slmLeng = slmLeng + 1;
+                        }
+
+                        if (protocolvar.Rows[i][3].ToString() == "BLM")
+                        {
+                            blmLeng = blmLeng + 1;
                         }
 
 
@@ -307,7 +313,7 @@ namespace CMS
                         for (int i = 0; i < deletetable.Count; i++)
                         {
 
-                            valuesToPost.RemoveAt(Convert.ToInt16((deletetable[i])) - KPILeng - momoLeng - almLeng - slmLeng - d);
+                            valuesToPost.RemoveAt(Convert.ToInt16((deletetable[i])) - KPILeng - momoLeng - almLeng - blmLeng - d);
                             d = d + 1;
                         }
 
@@ -478,7 +484,7 @@ namespace CMS
                 ServicePointManager.DefaultConnectionLimit = 200;
                 try
                 {
-                    HttpWebResponse resp = (HttpWebResponse)req.GetResponse();
+                    using HttpWebResponse resp = (HttpWebResponse)req.GetResponse();
                     Online = true;
                 }
                 catch (WebException ex)
