@@ -47,7 +47,7 @@ namespace InverterEdgeV32netcore
 
                     string num = insertList[i].ToString();
                     // An empty item is written as the text null before the split. Its placeholder
-                    // is then bound to that text like every other value.
+                    // is then bound to a database NULL.
                     if (num == "")
                     {
                         data += "null,";
@@ -97,7 +97,7 @@ namespace InverterEdgeV32netcore
                 var dtSql = new MySqlCommand("insert into " + QuoteIdentifier(sheetName) + " (" + datacolumn3 + @")values (" + string.Join(",", values.Select((v, k) => "@p" + k)) + @")", conn);
                 for (int k = 0; k < values.Length; k++)
                 {
-                    dtSql.Parameters.AddWithValue("@p" + k, values[k]);
+                    dtSql.Parameters.AddWithValue("@p" + k, values[k] == "null" ? (object)DBNull.Value : values[k]);
                 }
                 dtSql.ExecuteNonQuery();
                 KeepDateList(conn, sheetName, values, dtSql.LastInsertedId);
@@ -513,6 +513,8 @@ namespace InverterEdgeV32netcore
                             // The table is trimmed by copying the newest two dates into t_copy,
                             // which has the same structure. The fixed names t_copy and t_old mean
                             // two runs at once on the same database collide.
+                            MySqlCommand sqlCommand0 = new MySqlCommand("drop table if exists t_copy", conn);
+                            sqlCommand0.ExecuteNonQuery();
                             MySqlCommand sqlCommand1 = new MySqlCommand("create table if not exists t_copy like " + QuoteIdentifier(SQLRealDataList[i]), conn);
                             sqlCommand1.ExecuteNonQuery();
                             conn.Close();
@@ -1515,7 +1517,7 @@ namespace InverterEdgeV32netcore
             try
             {
                 conn.Open();
-                var filepath = @"'c:\mysql\mysql.txt'";
+                var filepath = @"c:\mysql\mysql.txt";
                 // The export goes through a server-side file, so it needs the server's file
                 // privileges and the path must be writable on the database host.
                 MySqlCommand cmd = new MySqlCommand($@"select * from {QuoteIdentifier(OldSheetname)} into outfile '{filepath}'", conn) { CommandTimeout = 600000 };
