@@ -1794,11 +1794,11 @@ namespace InverterEdgeV32netcore
                         {
                             faulttimess[j] = FaultTimeList[j].ToString();
                         }
-                        uint days = (Convert.ToUInt32(faulttimess[1]) - Convert.ToUInt32(cometimeday)) * 24 * 3600 * 1000 + Convert.ToUInt32(faulttimess[0]) - Convert.ToUInt32(comtimems);
-                        uint dd = days / (1000 * 60 * 60 * 24);
-                        uint hh = days % (1000 * 60 * 60 * 24) / (1000 * 60 * 60);
-                        uint mm = days % (1000 * 60 * 60 * 24) % (1000 * 60 * 60) / (1000 * 60);
-                        uint ss = days % (1000 * 60 * 60 * 24) % (1000 * 60 * 60) % (1000 * 60) / 1000;
+                        long days = (Convert.ToInt64(faulttimess[1]) - Convert.ToInt64(cometimeday)) * 24 * 3600 * 1000 + Convert.ToInt64(faulttimess[0]) - Convert.ToInt64(comtimems);
+                        long dd = days / (1000 * 60 * 60 * 24);
+                        long hh = days % (1000 * 60 * 60 * 24) / (1000 * 60 * 60);
+                        long mm = days % (1000 * 60 * 60 * 24) % (1000 * 60 * 60) / (1000 * 60);
+                        long ss = days % (1000 * 60 * 60 * 24) % (1000 * 60 * 60) % (1000 * 60) / 1000;
                         System.DateTime cometime = System.DateTime.Now;
                         cometime = cometime.ToLocalTime();
                         cometime = cometime.AddDays(-dd);
@@ -1806,7 +1806,7 @@ namespace InverterEdgeV32netcore
                         cometime = cometime.AddMinutes(-mm);
                         cometime = cometime.AddSeconds(-ss);
                         faulttime[0] = cometime.ToString("yyyy-MM-dd HH:mm:ss");
-                        days = (Convert.ToUInt32(faulttimess[1]) - Convert.ToUInt32(gotimeday)) * 24 * 3600 * 1000 + Convert.ToUInt32(faulttimess[0]) - Convert.ToUInt32(gotimems);
+                        days = (Convert.ToInt64(faulttimess[1]) - Convert.ToInt64(gotimeday)) * 24 * 3600 * 1000 + Convert.ToInt64(faulttimess[0]) - Convert.ToInt64(gotimems);
                         dd = days / (1000 * 60 * 60 * 24);
                         hh = days % (1000 * 60 * 60 * 24) / (1000 * 60 * 60);
                         mm = days % (1000 * 60 * 60 * 24) % (1000 * 60 * 60) / (1000 * 60);
