@@ -657,12 +657,12 @@ namespace InverterEdgeV32netcore
                 DateTime abc;
                 double a1, b1;
                 double by, cm, cd;
-                UInt32 trgl;
+                Int64 trgl;
                 // Elapsed milliseconds from the event to the drive's current clock, with cu[1] as
-                // its day count and cu[0] as its millisecond of day. The arithmetic is UInt32, so
-                // the span must stay under about 49.7 days (2^32 ms). An event later than cu wraps
-                // to a huge span.
-                trgl = (Convert.ToUInt32(cu[1]) - Convert.ToUInt32(cometimeday)) * 24 * 3600 * 1000 + Convert.ToUInt32(cu[0]) - Convert.ToUInt32(comtimems);
+                // its day count and cu[0] as its millisecond of day. The arithmetic is Int64, so
+                // a span of 50 days or more does not wrap. An event later than cu gives a negative
+                // span.
+                trgl = (Convert.ToInt64(cu[1]) - Convert.ToInt64(cometimeday)) * 24 * 3600 * 1000 + Convert.ToInt64(cu[0]) - Convert.ToInt64(comtimems);
                 // Splits the span into whole days, hours, minutes and seconds; 90,061,000 ms gives
                 // 1, 1, 1 and 1. Sub-second remainders are dropped.
                 cd = trgl / (24 * 3600 * 1000);
@@ -674,7 +674,7 @@ namespace InverterEdgeV32netcore
                 abc = DateTime.Now.ToLocalTime().AddDays(-cd).AddHours(-cm).AddMinutes(-by).AddSeconds(-a1);
                 temp[0] = abc.ToString();
 
-                trgl = (Convert.ToUInt32(cu[1]) - Convert.ToUInt32(gotimeday)) * 24 * 3600 * 1000 + Convert.ToUInt32(cu[0]) - Convert.ToUInt32(gotimems);
+                trgl = (Convert.ToInt64(cu[1]) - Convert.ToInt64(gotimeday)) * 24 * 3600 * 1000 + Convert.ToInt64(cu[0]) - Convert.ToInt64(gotimems);
                 cd = trgl / (24 * 3600 * 1000);
                 cm = (trgl % (24 * 3600 * 1000)) / (3600 * 1000);
                 by = ((trgl % (24 * 3600 * 1000)) % (3600 * 1000)) / (60 * 1000);
