@@ -499,6 +499,7 @@ namespace CMS
             }
             catch (Exception ex)
             {
+                offlinedata.Add(dic);
                 MySQL.WriteLogMySQL(MySQL.Logpath, "写post出错" + ex.ToString());
             }
             return result;
