@@ -495,7 +495,7 @@ namespace InverterEdgeV32netcore
                 
                 try
                 {
-                    HttpWebResponse resp =
+                    using HttpWebResponse resp =
      (HttpWebResponse)(req.GetResponse());
                     
                     // Online gates offline replay in GetBack. Any successful response sets it,
