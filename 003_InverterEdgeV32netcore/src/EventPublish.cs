@@ -34,7 +34,7 @@ namespace InverterEdgeV32netcore
 
         public static bool MQTTstart = false;
         public static bool OfflineExist = false;
-        public static ArrayList offlinedata = new ArrayList();
+        public static ArrayList offlinedata = ArrayList.Synchronized(new ArrayList());
         public static bool Online = false;
         public static bool test = false;
         public class DataToProtocol
