@@ -981,6 +981,8 @@ namespace InverterEdgeV32netcore//MySQL
                             conn.Open();
 
                             //创建新表
+                            MySqlCommand command0 = new MySqlCommand("drop table if exists t_copy", conn);
+                            command0.ExecuteNonQuery();
                             MySqlCommand command4 = new MySqlCommand("create table if not exists t_copy like " + SQLRealDataList[j], conn);
                             command4.ExecuteNonQuery();
                             conn.Close();
