@@ -748,7 +748,7 @@ namespace InverterEdgeV32netcore
                                         {
                                             if (cu[j][0].traceon)
                                             {
-                                                Trace2Active(cu[j][0].trace2.TraceS7Client, Convert.ToInt16(cu[j][0].trace2.TraceInverterNo[cu[j][0].trace2.TraceByCustomer]), cu[j][0].trace2.VectorName[cu[j][0].trace2.TraceByCustomer].ToString(), cu[j][0].trace2.speed);
+                                                Trace2Active(cu[j][0].trace2.TraceS7Client, Convert.ToInt16(cu[j][0].trace2.TraceInverterNo[cu[j][0].trace2.TraceByCustomer]), cu[j][0].trace2.VectorType[cu[j][0].trace2.TraceByCustomer].ToString(), cu[j][0].trace2.speed);
                                             }
 
                                         }
