@@ -456,7 +456,7 @@ namespace InverterEdgeV4Core.Controllers {
                 int motorCount = 0;
                 for (i = 0; i < cuCount * 24; i++)
                 {
-                    if (postmotortroAll[i, 2].Trim() != "")
+                    if ((postmotortroAll[i, 2] ?? "").Trim() != "")
                     {
                         motorCount++;
                     }
@@ -486,7 +486,7 @@ namespace InverterEdgeV4Core.Controllers {
 
                             for (i = 0; i < cuCount * 24; i++)
                             {
-                                if (postmotortroAll[i, 2].Trim() != "")
+                                if ((postmotortroAll[i, 2] ?? "").Trim() != "")
                                 {
                                     bulider.Append('(');
 
