@@ -535,6 +535,7 @@ namespace InverterEdgeV4Core.Controllers
             {
                 string a = e.Message;
                 result.Append(a);
+                con.Dispose();
             }
             return result.ToString();
         }
@@ -725,6 +726,7 @@ namespace InverterEdgeV4Core.Controllers
                 // failure.
                 string e1= e.Message;
                 result.Append(e1);
+                con.Dispose();
             }
             return result.ToString();
         }
@@ -929,6 +931,7 @@ namespace InverterEdgeV4Core.Controllers
                 string e1= e.Message; // debug
                 // Any failure, including a date or duration that will not parse, gives "no Data".
                 result.Append("no Data");
+                con.Dispose();
             }
             return result.ToString();
         }
@@ -1077,6 +1080,7 @@ namespace InverterEdgeV4Core.Controllers
             {
                 string e1= e.Message;
                 result.Append(e1);
+                con.Dispose();
             }
             return result.ToString();
         }
@@ -1308,6 +1312,7 @@ namespace InverterEdgeV4Core.Controllers
             {
                 string a = e.Message;
                 result.Append(a);
+                con.Dispose();
             }
             return result.ToString();
         }
