@@ -435,6 +435,7 @@ namespace InverterEdgeV4Core.Controllers
                     // On error, that KPI's key is left out. The message text is placed before the
                     // JSON in the same reply.
                     txt.Append(message);
+                    myCon.Dispose();
                 }
             }
             txt.Append(JsonSerializer.Serialize(jsonDictionary));
