@@ -615,6 +615,7 @@ namespace InverterEdgeV4Core.Controllers
             catch (Exception ea)
             {
                 string a = ea.Message;
+                conn.Dispose();
                 if (ds.Tables.Count == 0)
                     ds.Tables.Add(new DataTable());
             }
