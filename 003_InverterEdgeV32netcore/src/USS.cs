@@ -173,7 +173,7 @@ namespace InverterEdgeV32netcore
             try
             {
                 {
-                    string[] assladd = asset[i].USSpro.AssetInfo(asset[i].InverterType);
+                    string[] assetvalue = asset[i].USSpro.AssetInfo(asset[i].InverterType);
                     assetdata.Add(asset[i].DeviceName);
                     assetdata.Add(asset[i].InverterName);
                     // The date is formatted with underscores and then converted, so the slashes
@@ -184,7 +184,7 @@ namespace InverterEdgeV32netcore
                     assetdata.Add(asset[i].CUName);
                     assetdata.Add("--");
                     assetdata.Add(asset[i].InverterType);
-                    assetdata.AddRange(AssetData(assladd, asset[i].InverterType));
+                    assetdata.AddRange(AssetData(assetvalue, asset[i].InverterType));
                     AssetRecod(assetdata);
                 }
             }
@@ -566,8 +566,8 @@ namespace InverterEdgeV32netcore
                                 test2.Add(string.Format("{0:HH:mm:ss}", DateTime.Now.ToLocalTime()) + " " + DateTime.Now.ToLocalTime().Millisecond.ToString() + "ms");
                                 test2.Add(faultmessage[j]);
                                 test2.Add(faultmessage[j + 1]);
-                                string[] aaaaa = faultdata[i].USSpro.CUTime(faultdata[i].InverterType);
-                                string[] faulttime = FaultTimeUSS(faultdata[i].InverterType, faultmessage[j + 3], faultmessage[j + 5], faultmessage[j + 2], faultmessage[j + 4], aaaaa);
+                                string[] cutime = faultdata[i].USSpro.CUTime(faultdata[i].InverterType);
+                                string[] faulttime = FaultTimeUSS(faultdata[i].InverterType, faultmessage[j + 3], faultmessage[j + 5], faultmessage[j + 2], faultmessage[j + 4], cutime);
                                 test2.Add(faulttime[0]);
                                 test2.Add(faulttime[1]);
                                 test2.Add(faultmessage[j + 6]);
@@ -609,8 +609,8 @@ namespace InverterEdgeV32netcore
                                 test3.Add(string.Format("{0:HH:mm:ss}", DateTime.Now.ToLocalTime()) + " " + DateTime.Now.ToLocalTime().Millisecond.ToString() + "ms");
                                 test3.Add(alarmset[j]);
                                 test3.Add(alarmset[by * 2 + j]);
-                                string[] aaaaa = faultdata[i].USSpro.CUTime(faultdata[i].InverterType);
-                                string[] faulttime = FaultTimeUSS(faultdata[i].InverterType, alarmset[by * 3 + j], alarmset[by * 5 + j], alarmset[by * 2 + j], alarmset[by * 4 + j], aaaaa);
+                                string[] cutime = faultdata[i].USSpro.CUTime(faultdata[i].InverterType);
+                                string[] faulttime = FaultTimeUSS(faultdata[i].InverterType, alarmset[by * 3 + j], alarmset[by * 5 + j], alarmset[by * 2 + j], alarmset[by * 4 + j], cutime);
                                 test3.Add(faulttime[0]);
                                 test3.Add(faulttime[1]);
                                 test3.Add(alarmset[by * 6 + j]);
