@@ -164,16 +164,16 @@ namespace IXVIVAN
                             ParameterStruct[][] allinverterinformation = new ParameterStruct[Capacitorparameters.Length / 2][];
                             ReadWriteResult[] allinverterinformationret = new ReadWriteResult[inverternu];
 
-                            S7Struct[] sqlscordata = new S7Struct[CUnumber];
+                            S7Struct[] S7 = new S7Struct[CUnumber];
                             SQLData[] SQLData = new SQLData[CUnumber];
 
                             for (int i = 0; i < CUnumber; i++)
                             {
-                                sqlscordata[i].client = new S7Client();
-                                sqlscordata[i].client.ConnectTo(SQLconfig.Rows[i][2].ToString().Trim(), 0, 0);
-                                sqlscordata[i].s7multivar = new S7MultiVar(sqlscordata[i].client);
+                                S7[i].client = new S7Client();
+                                S7[i].client.ConnectTo(SQLconfig.Rows[i][2].ToString().Trim(), 0, 0);
+                                S7[i].s7multivar = new S7MultiVar(S7[i].client);
                                 SQLData[i] = new SQLData();
-                                if (sqlscordata[i].client.Connected == true)//S7连接成功
+                                if (S7[i].client.Connected == true)//S7连接成功
                                 {
                                     {
                                         // Each probe parameter is read at indices 0 to 13, always
@@ -194,7 +194,7 @@ namespace IXVIVAN
                                         for (int m = 0; m < 2; m++)
                                         {
                                             allinverterinformationret[m] = new ReadWriteResult();
-                                            allinverterinformationret[m] = ReadInverterParameterwithIndexbyS7(sqlscordata[i], allinverterinformation[m]);
+                                            allinverterinformationret[m] = ReadInverterParameterwithIndexbyS7(S7[i], allinverterinformation[m]);
 
 
                                         }
@@ -226,7 +226,7 @@ namespace IXVIVAN
                                                     Lowparameter[l][k].ParameterIndex = Convert.ToInt32(Lowparameters[k, 2]);
 
                                                 }
-                                                allretruns[i][l].Client = sqlscordata[i];
+                                                allretruns[i][l].Client = S7[i];
                                                 allretruns[i][l].lowparameters = Lowparameter[l];//大区单元参数全部放置结构体
                                                 higparameter_old[l] = new ParameterStruct[higparameters_old.Length / 3];
 
@@ -289,7 +289,7 @@ namespace IXVIVAN
                                 }
                                 // This connection serves only the probe. The worker threads open
                                 // their own clients from HostIP.
-                                sqlscordata[i].client.Disconnect();
+                                S7[i].client.Disconnect();
                             }
                         }
 
