@@ -822,9 +822,9 @@ namespace InverterEdgeV32netcore
                                 }
                                 for (int k = 0; k < CUnumber; k++)
                                 {
-                                    var result1 = "" as string;
-                                    var result2 = "" as string;
-                                    var result3 = new string[20] as string[];
+                                    var result1 = "";
+                                    var result2 = "";
+                                    var result3 = new string[20];
                                     readresult2 = MethodLibrary.ReadInverterParameterwithIndexbyS7(cu[k][0].Client, ParametergroupD1);
                                     // If the first block cannot be read, only the operating time
                                     // is fetched and the serial number is left empty.
@@ -884,9 +884,9 @@ namespace InverterEdgeV32netcore
                                 var ParametergroupD = new ParameterStruct[4];
                                 var readresult2 = new ReadWriteResult();
 
-                                var result1 = "" as string;
-                                var result2 = "" as string;
-                                var result3 = new string[20] as string[];
+                                var result1 = "";
+                                var result2 = "";
+                                var result3 = new string[20];
                                 for (int i = 0; i < 16; i++)
                                 {
                                     ParametergroupC[i].InverterNo = 1;

@@ -355,7 +355,7 @@ namespace InverterEdgeV32netcore
                                             ObjectType[i].ToString() == "11" ||
                                             ObjectType[i].ToString() == "12")
                                         {
-                                            DataToThread[wn].ObjectNumber.Add((int)Convert.ToInt16(ObjectNumber[i].ToString()));
+                                            DataToThread[wn].ObjectNumber.Add(Convert.ToInt16(ObjectNumber[i].ToString()));
                                             switch (ObjectType[i].ToString())
                                             {
                                                 case "10":

@@ -634,11 +634,11 @@ namespace InverterEdgeV32netcore
                                         test.Add(USSClientSturct[i].InverterType);
                                         // Only the first three type entries go into the asset
                                         // record.
-                                        test.AddRange((System.Collections.ICollection)typedata.Take(3).ToList());
+                                        test.AddRange(typedata.Take(3).ToList());
                                         test.Add("1");
-                                        test.AddRange((System.Collections.ICollection)ordernumber);
+                                        test.AddRange(ordernumber);
                                         test.Add("-");
-                                        test.AddRange((System.Collections.ICollection)motormessage);
+                                        test.AddRange(motormessage);
                                         test.Add("0");
                                         USSthread.AssetRecod(test);
                                         test.Clear();
@@ -648,7 +648,7 @@ namespace InverterEdgeV32netcore
                                         test.Add(month.Replace("_", "/"));
                                         // FixRecod cuts at 27 items, so this list must keep
                                         // exactly three items ahead of the P500 data.
-                                        test.AddRange((System.Collections.ICollection)derateCUdata);
+                                        test.AddRange(derateCUdata);
                                         USSthread.FixRecod(test);
                                         test.Clear();
                                         USSClientSturct[i].USSpro.CUTime(USSClientSturct[i].InverterType);//获取一次变频器的时间
