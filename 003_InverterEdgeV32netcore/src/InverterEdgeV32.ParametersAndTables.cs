@@ -341,8 +341,7 @@ namespace InverterEdgeV32netcore
             {
                 int numOfOldGroups = dataToThread.Length;
                 // The unit count is summed over all old groups. For example, 4 groups of 3 with
-                // newGroupSize 5 give
-                // ceil(12/5) = 3 new groups.
+                // newGroupSize 5 give ceil(12/5) = 3 new groups.
                 int numOfNewGroups = (int)Math.Ceiling((double)dataToThread.Sum(g => g.Length) / newGroupSize);
                 ThreadParameterStruct[][] newArrays = new ThreadParameterStruct[numOfNewGroups][];
 

@@ -377,7 +377,6 @@ namespace IXVIVAN
                 try
                 {
                     string ip = r2EventToSQL.DataToSQL[0].ToString();
-                    clientsO = new S7Struct();
                     clientsO.client = new S7Client();
                     clientsO.s7multivar = new S7MultiVar(clientsO.client);
 
@@ -702,8 +701,8 @@ namespace IXVIVAN
                             returns.Add(_Lreturns[i].VectorName);
                             ReadWriteResult result;
                             // Date and month are taken per row, so writes move to the next monthly
-                            // table as soon as the month changes. CreatNeTableOneYear creates that
-                            // table ahead of time.
+                            // table as soon as the month changes. CreatNeTableOneYear runs again at the
+                            // first row of each new month, so that table exists.
                             string time1 = DateTime.Now.ToLocalTime().ToString("yyyy_MM_dd");
                             string Month = time1.Substring(0, 7);
                             lock (tableLock)
