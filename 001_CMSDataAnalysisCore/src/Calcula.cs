@@ -1394,22 +1394,24 @@ namespace CMSDataAnalysisCore
                 }).Distinct().ToList();
                 for (int i = 0; i < rows.Count; i++)
                 {
+                    // Each asset starts from the current month unless it has calculated days.
+                    targetMonth1 = DateTime.ParseExact(yearMonth1, "yyyy/MM", CultureInfo.InvariantCulture);
+                    tableName3 = "processdata" + yearMonth2;
+                    tableName4 = dateTime;
                     var rows1 = Repository.ReadDataFromSQL(SQLSchemaName, "processdatacalcu").AsEnumerable().Where(c => c.Field<string>("产线名称") == rows[i].productLineName && c.Field<string>("设备名称") == rows[i].deviceName && c.Field<string>("机械类型") == rows[i].mechnicalType).OrderByDescending(c => DateTime.ParseExact(c.Field<string>("日期"), "yyyy/MM/dd", CultureInfo.InvariantCulture)).ToList();
                     if (rows1.Count > 0)
                     {
-                        // Here the last date is read from column index 4, not 3 as in
-                        // RealDataCalAll. This follows the processdatacalcu column layout.
-                        DateTime newDate = DateTime.ParseExact((string)rows1[0][4], "yyyy/MM/dd", CultureInfo.InvariantCulture);
+                        // Index 3 is the 日期 written third, as in RealDataCalAll.
+                        DateTime newDate = DateTime.ParseExact((string)rows1[0][3], "yyyy/MM/dd", CultureInfo.InvariantCulture);
                         targetMonth1 = newDate.AddDays(1);
                         tableName3 = "processdata" + targetMonth1.ToString("yyyy_MM");
                         tableName4 = DateTime.ParseExact(targetMonth1.ToString("yyyy_MM"), "yyyy_MM", CultureInfo.InvariantCulture);
                     };
-                    // Returns from the whole method, as in RealDataCalAll, skipping the remaining
-                    // assets.
+                    // An asset already calculated up to yesterday is skipped; the next one follows.
                     if (targetMonth1 >= toDate)
                     {
                         WriteLogMySQL(LogPath, "The processdata has been calculated to the previous day, exiting the calculation.");
-                        return;
+                        continue;
                     }
                     while (tableName4 <= dateTime)
                     {
@@ -1660,7 +1662,7 @@ namespace CMSDataAnalysisCore
                 {
                     result2[3] = newDate;
                     result2[4] = newTime;
-                    result2[7] = int.Parse((string)result2[8]) + eventCount;
+                    result2[7] = (int)result2[7] + eventCount;
                     Repository.UpdateDataToMysql(result2, SQLSchemaName, "eventdatacalcu");
                 }
                 // A status can be present in every row without any onset, for example when a run

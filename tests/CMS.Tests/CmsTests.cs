@@ -136,6 +136,19 @@ namespace CMS.Tests
             WaitRows("motoredge_v1", NoTrigger);
         }
 
+        [Fact]
+        public void ANewOnsetOfAnOpenEventAddsToItsCount()
+        {
+            // A's channel 1 DKW warning, served from the start, is an open event with one onset
+            string count = "SELECT * FROM eventdatacalcu WHERE 产线名称='LineA' AND 事件类型='DKW警告' AND 通道号='1' AND 事件确认='0' AND 事件次数";
+            WaitRows("motoredge_v1", count + "=1");
+            SimulatedOpcUaServer a = SimulatedOpcUaServer.Start(UrlA);
+            a.Set("ns=2;s=Vibration.Channel1.DKW.Monitoring Status", 1f);
+            WaitRows("motoredge_v1", "SELECT * FROM processdata" + Month + " WHERE 产线名称='LineA' AND DKW状态Channel1='1'");
+            a.Set("ns=2;s=Vibration.Channel1.DKW.Monitoring Status", 2f);
+            WaitRows("motoredge_v1", count + ">=2", 1, 60);
+        }
+
         private static DateTime Day(int offset)
         {
             return DateTime.UtcNow.AddHours(8).Date.AddDays(offset);   // 001 counts days in UTC+8
