@@ -699,25 +699,16 @@ namespace InverterEdgeV32netcore
 
 
             /// <summary>
-            /// Returns the distinct names, with spaces removed, that are in the longer list but not
-            /// in the shorter one; with equal counts the asset list counts as the longer. Example:
-            /// config ["M1","M 2"] and asset ["M1"] give ["M2"]; config ["M1"] and asset
-            /// ["M1","M3"] give ["M3"]. Because spaces are removed, a returned name can differ from
-            /// the stored value it came from.
+            /// Returns the distinct names, with spaces removed, that are in the asset list but not
+            /// in the configuration: the stale asset rows the callers delete. Example: config
+            /// ["M1","M2"] and asset ["M1","M3"] give ["M3"]. Because spaces are removed, a
+            /// returned name can differ from the stored value it came from.
             /// </summary>
             public static List<string> Assetisrepeat(List<string> config, List<string> aesset)
             {
                 var DeviceNorepeat = new List<string>();
-                if (config.Count > aesset.Count)
-                {
-                    DeviceNorepeat = (from c in config.Select(c => c.Replace(" ", "")) select c).Except
-                    (from a in aesset.Select(a => a.Replace(" ", "")) select a).ToList();
-                }
-                else
-                {
-                    DeviceNorepeat = (from a in aesset.Select(a => a.Replace(" ", "")) select a).Except
-                    (from c in config.Select(c => c.Replace(" ", "")) select c).ToList();
-                }
+                DeviceNorepeat = (from a in aesset.Select(a => a.Replace(" ", "")) select a).Except
+                (from c in config.Select(c => c.Replace(" ", "")) select c).ToList();
                 return DeviceNorepeat;
             }
 

@@ -230,10 +230,8 @@ namespace InverterEdgeV32netcore
                     // Elapsed ms from the fault coming to the drive clock: (RTC day − come day) ×
                     // 86,400,000 + RTC ms − come ms. Example: RTC day 10 at 3,600,000 ms and come
                     // day 9 at 82,800,000 ms give 86,400,000 + 3,600,000 − 82,800,000 = 7,200,000
-                    // ms, which is 2 h. The come and go times are computed in Int64 and do not
-                    // wrap. The duration below uses UInt32 terms, so it wraps around instead of
-                    // going negative: a day gap of 50 or more (50 × 86,400,000 is above
-                    // 4,294,967,295), or a go time before the come time.
+                    // ms, which is 2 h. The come and go times and the duration are computed in
+                    // Int64 and do not wrap.
                     Int64 result = ((Convert.ToInt64(getRtc[1]) - Convert.ToInt64(cometimeday)) * 86400000 + Convert.ToInt64(getRtc[0]) - Convert.ToInt64(comtimems));
                     Int64 day1 = result / 86400000;
                     Int64 hour1 = result % 86400000 / 3600000;
@@ -265,9 +263,8 @@ namespace InverterEdgeV32netcore
 
 
                     // Duration from come to go in minutes. Example: 5,430,000 ms gives "90.50". A
-                    // go time before the come time wraps, as noted for the UInt32 arithmetic
-                    // above.
-                    result = (Convert.ToUInt32(gotimeday) - Convert.ToUInt32(cometimeday)) * 86400000 + Convert.ToUInt32(gotimems) - Convert.ToUInt32(comtimems);
+                    // go time before the come time gives a negative duration.
+                    result = (Convert.ToInt64(gotimeday) - Convert.ToInt64(cometimeday)) * 86400000 + Convert.ToInt64(gotimems) - Convert.ToInt64(comtimems);
                     FaultTime[2] = (Convert.ToDouble(result) / 60000.00).ToString("0.00");
                 }
 

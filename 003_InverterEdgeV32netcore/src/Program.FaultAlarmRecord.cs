@@ -481,9 +481,8 @@ namespace InverterEdgeV32netcore
                                                 DTPS_2.Update = false;
 
                                                 EventPublish.DataToProtocols(DTPS_2);
-
-                                                Fault_NEW.Clear();
                                             }
+                                            Fault_NEW.Clear();
                                         }
                                     }
                                 }
@@ -748,6 +747,8 @@ namespace InverterEdgeV32netcore
                                                     DTPS_1.SQLname = SQLname;
                                                     DTPS_1.SQLTableName = SQLLastFaultSheetName;
                                                     DTPS_1.DatatoMySQL = LFT_NEW_Q;
+                                                    DTPS_1.DeviceName = Fault[i][j].DeviceName;
+                                                    DTPS_1.InverterName = Fault[i][j].VectorName;
                                                     DTPS_1.Update = true;
 
                                                     EventPublish.DataToProtocols(DTPS_1);

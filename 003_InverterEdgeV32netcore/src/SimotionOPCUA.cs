@@ -1818,7 +1818,7 @@ namespace InverterEdgeV32netcore
                         cometime = cometime.AddMinutes(-mm);
                         cometime = cometime.AddSeconds(-ss);
                         faulttime[1] = cometime.ToString("yyyy-MM-dd HH:mm:ss");
-                        days = (Convert.ToUInt32(gotimeday) - Convert.ToUInt32(cometimeday)) * 24 * 3600 * 1000 + Convert.ToUInt32(gotimems) - Convert.ToUInt32(comtimems);
+                        days = (Convert.ToInt64(gotimeday) - Convert.ToInt64(cometimeday)) * 24 * 3600 * 1000 + Convert.ToInt64(gotimems) - Convert.ToInt64(comtimems);
                         faulttime[2] = (Convert.ToDouble(days) / 60000).ToString("0.##");
                     }
                     catch (Exception ex)

@@ -379,6 +379,40 @@ namespace InverterEdge.Tests
         }
 
         [Fact]
+        public void AlarmFoundPastTheNewestEightUpdatesItsOwnLastFaultRowAndAnActiveAlarmHasNoWrappedDuration()
+        {
+            S7Edge.Start();
+            SimulatedDrive d = S7Edge.Drive;
+            // the infeed: a fault count, so its last fault is read, and one alarm, still active (go day 0), at buffer index 8 only
+            int[] alarm = { 7966, 98, 40000000, 0, 4, 14, 20000, 0 };
+            int[] alarmParameters = { 2122, 2124, 2123, 2125, 3121, 3123, 2145, 2146 };
+            S7Edge.Set(d, 3, 952, 0, 1);
+            S7Edge.Set(d, 3, 2111, 0, 1);
+            for (int p = 0; p < alarm.Length; p++) S7Edge.Set(d, 3, alarmParameters[p], 8, alarm[p]);
+            try
+            {
+                S7Edge.Run(() => Program.FaultAlarmRecord(Program.DataToThread));
+                Assert.Equal("7966", S7Edge.Rows("SELECT data4 FROM inforecord WHERE 设备名称=@d AND 变频器名称=@l", ("@d", S7Edge.Device), ("@l", S7Edge.Lm)).Rows[0][0]);
+                Assert.StartsWith("-", S7Edge.Rows("SELECT data7 FROM faultrecord WHERE 变频器名称=@l AND data1='A7966'", ("@l", S7Edge.Lm)).Rows[0][0].ToString());
+            }
+            finally
+            {
+                foreach (int p in alarmParameters) S7Edge.Set(d, 3, p, 8, 0);
+                S7Edge.Set(d, 3, 952, 0, 0);
+                S7Edge.Set(d, 3, 2111, 0, 0);
+                Db.Exec("DELETE FROM inforecord WHERE 变频器名称=@l", ("@l", S7Edge.Lm));
+                Db.Exec("DELETE FROM faultrecord WHERE 变频器名称=@l", ("@l", S7Edge.Lm));
+            }
+        }
+
+        [Fact]
+        public void AssetNamesNoLongerConfiguredAreTheOnesToDelete()
+        {
+            // more configured names than stored ones: still the stored name that is no longer configured
+            Assert.Equal(new[] { "M3" }, Program.Assetisrepeat(new() { "M1", "M 2", "M4" }, new() { "M1", "M3" }));
+        }
+
+        [Fact]
         public void FaultRecordRunAgainWithNoNewFaultWritesNothing()
         {
             S7Edge.Start();
