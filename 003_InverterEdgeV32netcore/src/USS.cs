@@ -579,7 +579,7 @@ namespace InverterEdgeV32netcore
                                 FaultRecord.SQLTableName = SQLFaultSheetName;
                                 FaultRecord.Update = false;
                                 FaultRecord.DeviceName = faultdata[i].DeviceName;
-                                FaultRecord.DeviceName = faultdata[i].InverterName;
+                                FaultRecord.InverterName = faultdata[i].InverterName;
                                 EventPublish.DataToProtocols(FaultRecord);
                                 test2.Clear();
                             }
@@ -622,7 +622,7 @@ namespace InverterEdgeV32netcore
                                 FaultRecord.SQLTableName = SQLFaultSheetName;
                                 FaultRecord.Update = false;
                                 FaultRecord.DeviceName = faultdata[i].DeviceName;
-                                FaultRecord.DeviceName = faultdata[i].InverterName;
+                                FaultRecord.InverterName = faultdata[i].InverterName;
                                 EventPublish.DataToProtocols(FaultRecord);
                                 test3.Clear();
                             }
@@ -682,7 +682,7 @@ namespace InverterEdgeV32netcore
                 abc = DateTime.Now.ToLocalTime().AddDays(-cd).AddHours(-cm).AddMinutes(-by).AddSeconds(-b1);
                 temp[1] = abc.ToString();
 
-                trgl = (Convert.ToUInt32(gotimeday) - Convert.ToUInt32(cometimeday)) * 24 * 3600 * 1000 + Convert.ToUInt32(gotimems) - Convert.ToUInt32(comtimems);
+                trgl = (Convert.ToInt64(gotimeday) - Convert.ToInt64(cometimeday)) * 24 * 3600 * 1000 + Convert.ToInt64(gotimems) - Convert.ToInt64(comtimems);
                 // Duration in minutes between appearance and disappearance, to two decimals;
                 // 90,000 ms gives "1.50". On any exception, the entries not yet filled stay null.
                 temp[2] = (Convert.ToDouble(trgl) / 60000).ToString("0.00");
