@@ -335,7 +335,8 @@ namespace InverterEdgeV32netcore
                         string dt = DateTime.Now.ToLocalTime().ToString("yyyy_MM_dd");
                         // dt has the form "yyyy_MM_dd", so characters 5 and 6 are the month and
                         // the first five characters are "yyyy_". For month 7 the name checked is
-                        // SQLRealDataSheetName followed by "yyyy_08".
+                        // SQLRealDataSheetName followed by "yyyy_08", for month 12 January of the
+                        // next year.
                         int nextmonth = (Convert.ToInt32(dt.Substring(5, 2)) + 1);
                         string nextmonthstr = "0";
                         if (nextmonth <= 12)
@@ -344,7 +345,7 @@ namespace InverterEdgeV32netcore
                         }
                         else
                         {
-                            nextmonthstr = dt.Substring(0, 5) + "01";
+                            nextmonthstr = (Convert.ToInt32(dt.Substring(0, 4)) + 1) + "_01";
                         }
                         // Only next month's real-data table is tested. When it is missing,
                         // CreatNewTableOneYear runs for all nine prefixes in sequence, and an

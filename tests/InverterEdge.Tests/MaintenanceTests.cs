@@ -42,6 +42,17 @@ namespace InverterEdge.Tests
         }
 
         [Fact]
+        public void MonthCheckMakesTheTablesWhenNextMonthsIsMissing()
+        {
+            Behind();
+            // this year's January stands, as it does after a year's run; in December next year's is the one looked for
+            Db.Exec($"CREATE TABLE IF NOT EXISTS realdata{DateTime.Now:yyyy}_01 LIKE realdata");
+            Db.Exec("DROP TABLE IF EXISTS " + Month("realdata", 1));
+            new Program.ThreadStruct().AuxThread2(null, null);
+            Assert.True(Exists(Month("realdata", 1)));
+        }
+
+        [Fact]
         public void BackupMeasuresFreeDiskOfTheLogMountAndDropsOldMonthsOnlyBelowFiftyGigabytes()
         {
             Behind();
