@@ -2054,10 +2054,11 @@ namespace InverterEdgeV32netcore//MySQL
             try
             {
                 conn.Open();
-                string filePath = "'c:\\mysql\\mysql.txt'";
+                string filePath = "'c:/mysql/mysql.txt'";
 
                 // INTO OUTFILE writes on the MySQL server host and refuses an existing file. LOAD
-                // DATA INFILE below reads from that same host.
+                // DATA INFILE below reads from that same host. Forward slashes: a backslash in the
+                // SQL text would be taken as an escape.
                 MySqlCommand command2 = new MySqlCommand($"select * from {OldSheetname} into outfile {filePath}", conn);
                 command2.CommandTimeout = 60 * 10000;
                 command2.ExecuteNonQuery();
@@ -2080,9 +2081,10 @@ namespace InverterEdgeV32netcore//MySQL
                 {
                     conn.Dispose();
                 }
-                if (File.Exists("mysql.txt"))
+                // The export file, on this host when the server runs here (localhost on Windows).
+                if (File.Exists("c:/mysql/mysql.txt"))
                 {
-                    File.Delete("mysql.txt");
+                    File.Delete("c:/mysql/mysql.txt");
                 }
 
             }

@@ -1517,9 +1517,10 @@ namespace InverterEdgeV32netcore
             try
             {
                 conn.Open();
-                var filepath = @"c:\mysql\mysql.txt";
+                var filepath = "c:/mysql/mysql.txt";
                 // The export goes through a server-side file, so it needs the server's file
-                // privileges and the path must be writable on the database host.
+                // privileges and the path must be writable on the database host. Forward slashes:
+                // a backslash in the SQL text would be taken as an escape.
                 MySqlCommand cmd = new MySqlCommand($@"select * from {QuoteIdentifier(OldSheetname)} into outfile '{filepath}'", conn) { CommandTimeout = 600000 };
                 cmd.ExecuteNonQuery();
 
@@ -1538,11 +1539,10 @@ namespace InverterEdgeV32netcore
             finally
             {
                 conn?.Dispose();
-                // This removes a file named mysql.txt in the current working directory of this
-                // process, if one exists.
-                if (File.Exists("mysql.txt"))
+                // The export file, on this host when the server runs here (localhost on Windows).
+                if (File.Exists("c:/mysql/mysql.txt"))
                 {
-                    File.Delete("mysql.txt");
+                    File.Delete("c:/mysql/mysql.txt");
                 }
             }
 
