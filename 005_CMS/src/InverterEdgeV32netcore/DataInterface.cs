@@ -209,18 +209,16 @@ namespace InverterEdgeV32netcore
                                     }
                                     else
                                     {
-                                        RemoveIndex.Add(i);
+                                        RemoveIndex.Add(shutdowndata.Count + RemoveIndex.Count);
                                     }
                                 }
                             }
-                            // Example: rows 1 and 3 are switched off, giving RemoveIndex {1,3};
+                            // RemoveIndex holds positions within this group's rows, in value order.
+                            // Example: its rows 1 and 3 are switched off, giving RemoveIndex {1,3};
                             // removal takes index 1 and then index 3-1=2. Indexes are in ascending
                             // order, so the shift stays correct.
                             for (int i = 0; i < RemoveIndex.Count; i++)
                             {
-                                // Indexes are table row numbers across all groups, so this only
-                                // lines up when the rows for this group start at row 0 and come in
-                                // value order.
                                 selecteddata.RemoveAt(Convert.ToInt16(RemoveIndex[i]) - m);
 
                                 m = m + 1;
@@ -242,7 +240,7 @@ namespace InverterEdgeV32netcore
                                     }
                                     else
                                     {
-                                        RemoveIndex.Add(i);
+                                        RemoveIndex.Add(shutdowndata.Count + RemoveIndex.Count);
                                     }
                                 }
                             }
@@ -269,7 +267,7 @@ namespace InverterEdgeV32netcore
                                     }
                                     else
                                     {
-                                        RemoveIndex.Add(i);
+                                        RemoveIndex.Add(shutdowndata.Count + RemoveIndex.Count);
                                     }
                                 }
                             }
@@ -296,7 +294,7 @@ namespace InverterEdgeV32netcore
                                     }
                                     else
                                     {
-                                        RemoveIndex.Add(i);
+                                        RemoveIndex.Add(shutdowndata.Count + RemoveIndex.Count);
                                     }
                                 }
                             }
@@ -324,7 +322,7 @@ namespace InverterEdgeV32netcore
                                     }
                                     else
                                     {
-                                        RemoveIndex.Add(i);
+                                        RemoveIndex.Add(shutdowndata.Count + RemoveIndex.Count);
                                     }
                                 }
                             }
@@ -466,11 +464,9 @@ namespace InverterEdgeV32netcore
                 string returnstring = "";
                 if (devicename != null)
                 {
-                    // The device and inverter prefixes are taken from entries 0 and 1 of postdata,
-                    // not from the arguments, so at least two enabled variables are needed or this
-                    // throws.
-                    devicename = postdata[0].ToString() + "-";
-                    invertername = postdata[1].ToString() + "_";
+                    // Every name is prefixed with the device and inverter names given.
+                    devicename = devicename + "-";
+                    invertername = invertername + "_";
                     for (int i = 0; i < postdata.Count; i++)
                     {
                         postdata1.Add(suijin + devicename + invertername + postdata[i].ToString() + suijin);
@@ -482,8 +478,8 @@ namespace InverterEdgeV32netcore
                     {
                         postdata3 += postdata1[i].ToString() + ":" + value[i]?.ToString() + ",";
                     }
-                    // Example: DeviceID X, names "A","B" and values 1,2 give
-                    // {"data":[{"eqpId":"X","A-B_A":"1","A-B_B":"2"}]}; Substring removes the
+                    // Example: DeviceID X, device D, inverter I, names "A","B" and values 1,2 give
+                    // {"data":[{"eqpId":"X","D-I_A":"1","D-I_B":"2"}]}; Substring removes the
                     // trailing comma and throws when postdata is empty.
                     returnstring = "{" + "\"data\"" + ":" + "[{" + "\"eqpId\"" + ":" + postDeviceID + "," + postdata3.Substring(0, postdata3.Length - 1) + "}]" + "}";
                 }
