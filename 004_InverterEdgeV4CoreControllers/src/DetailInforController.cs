@@ -127,6 +127,7 @@ namespace InverterEdgeV4Core.Controllers
             {
                 string s = e.Message;
                 sb.Append(s);
+                MyCon.Dispose();
             }
             return sb.ToString();
         }
@@ -266,6 +267,7 @@ namespace InverterEdgeV4Core.Controllers
             {
                 string s = e.Message;
                 strb.Append(s);
+                MyCon.Dispose();
             }
             return strb.ToString();
         }
@@ -375,6 +377,7 @@ namespace InverterEdgeV4Core.Controllers
             {
                 string s = e.Message;
                 strb.Append(s);
+                MyCon.Dispose();
             }
             return strb.ToString();
         }
@@ -527,6 +530,7 @@ namespace InverterEdgeV4Core.Controllers
             {
                 string s = e.Message;
                 strb.Append(s);
+                MyCon.Dispose();
             }
             return strb.ToString();
         }
@@ -614,6 +618,7 @@ namespace InverterEdgeV4Core.Controllers
             {
                 string s = e.Message;
                 sb2.Append(s);
+                MyCon.Dispose();
             }
             return sb2.ToString();
         }
@@ -675,6 +680,7 @@ namespace InverterEdgeV4Core.Controllers
             {
                 string s = e.Message;
                 sb2.Append(s);
+                MyCon.Dispose();
             }
 
             return sb2.ToString();
@@ -780,6 +786,7 @@ namespace InverterEdgeV4Core.Controllers
             {
                 string s = e.Message;
                 strb.Append(s);
+                mySqlConnection.Dispose();
             }
             return strb.ToString();
         }
@@ -862,6 +869,7 @@ namespace InverterEdgeV4Core.Controllers
             {
                 string s = e.Message;
                 strb.Append(s);
+                MyCon.Dispose();
             }
             return strb.ToString();
         }
@@ -1000,6 +1008,7 @@ namespace InverterEdgeV4Core.Controllers
             {
                 string s = e.Message;
                 sb.Append(s);
+                MyCon.Dispose();
             }
 
             return sb.ToString();
@@ -1137,6 +1146,7 @@ namespace InverterEdgeV4Core.Controllers
             {
                 string s = e.Message;
                 sb.Append(s);
+                MyCon.Dispose();
             }
 
             return sb.ToString();
@@ -1273,6 +1283,7 @@ namespace InverterEdgeV4Core.Controllers
             {
                 string s = e.Message;
                 sb.Append(s);
+                MyCon.Dispose();
             }
 
             return sb.ToString();
@@ -1403,6 +1414,7 @@ namespace InverterEdgeV4Core.Controllers
             {
                 string s = e.Message;
                 sb.Append(s);
+                MyCon.Dispose();
             }
 
             return sb.ToString();
