@@ -252,9 +252,8 @@ namespace InverterEdgeV4Core.Controllers
                     // 加载上个月的参数
                     if (row <= 0)
                     {
-                        // This "no Data" is appended in front of the JSON in the same response, so
-                        // the output is no longer pure JSON. AVG with no WHERE grouping always
-                        // returns one row, so this branch is seldom reached.
+                        // This "no Data" goes in the answer's "msg". AVG with no WHERE grouping
+                        // always returns one row, so this branch is seldom reached.
                         str.Append("no Data");
                     }
                     else
@@ -344,6 +343,7 @@ namespace InverterEdgeV4Core.Controllers
                     // 发生错误时，将异常消息返回
                     string Match = ex.Message;
                     str.Append(Match);
+                    conn.Close();
                 }
             }
 
@@ -351,15 +351,16 @@ namespace InverterEdgeV4Core.Controllers
             Dictionary<string, object> AddList = new Dictionary<string, object>();
             AddList.Add("titles", titles);
             AddList.Add("rows", callBackArr);
-            str.Append(JsonSerializer.Serialize(AddList, options: null));
+            // Messages of devices whose query failed or found nothing go in "msg", not ahead of the JSON.
+            AddList.Add("msg", str.ToString());
+            str.Clear().Append(JsonSerializer.Serialize(AddList, options: null));
 
             // 转字符串返回
             return str.ToString();
         }
         /// <summary>
         /// Same as loadStatusOverview, but takes its inputs as arguments so loadSuggestions can
-        /// reuse the JSON. Any text it appends ahead of the JSON, such as "no Data" or an exception
-        /// message, makes the deserialization at line 545 fail.
+        /// reuse the JSON. Any text such as "no Data" or an exception message goes in its "msg".
         /// </summary>
         private string loadStatusOverviewInt(string tYear, string tMonth, string allDevice, int sysLan) 
         {
@@ -531,6 +532,7 @@ namespace InverterEdgeV4Core.Controllers
                     // 发生错误时，将异常消息返回
                     string Match = ex.Message;
                     str.Append(Match);
+                    conn.Close();
                 }
             }
 
@@ -538,7 +540,9 @@ namespace InverterEdgeV4Core.Controllers
             Dictionary<string, object> AddList = new Dictionary<string, object>();
             AddList.Add("titles", titles);
             AddList.Add("rows", callBackArr);
-            str.Append(JsonSerializer.Serialize(AddList, options: null));
+            // Messages of devices whose query failed or found nothing go in "msg", not ahead of the JSON.
+            AddList.Add("msg", str.ToString());
+            str.Clear().Append(JsonSerializer.Serialize(AddList, options: null));
 
             // 转字符串返回
             return str.ToString();
@@ -658,9 +662,10 @@ namespace InverterEdgeV4Core.Controllers
                         {
                             // 发生错误时，将异常消息返回
                             string Match = ex.Message;
-                            // Exception text goes to the output buffer ahead of the final JSON,
-                            // while this device's suggestion text continues.
+                            // Exception text goes to the answer's "msg", while this device's
+                            // suggestion text continues.
                             str.Append(Match);
+                            conn.Close();
                         }
                     }
                 }
@@ -672,7 +677,9 @@ namespace InverterEdgeV4Core.Controllers
             Dictionary<string, object> AddList = new Dictionary<string, object>();
             AddList.Add("titles", TitleArr);
             AddList.Add("rows", KPI_Status);
-            str.Append(JsonSerializer.Serialize(AddList, options: null));
+            // Messages of devices whose query failed or found nothing go in "msg", not ahead of the JSON.
+            AddList.Add("msg", str.ToString());
+            str.Clear().Append(JsonSerializer.Serialize(AddList, options: null));
 
             // 转字符串返回
             return str.ToString();
@@ -877,6 +884,7 @@ namespace InverterEdgeV4Core.Controllers
                     // 发生错误时，将异常消息返回
                     string Match = ex.Message;
                     str.Append(Match);
+                    conn.Close();
                 }
             }
 
@@ -884,7 +892,9 @@ namespace InverterEdgeV4Core.Controllers
             Dictionary<string, object> AddList = new Dictionary<string, object>();
             AddList.Add("titles", TitleArr);
             AddList.Add("rows", callBackArr);
-            str.Append(JsonSerializer.Serialize(AddList, options: null));
+            // Messages of devices whose query failed or found nothing go in "msg", not ahead of the JSON.
+            AddList.Add("msg", str.ToString());
+            str.Clear().Append(JsonSerializer.Serialize(AddList, options: null));
 
             // 转字符串返回
             return str.ToString();
@@ -1109,6 +1119,7 @@ namespace InverterEdgeV4Core.Controllers
                     // 发生错误时，将异常消息返回
                     string Match = ex.Message;
                     str.Append(Match);
+                    conn.Close();
                 }
             }
 
@@ -1116,7 +1127,9 @@ namespace InverterEdgeV4Core.Controllers
             Dictionary<string, object> AddList = new Dictionary<string, object>();
             AddList.Add("titles", TitleArr);
             AddList.Add("rows", callBackArr);
-            str.Append(JsonSerializer.Serialize(AddList, options: null));
+            // Messages of devices whose query failed or found nothing go in "msg", not ahead of the JSON.
+            AddList.Add("msg", str.ToString());
+            str.Clear().Append(JsonSerializer.Serialize(AddList, options: null));
 
             // 转字符串返回
             return str.ToString();

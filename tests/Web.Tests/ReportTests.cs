@@ -33,5 +33,19 @@ namespace Web.Tests
             Assert.Equal(new[] { "1", "RpDev:Ax1", "F1", "10", "heat", "clean filter", "filter" }, Row(faults, 0));
             Assert.Equal(new[] { "", "", "F2", "3", "-", "-", "-" }, Row(faults, 1));
         }
+
+        [Fact]
+        public void ADeviceWhoseFiguresFailLeavesTheAnswerReadableWithTheOtherDevicesRows()
+        {
+            Seed.Clear("RpBad", "faultrecord");
+            Seed.Clear("RpGood", "faultrecord");
+            // a fault record with no downtime: summing it throws for that device
+            Seed.Row("faultrecord", ("设备名称", "RpBad"), ("变频器名称", "Ax1"), ("日期", "2025/03/03"), ("data1", "F1"), ("data7", ""));
+            Seed.Row("faultrecord", ("设备名称", "RpGood"), ("变频器名称", "Ax1"), ("日期", "2025/03/03"), ("data1", "F1"), ("data7", "5"));
+            var form = new Dictionary<string, string> { ["sysLan"] = "1", ["tYear"] = "2025", ["tMonth"] = "03", ["allDevice"] = "RpBad:Ax1^RpGood:Ax1" };
+            string kpi = WebHost.Post(WebHost.NewClient(), "/Report/loadKPIInfo", form);
+            Assert.Equal(new[] { "2", "RpGood:Ax1", "1", "5" }, Row(kpi, 1).Take(4));
+            Assert.Equal(new[] { "1", "RpBad:Ax1", null }, Row(kpi, 0).Take(3));
+        }
     }
 }
