@@ -757,7 +757,7 @@ namespace InverterEdgeV4Core.Controllers
         {
             string resultStr = "false";
             string connstr=WebConStr.GetConnStr();
-            string sqlselect = "SELECT configname,configvalue FROM systemconfig ORDER BY id DESC LIMIT 1";
+            string sqlselect = "SELECT configname,configvalue FROM systemconfig WHERE configname='loginfree' ORDER BY id DESC LIMIT 1";
 
             MySqlConnection sqlconn = new MySqlConnection(connstr);
             try

@@ -67,6 +67,8 @@ namespace Web.Tests
             Assert.Equal("false", WebHost.Get(client, "/Login/checkLoginFree"));
             Assert.Equal("0", WebHost.Get(client, "/Login/LoginValidation"));
             WebHost.Sql(Db, "UPDATE systemconfig SET configvalue='true' WHERE configname='loginfree'");
+            // a config row written after it (SSO's) leaves the setting as it is
+            WebHost.Sql(Db, "INSERT INTO systemconfig (configname,configvalue,configtext) VALUES ('SSO白名单','PIS','')");
             try
             {
                 Assert.Equal("true", WebHost.Get(client, "/Login/checkLoginFree"));
