@@ -540,7 +540,6 @@ namespace InverterEdgeV4Core.Controllers
             Dictionary<string, object> AddList = new Dictionary<string, object>();
             AddList.Add("titles", titles);
             AddList.Add("rows", callBackArr);
-            // Messages of devices whose query failed or found nothing go in "msg", not ahead of the JSON.
             AddList.Add("msg", str.ToString());
             str.Clear().Append(JsonSerializer.Serialize(AddList, options: null));
 
@@ -677,7 +676,6 @@ namespace InverterEdgeV4Core.Controllers
             Dictionary<string, object> AddList = new Dictionary<string, object>();
             AddList.Add("titles", TitleArr);
             AddList.Add("rows", KPI_Status);
-            // Messages of devices whose query failed or found nothing go in "msg", not ahead of the JSON.
             AddList.Add("msg", str.ToString());
             str.Clear().Append(JsonSerializer.Serialize(AddList, options: null));
 
@@ -892,7 +890,6 @@ namespace InverterEdgeV4Core.Controllers
             Dictionary<string, object> AddList = new Dictionary<string, object>();
             AddList.Add("titles", TitleArr);
             AddList.Add("rows", callBackArr);
-            // Messages of devices whose query failed or found nothing go in "msg", not ahead of the JSON.
             AddList.Add("msg", str.ToString());
             str.Clear().Append(JsonSerializer.Serialize(AddList, options: null));
 
@@ -1127,7 +1124,6 @@ namespace InverterEdgeV4Core.Controllers
             Dictionary<string, object> AddList = new Dictionary<string, object>();
             AddList.Add("titles", TitleArr);
             AddList.Add("rows", callBackArr);
-            // Messages of devices whose query failed or found nothing go in "msg", not ahead of the JSON.
             AddList.Add("msg", str.ToString());
             str.Clear().Append(JsonSerializer.Serialize(AddList, options: null));
 
