@@ -597,9 +597,12 @@ namespace InverterEdgeV32netcore
                         }
                         catch (Exception e)
                         {
-                            // Any failure above is only logged. The method goes on with whatever
-                            // ThreadParameter held at that point.
+                            // A failure above drops the scan: every row is left null and no
+                            // controller is counted, so the steps below skip them and the caller
+                            // reads the configuration again.
                             MethodLibrary.WriteLog(Program.LogPath, e.ToString() + e.StackTrace + "初始化");
+                            ThreadParameter = new ThreadParameterStruct[VectorNo][];
+                            CUnumber = 0;
                         }
                         #endregion
 

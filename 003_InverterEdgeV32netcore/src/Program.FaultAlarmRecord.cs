@@ -66,7 +66,7 @@ namespace InverterEdgeV32netcore
                 EventPublish.DataToProtocolStruct DTPS_2 = new EventPublish.DataToProtocolStruct();
 
                 Stopwatch TimeCost = new Stopwatch();
-                string StopCode = "";
+                string[][] StopCode = new string[Fault.Count()][];
                 try
                 {
                     for (int i = 0; i < Fault.Count(); i++)//设备
@@ -77,6 +77,7 @@ namespace InverterEdgeV32netcore
                         dir_AlarmResetMode[i] = new string[Fault[i].Count()];
                         dir_AlarmClearCondition[i] = new string[Fault[i].Count()];
                         dir_FaultResetMode[i] = new string[Fault[i].Count()];
+                        StopCode[i] = new string[Fault[i].Count()];
 
                         for (int j = 0; j < Fault[i].Count(); j++)//变频器
                         {
@@ -119,9 +120,9 @@ namespace InverterEdgeV32netcore
                             string[] dr = GetLastFaultValue(Fault[i][j].Client, Fault[i][j].parameters[0].InverterNo);
                             if (dr[0] != null)//如果SQL里的FCL故障与实际值一致或者已经发生变化
                             {
-                                // StopCode keeps the value from the last inverter read here, and
-                                // the alarm pass uses whatever value is left.
-                                StopCode = dr[7];
+                                // Kept per inverter for the alarm pass, which runs only for an
+                                // inverter that got here.
+                                StopCode[i][j] = dr[7];
 
                                 LFT_NEW_Q.Add(Fault[i][j].DeviceName);
                                 LFT_NEW_Q.Add(Fault[i][j].VectorName);
@@ -601,9 +602,9 @@ namespace InverterEdgeV32netcore
                                             LFT_NEW_Q.Add(dataRow[0].ItemArray[10].ToString());
                                             MethodLibrary.WriteLog(LogPath, ReadAlarmValue.Readresult[3] + "_" + ReadAlarmValue.Readresult[7] + "_" + dataRow[0].ItemArray[4].ToString());
 
-                                            if (StopCode != "")
+                                            if (StopCode[i][j] != "")
                                             {
-                                                LFT_NEW_Q.Add(StopCode);
+                                                LFT_NEW_Q.Add(StopCode[i][j]);
                                             }
                                             else
                                             {
@@ -733,9 +734,9 @@ namespace InverterEdgeV32netcore
                                                     LFT_NEW_Q.Add(dataRow[0].ItemArray[10].ToString());
                                                     MethodLibrary.WriteLog(LogPath, ReadAlarmValue.Readresult[3] + "_" + ReadAlarmValue.Readresult[7] + "_" + dataRow[0].ItemArray[4].ToString());
 
-                                                    if (StopCode != "")
+                                                    if (StopCode[i][j] != "")
                                                     {
-                                                        LFT_NEW_Q.Add(StopCode);
+                                                        LFT_NEW_Q.Add(StopCode[i][j]);
                                                     }
                                                     else
                                                     {

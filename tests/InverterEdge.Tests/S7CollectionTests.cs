@@ -359,6 +359,30 @@ namespace InverterEdge.Tests
         }
 
         [Fact]
+        public void ADriveListThatCannotBeScannedLeavesNoDriveSoTheStartReadsTheConfigurationAgain()
+        {
+            S7Edge.Start();
+            // a motor module listed before any control unit: its slot has no row to go in
+            SimulatedDrive d = SimulatedDrive.Add("127.0.6.5");
+            S7Edge.Set(d, 1, 107, 0, 11);
+            S7Edge.Set(d, 1, 101, 0, 2);
+            Db.Exec("INSERT INTO inverterconfigfilter VALUES ('S7Odd', 'S120', '127.0.6.5', 'OddCU', '', 'OddAxis', '', '', '', '', '', '0', '', '', '', '0', 'false', 'true', NULL)");
+            int drives = Program.CUnumber;
+            try
+            {
+                InverterEdgeV32.ThreadParameterStruct[][] found = null;
+                S7Edge.Run(() => found = Program.Intialization());
+                Assert.Null(found[0]);
+            }
+            finally
+            {
+                Program.CUnumber = drives;
+                Db.Exec("DELETE FROM inverterconfigfilter WHERE 设备名称='S7Odd'");
+                SimulatedDrive.Remove("127.0.6.5");
+            }
+        }
+
+        [Fact]
         public void ReaderReconnectsWhenTheDriveIsBack()
         {
             S7Edge.Start();
@@ -383,16 +407,18 @@ namespace InverterEdge.Tests
         {
             S7Edge.Start();
             SimulatedDrive d = S7Edge.Drive;
-            // the infeed: a fault count, so its last fault is read, and one alarm, still active (go day 0), at buffer index 8 only
+            // the infeed: a fault count, so its last fault is read, and one alarm, still active (go day 0), at buffer index 8 only;
+            // its alarm counter 2 (the motor module read after it has 1)
             int[] alarm = { 7966, 98, 40000000, 0, 4, 14, 20000, 0 };
             int[] alarmParameters = { 2122, 2124, 2123, 2125, 3121, 3123, 2145, 2146 };
             S7Edge.Set(d, 3, 952, 0, 1);
-            S7Edge.Set(d, 3, 2111, 0, 1);
+            S7Edge.Set(d, 3, 2111, 0, 2);
             for (int p = 0; p < alarm.Length; p++) S7Edge.Set(d, 3, alarmParameters[p], 8, alarm[p]);
             try
             {
                 S7Edge.Run(() => Program.FaultAlarmRecord(Program.DataToThread));
-                Assert.Equal("7966", S7Edge.Rows("SELECT data4 FROM inforecord WHERE 设备名称=@d AND 变频器名称=@l", ("@d", S7Edge.Device), ("@l", S7Edge.Lm)).Rows[0][0]);
+                DataRow last = S7Edge.Rows("SELECT * FROM inforecord WHERE 设备名称=@d AND 变频器名称=@l", ("@d", S7Edge.Device), ("@l", S7Edge.Lm)).Rows[0];
+                Assert.Equal(new object[] { "7966", "2" }, new[] { last["data4"], last["data8"] });
                 Assert.StartsWith("-", S7Edge.Rows("SELECT data7 FROM faultrecord WHERE 变频器名称=@l AND data1='A7966'", ("@l", S7Edge.Lm)).Rows[0][0].ToString());
             }
             finally
