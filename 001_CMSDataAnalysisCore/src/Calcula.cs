@@ -2059,6 +2059,9 @@ namespace CMSDataAnalysisCore
                     deviceName = c.Field<string>("设备名称"),
                     mechnicalType = c.Field<string>("机械类型")
                 }).Distinct().ToList();
+                // Read once: every asset starts from the stored position, which the first
+                // asset's EventRecordCau moves to the end of the table.
+                var rows2 = Repository.ReadDataFromSQL(SQLSchemaName, "messageindex").AsEnumerable().ToList();
                 for (int i = 0; i < rows.Count; i++)
                 {
                     now = DateTime.UtcNow;
@@ -2067,7 +2070,6 @@ namespace CMSDataAnalysisCore
                     int startId = 1;
                     string tableName1 = "message" + yearMonth1;
                     DataTable dataTable = Repository.ReadDataFromSQL(SQLSchemaName, "eventrecord");
-                    var rows2 = Repository.ReadDataFromSQL(SQLSchemaName, "messageindex").AsEnumerable().ToList();
                     if (rows2.Count > 0)
                     {
                         tableName1 = (string)rows2[0][1];
@@ -2220,7 +2222,7 @@ namespace CMSDataAnalysisCore
         /// </summary>
         public Dictionary<string, string> checkChannelName(string productLineName, string deviceName)
         {
-            MySqlConnection connection = new MySqlConnection("server=localhost;user id=root;password=<password>;database=motoredge_v1;pooling=true;SslMode=none;AllowPublicKeyRetrieval=True;");
+            MySqlConnection connection = new MySqlConnection(WebConStr.GetConnStr());
             connection.Open();
             MySqlCommand command = new MySqlCommand("select * from asset where 产线名称=@productLineName and 设备名称=@deviceName", connection);
             command.Parameters.AddWithValue("@productLineName", productLineName);
