@@ -68,12 +68,12 @@ namespace InverterEdgeV32netcore
                 MethodLibrary.WriteLog(LogPath, "version:4.0.1" + Environment.OSVersion);
 
                 int currentProcessId = Environment.ProcessId;
-                Process[] sy = System.Diagnostics.Process.GetProcesses();
+                Process[] sy = System.Diagnostics.Process.GetProcessesByName("InverterEdgeNetCore");
                 foreach (Process p in sy)
                 {
-                    // Only acts while more than one process whose name contains InverterEdge is
-                    // running, and never on this process's own Id. The count is taken again on
-                    // every pass, so once only this copy is left, the rest are skipped.
+                    // Only copies of this program are looked at. It acts only while more than one
+                    // process whose name contains InverterEdge is running, and never on this
+                    // process's own Id. The count is taken again on every pass.
                     if (Process.GetProcesses().Where(q => q.ProcessName.Contains("InverterEdge")).Count() > 1 && p.ProcessName.Contains("InverterEdge") && p.Id != currentProcessId)
                     {
                         try

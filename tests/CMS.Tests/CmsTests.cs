@@ -42,6 +42,68 @@ namespace CMS.Tests
             }
         }
 
+        [Fact]
+        public void ASecondCopyEndsTheFirstButNoOtherProcessWithCmsInItsName()
+        {
+            string log = "/mnt/CMS/20_log/Data_" + DateTime.Now.ToString("yyyyMMdd") + ".txt";
+            long from = File.Exists(log) ? new FileInfo(log).Length : 0;
+            string cms = Path.Combine(Path.GetDirectoryName(typeof(CMSOPC).Assembly.Location), "CMS");
+            string viewer = Path.Combine(Path.GetTempPath(), "CMSviewer");
+            File.Copy("/bin/sleep", viewer, true);
+            using Process other = Process.Start(viewer, "60");
+            using Process first = Process.Start(new ProcessStartInfo(cms) { RedirectStandardOutput = true, UseShellExecute = false });
+            Process second = null;
+            try
+            {
+                Stopwatch sw = Stopwatch.StartNew();
+                while (!ReadFrom(log, from).Contains("授权验证"))
+                {
+                    Assert.True(sw.Elapsed.TotalSeconds < 30, "the first copy did not reach its licence check");
+                    Thread.Sleep(300);
+                }
+                second = Process.Start(new ProcessStartInfo(cms) { RedirectStandardOutput = true, UseShellExecute = false });
+                Assert.True(first.WaitForExit(20000));
+                Assert.False(other.HasExited);
+            }
+            finally
+            {
+                foreach (Process p in new[] { first, second, other }) { if (p != null && !p.HasExited) p.Kill(); }
+                second?.Dispose();
+            }
+        }
+
+        [Fact]
+        public void APassThatFailsStillWaitsForTheNextScan()
+        {
+            // module B answers no message list: each process data pass fails on it, just after reading its speed
+            SimulatedOpcUaServer b = SimulatedOpcUaServer.Start(UrlB);
+            Counted speed = new Counted();
+            b.Set("ns=2;s=General.CurrentSpeed", speed);
+            b.Set("ns=2;s=General.Messages", null);
+            try
+            {
+                Thread.Sleep(2500);
+                Assert.InRange(speed.Reads, 1, 4);
+            }
+            finally
+            {
+                b.Set("ns=2;s=General.Messages", new string[0]);
+                b.Set("ns=2;s=General.CurrentSpeed", 0f);
+            }
+        }
+
+        /// <summary>A value that counts how often it is read as text.</summary>
+        private class Counted
+        {
+            public int Reads;
+
+            public override string ToString()
+            {
+                Interlocked.Increment(ref Reads);
+                return "0";
+            }
+        }
+
         private static string ReadFrom(string path, long from)
         {
             using FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
@@ -112,7 +174,8 @@ namespace CMS.Tests
             Assert.DoesNotContain("realdata" + old7, tables);
 
             object last = Rows("motoredge_v1", "SELECT IFNULL(MAX(Id),0) FROM acceleration_channel3" + Month).Rows[0][0];
-            Sql("motoredge_v1", "INSERT INTO spetrigger (产线名称,设备名称,日期,时间,事件类型,通道号,状态) VALUES ('LineA','MotorA',@d,'08:00:00','aRMS警告','3','0')", ("@d", Today));
+            // a trigger id past 32767, as in long operation
+            Sql("motoredge_v1", "INSERT INTO spetrigger (Id,产线名称,设备名称,日期,时间,事件类型,通道号,状态) VALUES (40000,'LineA','MotorA',@d,'08:00:00','aRMS警告','3','0')", ("@d", Today));
             DataTable lines = WaitRows("motoredge_v1", "SELECT * FROM acceleration_channel3" + Month + " WHERE 产线名称='LineA' AND Id>@id ORDER BY Id", 3, 40, ("@id", last));
             Assert.Equal(new[] { 0f, 0.5f, 1f }, lines.AsEnumerable().Select(r => (float)r["X"]).ToArray());
             Assert.Equal(new[] { 0.1f, 0.2f, 0.3f }, lines.AsEnumerable().Select(r => (float)r["Y"]).ToArray());

@@ -1,3 +1,6 @@
+using System;
+using System.Diagnostics;
+using System.IO;
 using Xunit;
 
 namespace InverterEdge.Tests
@@ -20,6 +23,24 @@ namespace InverterEdge.Tests
             Assert.True(main.IsAlive);
             Assert.NotEqual("1", Db.Scalar("SELECT isvalidate FROM licensekey")?.ToString());
             Db.Exec("DELETE FROM licensekey");
+        }
+
+        [Fact]
+        public void StartEndsNoOtherProgramWithInverterEdgeInItsName()
+        {
+            // the web back end runs beside the collector under its own name
+            using Process web = Process.Start(new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "InverterEdgeV4Core"), "--urls http://127.0.0.1:5071") { RedirectStandardOutput = true, UseShellExecute = false });
+            using Process edge = Process.Start(new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "InverterEdgeNetCore")) { RedirectStandardOutput = true, UseShellExecute = false });
+            try
+            {
+                Assert.False(web.WaitForExit(5000));
+                Assert.False(edge.HasExited);
+            }
+            finally
+            {
+                edge.Kill();
+                web.Kill();
+            }
         }
 
         [Fact]

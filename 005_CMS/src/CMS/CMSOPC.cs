@@ -63,11 +63,10 @@ namespace CMS
             }
             InverterEdgeV32netcore.MySQL.Logpath = Logpath;
             //停止另一个程序
-            foreach (Process item in Process.GetProcesses())
+            foreach (Process item in Process.GetProcessesByName("CMS"))
             {
-                // Killing runs only while more than one process named exactly "CMS" exists, but it
-                // then ends any other process whose name merely contains "CMS". The count is taken
-                // afresh for every process in the outer list.
+                // Only processes named exactly "CMS" are looked at, and killing runs only while
+                // more than one exists. The count is taken afresh for each of them.
                 if (Process.GetProcessesByName("CMS").ToList().Count > 1)
                 {
                     if (item.ProcessName.Contains("CMS") && item.Id != Environment.ProcessId)
@@ -771,12 +770,12 @@ namespace CMS
                             }
 
                         }
-                        EventPublish.Delayms(ProScantime);
                     }
                     catch (Exception e)
                     {
                         InverterEdgeV32netcore.MySQL.WriteLogMySQL(Logpath, "过程数据有误：" + e);
                     }
+                    EventPublish.Delayms(ProScantime);
                 }               
             }
             /// <summary>
@@ -1033,7 +1032,7 @@ namespace CMS
                                             if (flag == false)
                                             {
                                                 //图形化后，再删除数据，防止话覆盖
-                                                InverterEdgeV32netcore.MySQL.DelSQLByID(SQLnameCMS, "spetrigger", "Id", Convert.ToInt16(dt.Rows[i][0]));
+                                                InverterEdgeV32netcore.MySQL.DelSQLByID(SQLnameCMS, "spetrigger", "Id", Convert.ToInt32(dt.Rows[i][0]));
                                             }
 
 
@@ -1058,7 +1057,6 @@ namespace CMS
                                 }
                             }
                         }
-                        EventPublish.Delayms(RealScantime);
                     }
                     catch (Exception e)
                     {
@@ -1069,6 +1067,7 @@ namespace CMS
                         string info = lineIndex >= 0 ? e.StackTrace.Substring(lineIndex, (e.StackTrace.Length - lineIndex)) : "";
                         InverterEdgeV32netcore.MySQL.WriteLogMySQL(Logpath, "行数：||||初始化实时数据有误：" + info);
                     }
+                    EventPublish.Delayms(RealScantime);
                 }
                 
             }
@@ -1188,21 +1187,21 @@ namespace CMS
             public void AnalyseCMS(object sender)
             {
                 // Runs DataAnalysis on a new DataAnalysisRunner every 5 seconds. When it throws, the exception
-                // is logged and the sleep is skipped, so the next run starts at once.
+                // is logged, and the next run still waits its 5 seconds.
                 InverterEdgeV32netcore.MySQL.WriteLogMySQL(Logpath, "Start Calculating");
                 while (true)
                 {
+                    int waittime = 5000;
                     try
                     {
-                        int waittime = 5000;
                         CMSDataAnalysisCore.DataAnalysisRunner class1 = new CMSDataAnalysisCore.DataAnalysisRunner();
                         class1.DataAnalysis();
-                        System.Threading.Thread.Sleep(waittime);
                     }
                     catch (Exception ex)
                     {
                         InverterEdgeV32netcore.MySQL.WriteLogMySQL(Logpath, ex.ToString());
                     }
+                    System.Threading.Thread.Sleep(waittime);
                 }
             }
         }
